@@ -1,0 +1,54 @@
+using DrateVex.Common;
+using DrateVex.Config;
+using DrateVex.Interface;
+using DrateVex.Interface.LabelPrinting;
+using DrateVex.Interfaces.Plugin;
+using DrateVex.LabelPrinting.Handlers;
+using DrateVex.LabelPrinting.Models;
+using DrateVex.Services;
+using log4net;
+using System.Data;
+
+namespace DrateVex.LabelPrinting.Handlers
+{
+    public class PalletLabelHandler
+    {
+        /// <summary>
+        /// Fills the SSCC and carton barcode columns of one row. The product barcode is
+        /// ProductBarcode, else a numeric ProductCode, else 0.
+        /// </summary>
+        public static void ApplySSCC(DataRow row)
+        {
+            var sscc = DataSetUtilities.Read<SSCCLabel>(row);
+            var value = DataSetUtilities.Read<StandardDataQueryOutputFields>(row);
+            var labels = new SSCCBarcodesInfo();
+            var barcode = Common.Util.ParseNumber(sscc.ProductBarcode, Common.Util.ParseNumber(sscc.ProductCode, 0));
+            
+            // A null row prefix uses the program setting. An empty prefix becomes zeros in
+            // EncodeShippingLabel.
+            sscc.CompanySSCCPrefix = sscc.CompanySSCCPrefix ?? ProgramSettings.Instance.SSCC_CompanyPrefix;
+            // Rows without UniqueLabelId encode pallet id 0.
+            var gs1 = GS1Generator.EncodeShippingLabel(sscc.CompanySSCCPrefix, value.UniqueLabelId ?? 0);
+            labels.SSCC = gs1.Value;
+            labels.SSCC_BarcodeText = gs1.BarcodeText;
+            labels.SSCC_BarcodeValue = gs1.BarcodeEncoded;
+            var gs1_2 = GS1Generator.EncodeProductLabel(barcode, sscc.Qty ?? 1, sscc.Batch, sscc.Serial, sscc.Expiry);
+            labels.Carton_ProductText = gs1_2.BarcodeProduct;
+            labels.Carton_BarcodeText = gs1_2.BarcodeText;
+            labels.Carton_BarcodeValue = gs1_2.BarcodeEncoded;
+            DataSetUtilities.Write<SSCCBarcodesInfo>(row, labels);
+        }
+
+        /// <summary>
+        /// Only the first table is processed. The columns must exist before Write.
+        /// </summary>
+        public static void ApplySSCC(DataSet ds)
+        {
+            DataSetUtilities.EnsureColumnsExists<SSCCBarcodesInfo>(ds.Tables[0]);
+            foreach (var r in ds.Tables[0].Rows)
+            {
+                ApplySSCC((DataRow)r);
+            }
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using DrateVex.Common;
+using DrateVex.Common.Interfaces.LabelPrinting;
+using DrateVex.Interface;
+using DrateVex.Interface.LabelPrinting;
+using DrateVex.Interfaces.Plugin;
+using DrateVex.LabelPrinting.Handlers;
+using DrateVex.LabelPrinting.Models;
+using DrateVex.Services;
+using log4net;
+
+namespace DrateVex.LabelPrinting.Handlers
+{
+    /// <summary>
+    /// Prints SSCC labels for a receipt, keyed by parameters.Order.
+    /// </summary>
+    public class ReceiveLabelHandler : BaseLabelHandler, ILabelPrintingHandler
+    {
+        public ReceiveLabelHandler(IPlugin plugin, IDeviceInfo device)
+            : base(plugin, device)
+        {
+
+        }
+
+
+        public Other.IPrintLabelResult PrintLabel(PrintLabelTypes type, PrintLabelParameters parameters)
+        {
+
+            // There is one SSCC item for the order. The rows come from the query.
+            return PrintLabels<SSCCLabel>(type, parameters, (p) =>
+            {
+
+                return new[] { new SSCCLabel { Order = parameters.Order } };
+            });
+           
+        }
+
+        public CanPrintResult CanPrint(PrintLabelTypes type, PrintLabelParameters parameters)
+        {
+
+            return CanPrintLabels<SSCCLabel>(type, parameters, (p) =>
+            {
+
+                return new[] { new SSCCLabel { Order = parameters.Order } };
+            });
+        }
+    }
+}

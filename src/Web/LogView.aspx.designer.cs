@@ -1,0 +1,9 @@
+namespace DrateVex.Web
+{
+	public partial class LogView
+	{
+		protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+		protected global::System.Web.UI.WebControls.TextBox tbInfo;
+	}
+}

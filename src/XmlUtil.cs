@@ -1,0 +1,50 @@
+// This class helps us to serialize and de-serialize objects
+
+using System.Xml;
+using System.Xml.Serialization;
+using System.IO;
+using System.Text;
+
+internal class XmlUtil
+{
+    private static string Utf8ByteArrayToString(byte[] characters)
+    {
+        UTF8Encoding encoding = new UTF8Encoding();
+        string constructedString = encoding.GetString(characters);
+        return (constructedString);
+    }
+
+    private static byte[] StringToUtf8ByteArray(string pXmlString)
+    {
+        UTF8Encoding encoding = new UTF8Encoding();
+        byte[] byteArray = encoding.GetBytes(pXmlString);
+        return byteArray;
+    }
+    internal static string SerializeObject<T>(T obj)
+    {
+        try
+        {
+            MemoryStream memoryStream = new MemoryStream();
+            XmlSerializer xs = new XmlSerializer(typeof(T));
+            XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, System.Text.Encoding.UTF8);
+
+            xs.Serialize(xmlTextWriter, obj);
+
+            string xml = Utf8ByteArrayToString(((MemoryStream)xmlTextWriter.BaseStream).ToArray());
+
+            return xml;
+        }
+        catch
+        {
+            return string.Empty;
+        }
+    }
+
+    internal static T DeserializeObject<T>(string xml)
+    {
+        XmlSerializer xs = new XmlSerializer(typeof(T));
+        MemoryStream memoryStream = new MemoryStream(StringToUtf8ByteArray(xml));
+
+        return (T)xs.Deserialize(memoryStream);
+    }
+}
