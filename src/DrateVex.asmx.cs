@@ -13,6 +13,8 @@ using DrateVex.ModelAdapter;
 using DrateVex.Registration;
 using DrateVex.ServiceReference1;
 using DrateVex.Utility;
+using DrateVex.LabelPrinting.Handlers;
+using DrateVex.Services;
 using log4net;
 using log4net.Config;
 using log4net.Repository.Hierarchy;
@@ -22,7 +24,7 @@ using System.Data;
 using System.Security;
 
 using DrateVex.Model;
-using DrateVex.Model.DbStores;
+using static DrateVex.Model.DbStores;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using PalletStore = DrateVex.Model.PalletStore;
@@ -33,9 +35,9 @@ namespace DrateVex
     [WebService(Namespace = "http://warehouse.example/webservices")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [ToolboxItem(false)]
-    public class DrateVex : System.Web.Services.WebService
+    public class DrateVexWS : System.Web.Services.WebService
     {
-        private static readonly ILog Log = LogManager.GetLogger(typeof(DrateVex));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(DrateVexWS));
 
         private ILog Logger
         {
@@ -453,7 +455,7 @@ namespace DrateVex
 
                     ds.WriteXml(ms, XmlWriteMode.WriteSchema);
                     var host = new PrintClient() { Endpoint = { Binding = { SendTimeout = new TimeSpan(0, 10, 0), ReceiveTimeout = new TimeSpan(0, 10, 0), OpenTimeout = new TimeSpan(0,10,0)} } };
-                    host.Print("CARTON:" + new DispatchAdapter(dbAdapter).GetSalesOrderCustomer(orderID), ms.ToArray());
+                    host.Print("CARTON:" + new DispatchAdapter(dbAdapter).GetSalesOrderCustomer(orderID), fullorderid, "", (string)session[Loginuser], ms.ToArray());
 
                     return XmlUtil.SerializeObject(f.GetOrderCartons2(orderID, delID));
                 }
@@ -472,7 +474,7 @@ namespace DrateVex
                     var ms = new MemoryStream();
                     ds.WriteXml(ms, XmlWriteMode.WriteSchema);
                     var host = new PrintClient();
-                    host.Print("PALLET:LABELS", ms.ToArray());
+                    host.Print("PALLET:LABELS", fullorderid, "", (string)session[Loginuser], ms.ToArray());
 
                     return "OK";
                 }
@@ -698,6 +700,45 @@ namespace DrateVex
                 Logger.Info(timer.ToString());
             }
             return new byte[0];
+        }
+
+        /// <summary>
+        /// The label register for the device of the session, with its signed-on operator.
+        /// </summary>
+        private LabelHandlerRegister GetLabelRegister(HttpSessionState session)
+        {
+            var device = Resolver.Resolve<IDevices>().FindOrCreate(session.Keys.Cast<string>()
+                .ToDictionary(k => k, k => Convert.ToString(session[k])));
+            device.SetOperator(Resolver.Resolve<IOperators>().Get((string)session[Loginuser]));
+            return new LabelHandlerRegister(PluginHelper.LoadPlugin(new HostInfo()), device);
+        }
+
+        [WebMethod]
+        public string PrintLabel2(string token, string parameters)
+        {
+            try
+            {
+                return GetLabelRegister(CheckSession(token)).HandleLabelRequest(parameters);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("PrintLabel2", ex);
+                return ExceptionHandler.Handle(ex);
+            }
+        }
+
+        [WebMethod]
+        public string CanPrintLabels(string token, string parameters)
+        {
+            try
+            {
+                return GetLabelRegister(CheckSession(token)).HandleCanPrintRequest(parameters);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("CanPrintLabels", ex);
+                return ExceptionHandler.Handle(ex);
+            }
         }
 
         public string Info()

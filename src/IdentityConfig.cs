@@ -20,7 +20,7 @@ namespace DrateVex
             InitialiseSQLiteMemebershipDatabase(dbName);
             var conn = ConfigurationManager.ConnectionStrings[0];  
             FieldInfo fi = typeof(ConfigurationElement)
-                   .GetField("_bReadOnly", BindingFlags.NonPublic | BindingFlags.Instance);
+                   .GetField("_bReadOnly", BindingFlags.NonPublic | BindingFlags.Instance) ?? typeof(ConfigurationElement).GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance);
             fi.SetValue(conn, false);
             conn.Name = "MembershipDbConnection";
             conn.ConnectionString = string.Format("Data Source={0};Version=3",dbName);

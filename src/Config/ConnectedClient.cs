@@ -43,7 +43,7 @@ namespace DrateVex.Config
                     // Drop the ".client" extension and the folder path so that only the serial is
                     // returned.
                     s[k] = s[k].Substring(0, s[k].Length - ".client".Length);
-                    var pos = s[k].LastIndexOf('\\');
+                    var pos = s[k].LastIndexOf(Path.DirectorySeparatorChar);
                     if (pos > 0)
                         s[k] = s[k].Substring(pos + 1);
                 }

@@ -785,6 +785,21 @@ namespace DrateVex.Config {
         ")]
     public bool Dispatch_AutoPickBatch { get; set; }
 
+    [IniAttribute("DISPATCH", "", Group = "Picking Options", DisplayName = "Restrict Picking From Warehouses", Description = "Warehouses (separated by semicolons) that dispatch picks from; blank uses Warehouse Visibility.")]
+    public string Dispatch_RestrictPickingFromWarehouses { get; set; }
+
+    [IniAttribute("DISPATCH", "", Group = "Picking Options", DisplayName = "Split Picking Categories", Description = "Pick categories (separated by semicolons) that split a delivery into separate picks.")]
+    public string Dispatch_SplitPickingCategories { get; set; }
+
+    [IniAttribute("DISPATCH", false, Group = "Picking Options", DisplayName = "Auto Pick Descriptor Lines", Description = "If this option is ticked, descriptor lines are picked when the delivery is complete.")]
+    public bool Dispatch_AutoPickDescriptorLines { get; set; }
+
+    [IniAttribute("DISPATCH", false, Group = "Picking Options", DisplayName = "Adjust Delivery Lines", Description = "If this option is ticked, delivery line quantities are adjusted to the picked quantities when the delivery is complete.")]
+    public bool Dispatch_AdjustDeliveryLinesTable { get; set; }
+
+    [IniAttribute("DISPATCH", false, Group = "Picking Options", DisplayName = "Mark Order As Shipped", Description = "If this option is ticked, a completely picked delivery is marked as shipped.")]
+    public bool Dispatch_MarkOrderAsShipped { get; set; }
+
     [IniAttribute("DISPATCH", false, DisplayOrder = 0, Group = "Picking Options",
     DisplayName = "Use Smallest Unit Of Measure", Description = @"
          If this option is ticked, the scanner program will default to the smallest unit of measure for the product rather than the default line unit of measure.
@@ -1003,6 +1018,12 @@ namespace DrateVex.Config {
         &lt;ALL&gt; - When a user scans an item, the entire quantity for the item will be picked.<br>
         ")]
     public string Replenish_DefaultQty { get; set; }
+
+    [IniAttribute("REPLENISH", false, Group = "Picking Options", DisplayName = "Auto Pick Batch Number", Description = "If this option is ticked, the batch number is taken from the oldest stock at the location.")]
+    public bool Replenish_AutoPickBatch { get; set; }
+
+    [IniAttribute("REPLENISH", false, Group = "Picking Options", DisplayName = "Auto Pick Expiry Date", Description = "If this option is ticked, the expiry date is taken from the oldest stock at the location.")]
+    public bool Replenish_AutoPickExpiryDate { get; set; }
     #endregion
 
     #region Scan & Pack
@@ -1101,6 +1122,9 @@ namespace DrateVex.Config {
         If this option is ticked, the user is prompted to scan carton labels during ScanPack so that there is a list of what each carton contains.
         ")]
     public bool ScanPack_UseCartonLabels { get; set; }
+
+    [IniAttribute("SCANPACK", false, DisplayName = "Mark Order As Shipped", Description = "If this option is ticked, a completely packed delivery is marked as shipped.")]
+    public bool ScanPack_MarkOrderAsShipped { get; set; }
 
     [IniAttribute("SCANPACK", false, Group = "Cartons", DisplayName = "Validate Cartons", Description = @"
          If this option is ticked, scanned cartons are validated to make sure they belong to the dispatch order.
@@ -1456,6 +1480,9 @@ namespace DrateVex.Config {
          The value is set in the following format: Location Code or Warehouse Code:Location Code
         ")]
     public string Transfer_Src_Location { get; set; }
+
+    [IniAttribute("TRANSFER", false, DisplayName = "Prevent Negative Quantity", Description = "If this option is ticked, a transfer that would take a location's stock below zero is refused.")]
+    public bool Transfer_PreventNegativeQuantity { get; set; }
 
     /// <summary>
     /// Warehouse Location option. Destination location to transfer to.

@@ -6,6 +6,12 @@ using System.Runtime.InteropServices;
 
 [assembly: AssemblyVersion("2.2.4.14")]
 [assembly: AssemblyTitle("DrateVex WebService")]
+[assembly: AssemblyProduct("DrateVex")]
+[assembly: AssemblyCompany("DrateVex")]
+[assembly: AssemblyCopyright("Copyright © DrateVex")]
+[assembly: AssemblyTrademark("DrateVex")]
+[assembly: AssemblyDescription("Warehouse handheld scanner service")]
+[assembly: AssemblyFileVersion("2.2.4.14")]
 
 namespace DrateVex.DbAdapter
 {
@@ -41,7 +47,7 @@ namespace DrateVex.DbAdapter
             var connection = (FirebirdSql.Data.FirebirdClient.FbConnection)GetConnection();
             info["DB_DATASOURCE"] = connection.DataSource;
             info["DB_SERVERVERSION"] = connection.ServerVersion;
-            info["DB_SERVERVERSIONNO"] = connection.ServerVersionNumber.ToString();
+            info["DB_SERVERVERSIONNO"] = System.Text.RegularExpressions.Regex.Match(connection.ServerVersion, @"\d+(\.\d+)+").Value;
             info["DB_DATABASE"] = connection.Database;
             return info;
         }
@@ -192,7 +198,7 @@ namespace DrateVex.DbAdapter
             return PopulateData<T>(string.Format("select {0} from {1} where {2}", string.Join(",", fields), table, condition));
         }
 
-        public T[] PopulateWithCondition<T>(string condition, System.Data.Common.DbParameter[] par) where T : new()
+        public T[] PopulateWithCondition<T>(string condition, params System.Data.Common.DbParameter[] par) where T : new()
         {
             string[] fields = DrateVex.Model.Util.GetFieldNames(typeof(T));
             string table = DrateVex.Model.Util.GetTableName(typeof(T));
@@ -267,7 +273,7 @@ namespace DrateVex.DbAdapter
             }
         }
 
-        public int ExecuteNonQuery(string sql, System.Data.Common.DbParameter[] dbParameter)
+        public int ExecuteNonQuery(string sql, params System.Data.Common.DbParameter[] dbParameter)
         {
             Logger.DebugFormat("ExecuteNonQuery {0}", sql);
             System.Data.Common.DbCommand command = CreateCommand();
@@ -288,7 +294,7 @@ namespace DrateVex.DbAdapter
         /// <summary>
         /// The caller owns the returned reader and must close it. The command is not disposed here.
         /// </summary>
-        public System.Data.Common.DbDataReader ExecuteReader(string sql, System.Data.Common.DbParameter[] dbParameter)
+        public System.Data.Common.DbDataReader ExecuteReader(string sql, params System.Data.Common.DbParameter[] dbParameter)
         {
             Logger.DebugFormat("ExecuteReader {0}", sql);
             System.Data.Common.DbCommand command = CreateCommand();
@@ -304,7 +310,7 @@ namespace DrateVex.DbAdapter
             return command.ExecuteReader();
         }
 
-        public System.Data.DataTable ReadIntoTable(string tablename, string sql, System.Data.Common.DbParameter[] dbParameter)
+        public System.Data.DataTable ReadIntoTable(string tablename, string sql, params System.Data.Common.DbParameter[] dbParameter)
         {
             Logger.DebugFormat("ExecuteAdapter {0}", sql);
             System.Data.Common.DbCommand command = CreateCommand();
@@ -329,7 +335,7 @@ namespace DrateVex.DbAdapter
         /// Follows ADO.NET ExecuteScalar: null when the query returns no rows, DBNull when the
         /// first value is NULL.
         /// </summary>
-        public object ExecuteScallar(string sql, System.Data.Common.DbParameter[] dbParameter)
+        public object ExecuteScallar(string sql, params System.Data.Common.DbParameter[] dbParameter)
         {
             Logger.DebugFormat("ExecuteScallar {0}", sql);
             System.Data.Common.DbCommand command = CreateCommand();
@@ -358,7 +364,7 @@ namespace DrateVex.DbAdapter
             return command;
         }
 
-        public T[] PopulateData<T>(string sql, System.Data.Common.DbParameter[] parameters) where T : new()
+        public T[] PopulateData<T>(string sql, params System.Data.Common.DbParameter[] parameters) where T : new()
         {
             Logger.DebugFormat("Populating data via sql : {0}", sql);
             System.Data.Common.DbCommand command = CreateCommand();

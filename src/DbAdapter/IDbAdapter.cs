@@ -19,15 +19,15 @@ namespace DrateVex.DbAdapter
         /// Values passed as parameters stay out of the SQL text.
         /// </summary>
         DbParameter CreateParameter(string name, object value);
-        int ExecuteNonQuery(string sql, DbParameter[] dbParameter);
+        int ExecuteNonQuery(string sql, params DbParameter[] dbParameter);
 
         /// <summary>
         /// The caller owns the returned reader and should dispose it.
         /// </summary>
-        DbDataReader ExecuteReader(string sql, DbParameter[] dbParameter);
+        DbDataReader ExecuteReader(string sql, params DbParameter[] dbParameter);
         
-        DataTable ReadIntoTable(string name, string sql, DbParameter[] dbParameter);
-        object ExecuteScallar(string sql, DbParameter[] dbParameter);
+        DataTable ReadIntoTable(string name, string sql, params DbParameter[] dbParameter);
+        object ExecuteScallar(string sql, params DbParameter[] dbParameter);
         void FillReferences(object[] arr);
         byte[] GetBytesFromFile(string fullFilePath);
 
@@ -36,11 +36,11 @@ namespace DrateVex.DbAdapter
         /// </summary>
         T[] Populate<T>() where T : new();
         T[] PopulateWithCondition<T>(string condition) where T : new();
-        T[] PopulateWithCondition<T>(string condition, DbParameter[] parameters) where T : new();
+        T[] PopulateWithCondition<T>(string condition, params DbParameter[] parameters) where T : new();
         T[] PopulateData<T>(string sql) where T : new();
         T[] PopulateData<T>(string sql, DbParameter p) where T : new();
         T[] PopulateData<T>(string sql, DbParameter p1, DbParameter p2) where T : new();
-        T[] PopulateData<T>(string sql, DbParameter[] parameters) where T : new();
+        T[] PopulateData<T>(string sql, params DbParameter[] parameters) where T : new();
         void StartTransaction();
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using OpenNETCF.ORM;
-using DrateVex.Utils;
 using DrateVex.Model;
 
 namespace DrateVex.Model

@@ -1,6 +1,4 @@
 using OpenNETCF.ORM;
-using DrateVex.Logger;
-using DrateVex.Utils;
 
 namespace DrateVex.Model
 {

@@ -16,7 +16,9 @@ namespace DrateVex.Model
             IgnoreLocation = 1,
             IgnoreUnit = 2,
             IgnoreExpiry = 4,
-            IgnoreBatch = 8
+            IgnoreBatch = 8,
+            IgnoreDates = IgnoreExpiry,
+            AvoidItemLabel = 16
         }
 
         /// <summary>

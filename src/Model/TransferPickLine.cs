@@ -1,8 +1,6 @@
 using OpenNETCF.ORM;
 using System.Linq;
 using System.Text;
-using DrateVex.Logger;
-using DrateVex.Utils;
 
 namespace DrateVex.Model
 {

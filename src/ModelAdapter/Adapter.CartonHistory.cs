@@ -42,7 +42,7 @@ namespace DrateVex.ModelAdapter
 
 		public long GenerateCarton(string order, int delivery)
 		{
-			int prefix = DrateVex.Config.ProgramSettings.Instance.SSCC_Prefix;
+			long prefix = DrateVex.Common.Util.ParseNumber(DrateVex.Config.ProgramSettings.Instance.SSCC_CompanyPrefix, 0);
 
 			long cno = GenerateCartonNumber();
 

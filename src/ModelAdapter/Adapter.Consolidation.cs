@@ -1,4 +1,5 @@
 using System;
+using OpenNETCF.ORM;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;

@@ -422,7 +422,7 @@ namespace DrateVex.ModelAdapter
 
             var inventoryAdapter = new InventoryAdapter(Adapter);
             var lines            = inventoryAdapter.GetInventoryByItemId(line.ItemCode);
-            lines                = lines.OrderBy(i => i.ExpiryDate).ThenBy(i => i.BatchNo);
+            lines                = lines.OrderBy(i => i.ExpiryDate).ThenBy(i => i.BatchNo).ToArray();
 
             List<DrateVex.Model.DispatchPickLines> results = new List<DrateVex.Model.DispatchPickLines>();
             foreach (Inventory inv in lines)

@@ -437,7 +437,7 @@ Level is not null and
                 if (item.SerialTracked > 0 && line.SerialNo != inv.SerialNo)
                     continue;
 
-                if (ProgramSettings.Instance.Dispatch_AutoPickBatch == false && item.BatchTracked > 0 && line.BatchNo != inv.BatchNo)
+                if (ProgramSettings.Instance.Replenish_AutoPickBatch == false && item.BatchTracked > 0 && line.BatchNo != inv.BatchNo)
                     continue;
 
                 if (item.ExpiryTracked > 0)

@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using DrateVex.DB.ORM;
 using DrateVex.Model;
 using OpenNETCF.ORM;
 

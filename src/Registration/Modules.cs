@@ -1,13 +1,13 @@
 using System;
 
-namespace DrateVex.Registration
+namespace DrateVex.Interface
 {
     /// <summary>
     /// Each module has its own bit, so licences combine with |. The values are not in order: 0x2
     /// and 0x100 are listed last.
     /// </summary>
     [FlagsAttribute]
-    enum Modules
+    public enum Modules
     {
         None = 0x0,
         PickAndPack = 0x1,
@@ -22,6 +22,8 @@ namespace DrateVex.Registration
         StockAdjustment = 0x0800,
         ReceivePurchaseOrders = 0x2,
         ReceivePurchaseShipments = 0x100,
-        PutAway = 0x1000
+        PutAway = 0x1000,
+        Printing = LabelPrinting,
+        Printers = 0x2000
     }
 }

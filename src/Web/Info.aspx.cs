@@ -15,7 +15,7 @@ namespace DrateVex.Web
         /// </summary>
         protected void Page_Load(object sender, EventArgs e)
         {
-            tbInfo.Text = new DrateVex().Info();
+            tbInfo.Text = new DrateVexWS().Info();
         }
 
         protected void tbInfo_TextChanged(object sender, EventArgs e)

@@ -130,7 +130,7 @@ namespace DrateVex.LabelPrinting.Handlers
                 parameters.TemplateId = templates[0].Id;
 
             // TemplateId may list several ids, and every matching template is printed in turn.
-            var selectedTemplates = parameters.TemplateId.ToValues();
+            var selectedTemplates = parameters.TemplateId.SplitCommaOrSemicolonValues();
 
             // The GetTemplates will return all that I have access to. It handles the selection, but the printing here must check who
             // has been selected from the client and only process those.

@@ -3,7 +3,6 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Web;
 using System.ServiceModel;
-using DrateVex.Common.LabelPrinting;
 using DrateVex.Config;
 using DrateVex.Common.Interfaces.LabelPrinting;
 using DrateVex.Interface;

@@ -1,6 +1,5 @@
 using DrateVex.Common;
 using DrateVex.Common.Interfaces.LabelPrinting;
-using DrateVex.Common.Interfaces.Store;
 using DrateVex.Config;
 using DrateVex.Interface;
 using DrateVex.Interface.LabelPrinting;

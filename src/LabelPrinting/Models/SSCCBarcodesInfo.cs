@@ -1,4 +1,3 @@
-using DrateVex.LabelPrinting.Barcodes;
 
 namespace DrateVex.LabelPrinting.Models
 {

@@ -10,8 +10,6 @@ namespace DrateVex.Web.Controllers {
     using DrateVex.Model;
     using DrateVex.Services;
     using DrateVex.Web.Helper;
-    using DrateVex.Web.Helpers;
-    using DrateVex.Web.Services;
     using DrateVex.Web.ViewModel;
 
     /// <summary>
