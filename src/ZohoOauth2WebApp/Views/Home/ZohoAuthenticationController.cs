@@ -230,7 +230,7 @@ namespace ZohoOauth2WebApp.Views.Home
             try
             {
                 if (!ModelState.IsValid)
-                    return PartialView("_Confirmation", model);
+                    return PartialView("_ChangeOrganisation", model);
                 var plugin = PluginHelper.LoadPlugin(new HostInfo());
                 var zohoAuthenticationManager = plugin.GetInterface<IZohoAuthenticationManager>();
                 await zohoAuthenticationManager.SetOrganization(model.Id);
@@ -239,7 +239,7 @@ namespace ZohoOauth2WebApp.Views.Home
             catch (Exception e)
             {
                 ModelState.AddModelError("", e.Message);
-                return PartialView("_Confirmation", model);
+                return PartialView("_ChangeOrganisation", model);
             }
         }
         #endregion

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="DrateVex.asmx.cs" Class="DrateVex.DrateVexWS" %>

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# The one build-and-test command (README): builds the program and the tests, makes sure the
+# Firebird server runs, and runs the tests under Mono.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+dotnet build tests/DrateVex.Tests/DrateVex.Tests.csproj -nologo -v q
+dotnet build stubs/PrintService/PrintService.csproj -nologo -v q
+(exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null || { /etc/init.d/firebird3.0 start; for i in $(seq 30); do (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null && break; sleep 1; done; }
+out=tests/DrateVex.Tests/bin/Debug/net48
+runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+MONO_IOMAP=all mono "$runner" "$out/DrateVex.Tests.dll" -parallel none "$@"
