@@ -3,6 +3,7 @@
 # Firebird server runs, and runs the tests under Mono.
 set -euo pipefail
 cd "$(dirname "$0")/.."
+exec 9>/tmp/dratevex-tests.lock; flock 9   # one build and test run at a time
 dotnet build tests/DrateVex.Tests/DrateVex.Tests.csproj -nologo -v q
 dotnet build stubs/PrintService/PrintService.csproj -nologo -v q
 (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null || { /etc/init.d/firebird3.0 start; for i in $(seq 30); do (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null && break; sleep 1; done; }
