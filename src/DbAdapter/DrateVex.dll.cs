@@ -12,6 +12,7 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyTrademark("DrateVex")]
 [assembly: AssemblyDescription("Warehouse handheld scanner service")]
 [assembly: AssemblyFileVersion("2.2.4.14")]
+[assembly: InternalsVisibleTo("DrateVex.Tests")]
 
 namespace DrateVex.DbAdapter
 {
