@@ -9,10 +9,10 @@ namespace DrateVex.API
     public class ApiController : Controller
     {
         /// <summary>
-        /// A single instance shared by every request and controller, so it has to tolerate
-        /// concurrent calls.
+        /// One service per request (a controller serves one request): the service keeps the
+        /// request's context, whose Session Login fills.
         /// </summary>
-        private static DrateVexWS webService = new DrateVexWS();
+        private readonly DrateVexWS webService = new DrateVexWS();
 
         public ApiController()
         { }

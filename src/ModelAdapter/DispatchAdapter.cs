@@ -355,10 +355,10 @@ namespace DrateVex.ModelAdapter
 
             // Read back after booking, so lines set to Picked above no longer count as open.
             var sdl = Adapter.PopulateData<DrateVex.Model.SalesDelLines>("select * from SalesDelLines where DeliveryNo=@delno", CreateParameter("@delno", h[0].DeliveryNo));
-            // Only a Planned line with quantity left keeps the delivery open. Header status,
-            // descriptor lines and additional fields then stay untouched until a later submission
-            // finds nothing open.
-            var incomplete = sdl.Any(l => l.LineStatus == "Planned" && l.RemainingQty > .0);
+            // Only a Planned item line with quantity left keeps the delivery open (descriptor
+            // lines never reach the scanner). Header status, descriptor lines and additional
+            // fields then stay untouched until a later submission finds nothing open.
+            var incomplete = sdl.Any(l => l.CodeType == "Item Code" && l.LineStatus == "Planned" && l.RemainingQty > .0);
 
             if(incomplete)
                 return;

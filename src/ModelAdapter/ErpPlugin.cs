@@ -76,7 +76,8 @@ namespace DrateVex.ModelAdapter
 
         /// <summary>
         /// Runs a label query. Label queries are written for any ERP: "[name]" is read as a quoted
-        /// name, each @parameter as text, and a select without a table reads one row.
+        /// name, each @parameter with the type of its value (text when it is text or null), and a
+        /// select without a table reads one row.
         /// </summary>
         public DataSet GetData(IDictionary<string, object> parameters, string sqlScript)
         {
@@ -84,14 +85,27 @@ namespace DrateVex.ModelAdapter
             if (!Regex.IsMatch(Regex.Replace(sql, "--.*", ""), @"\bfrom\b", RegexOptions.IgnoreCase))
                 sql += " from RDB$DATABASE";
             var names = Regex.Matches(sql, @"@(\w+)").Cast<Match>().Select(m => m.Groups[1].Value).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
-            sql = Regex.Replace(Regex.Replace(sql, "--.*", ""), @"@(\w+)", "cast(@$1 as varchar(1000))");
             var values = new Dictionary<string, object>(parameters, StringComparer.OrdinalIgnoreCase);
+            Func<string, object> value = n => values.ContainsKey(n) ? values[n] : null;
+            sql = Regex.Replace(Regex.Replace(sql, "--.*", ""), @"@(\w+)", m => "cast(" + m.Value + " as " + SqlType(value(m.Groups[1].Value)) + ")");
             return Run(a =>
             {
                 var ds = new DataSet();
-                ds.Tables.Add(a.ReadIntoTable("DATA", sql, names.Select(n => a.CreateParameter("@" + n, values.ContainsKey(n) ? Convert.ToString(values[n]) : null)).ToArray()));
+                ds.Tables.Add(a.ReadIntoTable("DATA", sql, names.Select(n => a.CreateParameter("@" + n, SqlType(value(n)) == Text ? Convert.ToString(value(n)) : value(n))).ToArray()));
                 return ds;
             });
+        }
+
+        const string Text = "varchar(1000)";
+
+        static string SqlType(object value)
+        {
+            if (value is DateTime) return "timestamp";
+            if (value is decimal) return "decimal(18,4)";
+            if (value is double || value is float) return "double precision";
+            if (value is int || value is short) return "integer";
+            if (value is long) return "bigint";
+            return Text;
         }
 
         public string GetDefaultQuery(string labelTypeName)
@@ -103,10 +117,10 @@ namespace DrateVex.ModelAdapter
         static readonly Dictionary<string, string> DefaultQueries = new Dictionary<string, string>
         {
             { "LocationLabel", @"select lm.WAREHOUSECODE as [Warehouse], lm.LOCATIONCODE as [Bin], lm.LOCATION as [Location],
- lm.LOCATIONDESCRIPTION as [Description], coalesce(lm.BARCODE, lm.LOCATIONCODE) as [Barcode], @Copies as [LABEL_COUNT]
+ lm.LOCATIONDESCRIPTION as [Description], coalesce(lm.BARCODE, lm.LOCATIONCODE) as [Barcode], cast(nullif(@Copies, '') as integer) as [LABEL_COUNT]
  from LOCATIONMASTER lm where lm.WAREHOUSECODE = @Warehouse and lm.LOCATIONCODE = @Bin" },
             { "InventoryLabelNO", @"select im.ITEMCODE as [ItemCode], im.ITEMDESCRIPTION as [Description], im.ITEMUNIT as [Unit],
- coalesce(im.ITEMBARCODE, im.ITEMCODE) as [Barcode], im.ONHANDQTY as [OnHand], @Copies as [LABEL_COUNT]
+ coalesce(im.ITEMBARCODE, im.ITEMCODE) as [Barcode], im.ONHANDQTY as [OnHand], cast(nullif(@Copies, '') as integer) as [LABEL_COUNT]
  from ITEMMASTER im where im.ITEMCODE = @ItemCode" }
         };
     }

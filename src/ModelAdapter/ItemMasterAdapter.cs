@@ -40,8 +40,7 @@ namespace DrateVex.ModelAdapter
 
         /// <summary>
         /// Tries in order the item code, the main item barcode, then the extra barcodes in
-        /// ITEMBARCODES, and the first hit wins. Throws rather than returning null when nothing
-        /// matches.
+        /// ITEMBARCODES, and the first hit wins. Returns null when nothing matches.
         /// </summary>
         internal ItemMaster FindBarcode(string s, bool fillReference)
         {
@@ -57,9 +56,8 @@ namespace DrateVex.ModelAdapter
             if (items.Length == 0)
                 items = Adapter.PopulateWithCondition<ItemMaster>("ItemCode in  ( select ITEMBARCODES.ITEMCODE from ITEMBARCODES where ITEMBARCODES.ITEMBARCODE = @item)", CreateParameter("@item", s));
             
-            // The message ends with the scanned text after "B/C:".
             if(items.Length== 0)
-                throw new Exception("Can not find the item!\nB/C:" + s);
+                return null;
 
             if (fillReference)
             {
@@ -194,8 +192,11 @@ namespace DrateVex.ModelAdapter
         // return the byte stream of an sqlite db file for a particular item
         internal byte[] GetItemData(string itemid)
         {
-            // Throws when the item can't be found, before any file is made.
+            // Throws when the item can't be found, before any file is made. The message ends with
+            // the scanned text after "B/C:".
             ItemMaster item = FindBarcode(itemid, false);
+            if (item == null)
+                throw new Exception("Can not find the item!\nB/C:" + itemid);
             // A new GUID name on each call keeps concurrent requests from sharing a file.
             string tempPath = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Guid.NewGuid().ToString(), ".tmp"));
             if (File.Exists(tempPath)) File.Delete(tempPath);

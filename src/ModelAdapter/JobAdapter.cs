@@ -192,7 +192,7 @@ namespace DrateVex.ModelAdapter
             // The store is closed here so the temporary file can be deleted once booking is done.
             store.Dispose();
 
-            // This must run first: it sets HeaderId on pickings that need a new line, and
+            // This must run first: it sets HeaderId on pickings not yet linked to a line, and
             // CreateJobLineActuals writes HeaderId into HEADERSYSUNIQUEID.
             CreateLines(pickings, order);
             
@@ -230,10 +230,10 @@ namespace DrateVex.ModelAdapter
                         // The new line is added to the list so later pickings of the same item and
                         // task in this batch find it and do not insert a duplicate.
                         existingLines.Add(line);
-                        // The picking now points at the new line. This id becomes
-                        // HEADERSYSUNIQUEID in its actual.
-                        l.HeaderId = line.SysUniqueId;
                     }
+                    // The picking now points at the found or new line. This id becomes
+                    // HEADERSYSUNIQUEID in its actual.
+                    l.HeaderId = line.SysUniqueId;
                 }
              
             }

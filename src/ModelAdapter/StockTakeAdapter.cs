@@ -185,10 +185,10 @@ namespace DrateVex.ModelAdapter
 				CreateParameter("@ItemSize", line.ItemSize),
 				
 			};
-			// Inserts only when no row was updated, reusing the same parameters. A new row is
-			// marked CountEntered=1.
+			// Inserts only when no row was updated, with copies of the same parameters (a
+			// parameter belongs to one command). A new row is marked CountEntered=1.
 			if(Adapter.ExecuteNonQuery(qUpdate,pp)==0){
-			    if(Adapter.ExecuteNonQuery(qCreate,pp) == 0)
+			    if(Adapter.ExecuteNonQuery(qCreate,pp.Select(p => CreateParameter(p.ParameterName, p.Value)).ToArray()) == 0)
 			        throw new Exception("Can't insert count line");
 			}
 		}

@@ -69,7 +69,7 @@ namespace DrateVex.ServiceReference1
         {
             var ev = Get(fields, "Event");
             var r = Load().Where(t => t.Events.Length == 0 || t.Events.Contains(ev, StringComparer.OrdinalIgnoreCase)).ToArray();
-            Console.WriteLine("GetTemplates Event={0}: {1}", ev, string.Join(",", r.Select(t => t.Id)));
+            Say("GetTemplates Event={0}: {1}", ev, string.Join(",", r.Select(t => t.Id)));
             return r;
         }
 
@@ -94,8 +94,17 @@ namespace DrateVex.ServiceReference1
             var name = DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + "-" + (++count) + "-" + tag;
             File.WriteAllBytes(Path.Combine(jobs, name + ".xml"), xmlData ?? new byte[0]);
             File.WriteAllLines(Path.Combine(jobs, name + ".txt"), (keyValues ?? new Dictionary<string, string>()).Select(p => p.Key + "=" + p.Value));
-            Console.WriteLine("Job {0} ({1} bytes)", name, xmlData == null ? 0 : xmlData.Length);
+            Say("Job {0} ({1} bytes)", name, xmlData == null ? 0 : xmlData.Length);
             return name + ".xml";
+        }
+
+        /// <summary>
+        /// A line on the console; a closed console (its starter gone) does not fail the call.
+        /// </summary>
+        static void Say(string format, params object[] args)
+        {
+            try { Console.WriteLine(format, args); }
+            catch (IOException) { }
         }
 
         static void Main(string[] args)

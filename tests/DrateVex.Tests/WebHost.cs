@@ -60,6 +60,11 @@ namespace DrateVex.Tests
         public string SettingsFolder { get { return Config.AppInfo.SettingsFolder; } }
 
         /// <summary>
+        /// An object made in the hosted program (for rules that no page reaches).
+        /// </summary>
+        public object Create(Type type) { return Activator.CreateInstance(type); }
+
+        /// <summary>
         /// Calls a web method of the SOAP service with a SOAP 1.1 request. Arguments are name and
         /// value pairs; byte[] values go as base64. Returns the result element's text.
         /// </summary>
@@ -133,14 +138,25 @@ namespace DrateVex.Tests
             public int Status = 200;
             public readonly Dictionary<string, string> ResponseHeaders = new Dictionary<string, string>();
 
+            readonly string path, rawPath;
+
             public Request(string page, string query, Stream output, string verb, byte[] body, IDictionary<string, string> headers)
                 : base(page.TrimStart('/'), query, new StringWriter())
             {
+                rawPath = "/" + page.TrimStart('/');
+                path = Uri.UnescapeDataString(rawPath);
                 this.output = output;
                 this.verb = verb;
                 this.body = body;
                 this.headers = headers;
             }
+
+            // The whole path is the file path, as a web server passes it (no path info).
+            public override string GetFilePath() { return path; }
+            public override string GetUriPath() { return path; }
+            public override string GetPathInfo() { return ""; }
+            public override string GetRawUrl() { return rawPath + (GetQueryString() == "" ? "" : "?" + GetQueryString()); }
+            public override string GetFilePathTranslated() { return Path.Combine(GetAppPathTranslated(), path.TrimStart('/')); }
 
             public override string GetHttpVerbName() { return verb; }
             public override byte[] GetPreloadedEntityBody() { return body; }
@@ -158,8 +174,12 @@ namespace DrateVex.Tests
                 return headers.Where(h => GetKnownRequestHeaderIndex(h.Key) < 0).Select(h => new[] { h.Key, h.Value }).ToArray();
             }
             public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; }
-            public override void SendKnownResponseHeader(int index, string value) { ResponseHeaders[GetKnownResponseHeaderName(index)] = value; }
-            public override void SendUnknownResponseHeader(string name, string value) { ResponseHeaders[name] = value; }
+            public override void SendKnownResponseHeader(int index, string value) { SendUnknownResponseHeader(GetKnownResponseHeaderName(index), value); }
+            public override void SendUnknownResponseHeader(string name, string value)
+            {
+                string before;
+                ResponseHeaders[name] = ResponseHeaders.TryGetValue(name, out before) ? before + "\n" + value : value;
+            }
             public override void SendResponseFromMemory(byte[] data, int length) { output.Write(data, 0, length); }
             public override void EndOfRequest() { Done.Set(); }
         }
