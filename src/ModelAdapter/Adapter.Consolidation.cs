@@ -48,7 +48,6 @@ namespace DrateVex.ModelAdapter
   
                          from SALESDELLINES 
  		                        left join inventory  STAGING on SALESDELLINES.linecode = STAGING.ITEMCODE and (STAGING.locationcode = @location1 and STAGING.warehousecode = @warehouse1)
-                                left join inventory  other on SALESDELLINES.linecode = other.ITEMCODE and (other.locationcode <> @location2 or other.warehousecode<> @warehouse2)
                          where 
                                                 SALESDELLINES.LineStatus = 'Planned' AND 
                                                 SALESDELLINES.CodeType = 'Item Code' AND

@@ -119,6 +119,7 @@ namespace DrateVex.Tests
                     Assert.Equal(2, Rows(c, "select * from LineCategory").Length);
                     Assert.Equal(new[] { "BOLT-M8", "WIDGET-100" }, Items(c));
                 }
+                Assert.Equal("ERROR:Invalid order specified SO5001", Encoding.ASCII.GetString(GetData(token, "DispatchDbStore", "SO5001")));
             }
         }
 
@@ -126,12 +127,16 @@ namespace DrateVex.Tests
         public void ConsolidationDownloadHoldsOneHeaderAndTheOutstandingItems()
         {
             string token;
-            using (Start(out token))
-            using (var c = Open(GetData(token, "ConsolidationDbStore")))
+            using (var erp = Start(out token))
             {
-                var header = Rows(c, "select OrderNumber from ConsolidationHeader").Single();
-                Assert.Equal(new[] { header + "|BOLT-M8", header + "|WIDGET-100" }, Rows(c, "select OrderNumber, LineCode from ConsolidationLines order by LineCode"));
-                Assert.Equal(new[] { "BOLT-M8", "WIDGET-100" }, Items(c));
+                erp.Run("INSERT INTO INVENTORY (ITEMCODE, WAREHOUSECODE, LOCATIONCODE, INVENTORYUNIT, INVENTORYQTY) VALUES ('WIDGET-100', 'Main', 'STAGING', 'Each', 4);");
+                using (var c = Open(GetData(token, "ConsolidationDbStore")))
+                {
+                    var header = Rows(c, "select OrderNumber from ConsolidationHeader").Single();
+                    Assert.Equal(new[] { header + "|BOLT-M8|1|0", header + "|WIDGET-100|6|4" },
+                        Rows(c, "select OrderNumber, LineCode, RequiredQty, StagingQty from ConsolidationLines order by LineCode"));
+                    Assert.Equal(new[] { "BOLT-M8", "WIDGET-100" }, Items(c));
+                }
             }
         }
 
@@ -498,9 +503,9 @@ namespace DrateVex.Tests
                     {
                         folder = Path.Combine(Path.GetTempPath(), "dratevex-print-" + Guid.NewGuid().ToString("N"));
                         var exe = Path.Combine(Erp.Root, "stubs/PrintService/bin/Debug/net48/PrintService.exe");
-                        started = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" http://127.0.0.1:8734/PrintService \"" + folder + "\"")
-                        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
-                        AppDomain.CurrentDomain.ProcessExit += delegate { if (!started.HasExited) started.Kill(); };
+                        // The shell stops the server it started once this process ends and its input closes.
+                        started = Process.Start(new ProcessStartInfo("sh", "-c \"mono '" + exe + "' http://127.0.0.1:8734/PrintService '" + folder + "' </dev/null >/dev/null 2>&1 & read x; kill $!\"")
+                        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
                         for (var i = 0; i < 100 && !Listening(); i++) System.Threading.Thread.Sleep(200);
                     }
                     return folder;
