@@ -399,11 +399,14 @@ namespace DrateVex.Tests
         }
 
         [Fact]
-        public void FindItemAnswersNoForAnUnknownBarcode()
+        public void FindItemAnswersTheItemOrNoForAnUnknownBarcode()
         {
             string token;
             using (Start(out token))
+            {
+                Assert.Contains("<ItemCode>WIDGET-100</ItemCode>", Web.Soap("FindItem", "token", token, "barcode", "9300000000016"));
                 Assert.Equal("NO", Web.Soap("FindItem", "token", token, "barcode", "0000"));
+            }
         }
 
         // ---- Server date and scanner update ----
