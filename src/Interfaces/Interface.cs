@@ -12,7 +12,6 @@ namespace DrateVex.Interface
         T GetInterface<T>() where T : class;
         Modules SupportedModules { get; }
         IEnumerable<string> ExtraInfo { get; }
-        IEnumerable<ISetting> CustomSettings { get; }
     }
 }
 

@@ -43,8 +43,6 @@ namespace DrateVex.ModelAdapter
             get { return Run(a => a.GetInfo().Select(kv => kv.Key + "=" + kv.Value).ToList()); }
         }
 
-        public IEnumerable<ISetting> CustomSettings { get { return new ISetting[0]; } }
-
         static T Run<T>(Func<FireBirdDbAdapter, T> work)
         {
             var adapter = new FireBirdDbAdapter();
