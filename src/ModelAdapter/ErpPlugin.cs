@@ -79,13 +79,13 @@ namespace DrateVex.ModelAdapter
         /// </summary>
         public DataSet GetData(IDictionary<string, object> parameters, string sqlScript)
         {
-            var sql = Regex.Replace(sqlScript, @"\[([^\]]+)\]", "\"$1\"");
-            if (!Regex.IsMatch(Regex.Replace(sql, "--.*", ""), @"\bfrom\b", RegexOptions.IgnoreCase))
+            var sql = Regex.Replace(Regex.Replace(sqlScript, "--.*", ""), @"\[([^\]]+)\]", "\"$1\"");
+            if (!Regex.IsMatch(sql, @"\bfrom\b", RegexOptions.IgnoreCase))
                 sql += " from RDB$DATABASE";
             var names = Regex.Matches(sql, @"@(\w+)").Cast<Match>().Select(m => m.Groups[1].Value).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
             var values = new Dictionary<string, object>(parameters, StringComparer.OrdinalIgnoreCase);
             Func<string, object> value = n => values.ContainsKey(n) ? values[n] : null;
-            sql = Regex.Replace(Regex.Replace(sql, "--.*", ""), @"@(\w+)", m => "cast(" + m.Value + " as " + SqlType(value(m.Groups[1].Value)) + ")");
+            sql = Regex.Replace(sql, @"@(\w+)", m => "cast(" + m.Value + " as " + SqlType(value(m.Groups[1].Value)) + ")");
             return Run(a =>
             {
                 var ds = new DataSet();
