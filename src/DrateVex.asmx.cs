@@ -122,6 +122,7 @@ namespace DrateVex
         private ProgramSettings GetSettings(HttpSessionState appSession)
         {
             var settings = new ProgramSettings();
+            settings.LoadFromString(ProgramSettings.Instance.SaveToString());
             var reg = new RegistrationInfo();
             settings.Token = reg.Expired ? "" : (appSession == null ? " " : (string)appSession[Oursessionid]);
             settings.RegisteredUnits = reg.Units;

@@ -1123,7 +1123,7 @@ namespace DrateVex.Config {
         ")]
     public bool ScanPack_UseCartonLabels { get; set; }
 
-    [IniAttribute("SCANPACK", false, DisplayName = "Mark Order As Shipped", Description = "If this option is ticked, a completely packed delivery is marked as shipped.")]
+    [IniAttribute("SCANPACK", false, DisplayName = "Mark Order As Shipped", Description = "If this option is ticked, the delivery is marked as shipped after each ScanPack upload, whether or not it is completely packed.")]
     public bool ScanPack_MarkOrderAsShipped { get; set; }
 
     [IniAttribute("SCANPACK", false, Group = "Cartons", DisplayName = "Validate Cartons", Description = @"

@@ -350,7 +350,7 @@ namespace DrateVex.ModelAdapter
                 AspLogPicking(l);
             }
 
-            if (ProgramSettings.Instance.Dispatch_UseCartonLabels)
+            if (ProgramSettings.Instance.Dispatch_PackingMode != 0)
                 UpdateCartons(lines);                                    
 
             // Read back after booking, so lines set to Picked above no longer count as open.

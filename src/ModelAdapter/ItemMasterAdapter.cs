@@ -180,7 +180,7 @@ namespace DrateVex.ModelAdapter
             store.BulkInsert(Adapter.Populate<ItemPackSizes>());
             Logger.Debug("BulkInsert All Inventory ");
             store.BulkInsert(Adapter.PopulateData<Inventory>(
-                    "select Inventory.* , COALESCE(lm.LOCATIONSEQUENCE,2147483647) as LOCATIONSEQUENCE  from Inventory left join LocationMaster lm on lm.WAREHOUSECODE = Inventory.WAREHOUSECODE and lm.LOCATIONCODE = Inventory.LOCATIONCODE" + DbUtil.CreateMultiSelectionOptionalFilter("Inventory.warehousecode", ProgramSettings.SplitValues(ProgramSettings.Instance.WarehouseVisibility))
+                    "select Inventory.* , COALESCE(lm.LOCATIONSEQUENCE,2147483647) as LOCATIONSEQUENCE  from Inventory left join LocationMaster lm on lm.WAREHOUSECODE = Inventory.WAREHOUSECODE and lm.LOCATIONCODE = Inventory.LOCATIONCODE where 1=1" + DbUtil.CreateMultiSelectionOptionalFilter("Inventory.warehousecode", ProgramSettings.SplitValues(ProgramSettings.Instance.WarehouseVisibility))
                     ));
         }
 

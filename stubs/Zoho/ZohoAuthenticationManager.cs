@@ -63,7 +63,7 @@ namespace DrateVex.Stubs
                 throw new Exception("Invalid grant code.");
             GrantCode = "";
             RefreshToken = Guid.NewGuid().ToString("N");
-            OrganisationId = OrganisationId ?? Organisations[0].Id;
+            if (string.IsNullOrEmpty(OrganisationId)) OrganisationId = Organisations[0].Id;
             return GetToken();
         }
 

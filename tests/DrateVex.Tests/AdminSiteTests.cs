@@ -204,6 +204,7 @@ namespace DrateVex.Tests
                 var bad = b.Submit(edit, "Pin", "12a");
                 Assert.Equal(200, bad.Status);
                 Assert.Contains("The pin number must be between 4 and 20 digits", bad.Text);
+                Assert.Contains("(set; leave empty to keep, CLEAR to remove)", bad.Text);
                 Assert.Equal(302, b.Submit(edit, "Pin", "").Status);   // empty keeps the PIN
                 Assert.NotEmpty((string)Scalar("operators.ds", "select PinHash from DeviceOperator where Id = @p0", "Bob Jones"));
 
@@ -309,6 +310,7 @@ namespace DrateVex.Tests
                 Assert.Equal("/ZohoAuthentication/Authenticate", new Uri(r.Headers["Location"]).AbsolutePath);
                 var page = b.Get("/ZohoAuthentication/Authenticate").Text;
                 Assert.Contains("<tr><th>Authenticated</th><td>Yes</td></tr>", page);
+                Assert.Contains("<tr><th>Organisation</th><td>Main Organisation</td></tr>", page);
                 Assert.Contains("Access token is expiring in", page);
                 Assert.Contains("value=\"client-1\"", page);
                 Assert.Contains("Zoho client ID: client-1;\n    authenticated.", b.Get("/ZohoAuthentication/Status").Text.Replace("\r", ""));

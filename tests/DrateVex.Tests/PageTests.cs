@@ -33,8 +33,11 @@ namespace DrateVex.Tests
         {
             using (var erp = new Erp())
             {
-                var page = Browser.SignedIn(erp).Get("/Web/Info.aspx").Text;
+                var b = Browser.SignedIn(erp);
+                WebHost.Instance.WriteSettings(erp.Settings("PalletMatchPattern=^PL[0-9]{6}$\n"));
+                var page = b.Get("/Web/Info.aspx").Text;
                 Assert.Contains("[APPLICATION]", page);
+                Assert.Contains("PalletMatchPattern=^PL[0-9]{6}$", page);
                 Assert.Matches(@"\[DATABASE_INFO\]\s+DB_DATASOURCE=127.0.0.1", page);
                 Assert.Contains("DB_DATABASE=" + Regex.Match(erp.ConnectionString, "Database=([^;]+)").Groups[1].Value, page);
             }

@@ -152,7 +152,7 @@ namespace DrateVex.Tests
         public void TransferDownloadHoldsTheStockOfOneLocationOrOfAll()
         {
             string token;
-            using (Start(out token))
+            using (var erp = Start(out token))
             {
                 using (var c = Open(GetData(token, "TransferDbStore", "Main:A-01-01")))
                 {
@@ -164,6 +164,9 @@ namespace DrateVex.Tests
                     Assert.Equal(8, Rows(c, "select * from Inventory").Length);
                     Assert.Equal(new[] { "BOLT-M8", "MILK-1L", "TSHIRT", "WIDGET-100" }, Items(c));
                 }
+                Web.WriteSettings(erp.Settings("WarehouseVisibility=Main\n"));
+                using (var c = Open(GetData(token, "TransferDbStore", "")))
+                    Assert.Equal(new[] { "Main" }, Rows(c, "select distinct WarehouseCode from Inventory"));
             }
         }
 

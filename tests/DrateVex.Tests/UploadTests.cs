@@ -102,8 +102,10 @@ namespace DrateVex.Tests
         {
             using (var erp = new Erp())
             {
-                var data = Package(DispatchPick("WIDGET-100", 10, 4301, 4101), DispatchPick("BOLT-M8", 1, 4302, 4102, "Box"));
-                Assert.Equal("OK", Upload(erp, "DispatchPickStore", "SO5001(7001)", data, "[DISPATCH]\nDispatch_AutoPickDescriptorLines=True\n"));
+                var widget = DispatchPick("WIDGET-100", 10, 4301, 4101);
+                var bolt = DispatchPick("BOLT-M8", 1, 4302, 4102, "Box");
+                widget.Carton = bolt.Carton = "00193000000000056781";
+                Assert.Equal("OK", Upload(erp, "DispatchPickStore", "SO5001(7001)", Package(widget, bolt), "[DISPATCH]\nDispatch_AutoPickDescriptorLines=True\nDispatch_PackingMode=1\n"));
 
                 Assert.Equal(2, Count(erp, "SALESDELLINESPICKED", "DELIVERYNO = 7001 and CODETYPE = 'Item Code'"));
                 Assert.Equal("Picked", erp.Scalar("select LINESTATUS from SALESDELLINES where SYSUNIQUEID = 4303"));
@@ -112,6 +114,7 @@ namespace DrateVex.Tests
                 Assert.Equal("Complete", erp.Scalar("select PICKEDSTATUS from SALESDELIVERYHEADER where DELIVERYNO = 7001"));
                 Assert.Equal(User, erp.Scalar("select PICKEDBY from SALESDELIVERYHEADER where DELIVERYNO = 7001"));
                 Assert.Equal("True", erp.Scalar("select ADDITIONALFIELD_17 from SALESDELIVERYHEADER where DELIVERYNO = 7001"));
+                Assert.Equal(2, Count(erp, "OSTDEF_CARTONASSIGN", "DELIVERYNO = 7001 and CARTONNO = '00005678' and SSCCNO = '00193000000000056781'"));
             }
         }
 
