@@ -158,6 +158,8 @@ namespace DrateVex.Tests
                 var token = Session(erp);
                 Assert.Equal("OK:CANPRINT=1;MAXCOPIES=100;CONFIRMLABELS=0;SHOWWINDOW=1;MESSAGE=;TEMPLATES=LOCATION=Location label",
                     Call("CanPrintLabels", token, "Event=LocationLabel;Order=Main:A-01-01;"));
+                // A location the ERP doesn't know gives the query no location rows; it still runs.
+                Ok(Call("CanPrintLabels", token, "Event=LocationLabel;Order=Main:Z-99-99;"), "unknown location");
             }
         }
 

@@ -193,7 +193,9 @@ namespace DrateVex.LabelPrinting.Handlers
             {
                 // Build dataquery params list
                 var data = MapValues(getData(parameters)).ToList();
-                // add the params for the decendent query
+                // add the params for the decendent query, to an empty set if there is no data
+                if (!data.Any())
+                    data.Add(new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase));
                 foreach (string key in parameters.KeyValues.Keys)
                     data[0][key] = parameters.KeyValues[key];
 
