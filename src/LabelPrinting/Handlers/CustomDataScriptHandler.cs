@@ -29,6 +29,7 @@ namespace DrateVex.LabelPrinting.Handlers
         protected IPlugin Plugin { get; private set; }
         protected IDeviceInfo Device { get; private set; }
         protected PrintLabelParameters Parameters { get; private set; }
+        private bool oldLabelsRemoved;
         public CustomDataScriptHandler(IPlugin plugin, IDeviceInfo device, PrintLabelParameters parameters)
         {
             Plugin = plugin;
@@ -214,6 +215,13 @@ namespace DrateVex.LabelPrinting.Handlers
                     }
                     if (value.SERIALISE == "2")
                     {
+                        // Stored labels for this job are deleted once, before the first new one is
+                        // stored, so a reprint replaces them instead of adding to them.
+                        if (tableName == "SSCC" && !oldLabelsRemoved)
+                        {
+                            RemoveOldLabels(Parameters.JobID);
+                            oldLabelsRemoved = true;
+                        }
                         var label = GenerateLabel(row, tableName);
                         value.UniqueLabelId = label.PalletId;
                         labels.Add(label);
@@ -236,9 +244,6 @@ namespace DrateVex.LabelPrinting.Handlers
                 PalletLabelHandler.ApplySSCC(totalDataSet);
                 if (labels.Any())
                 {
-                    // Stored labels for this job are deleted first, then the new ones are stored,
-                    // so a reprint replaces them instead of adding to them.
-                    RemoveOldLabels(Parameters.JobID);
                     labels.ForEach(l => l.PrintJobId = Parameters.JobID);
                     UpdateLabelInfo(totalDataSet, labels);
                 }
