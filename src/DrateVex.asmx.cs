@@ -457,6 +457,7 @@ namespace DrateVex
                     ds.WriteXml(ms, XmlWriteMode.WriteSchema);
                     var host = new PrintClient() { Endpoint = { Binding = { SendTimeout = new TimeSpan(0, 10, 0), ReceiveTimeout = new TimeSpan(0, 10, 0), OpenTimeout = new TimeSpan(0,10,0)} } };
                     host.Print("CARTON:" + new DispatchAdapter(dbAdapter).GetSalesOrderCustomer(orderID), fullorderid, "", (string)session[Loginuser], ms.ToArray());
+                    host.Close();
 
                     return XmlUtil.SerializeObject(f.GetOrderCartons2(orderID, delID));
                 }
@@ -476,6 +477,7 @@ namespace DrateVex
                     ds.WriteXml(ms, XmlWriteMode.WriteSchema);
                     var host = new PrintClient();
                     host.Print("PALLET:LABELS", fullorderid, "", (string)session[Loginuser], ms.ToArray());
+                    host.Close();
 
                     return "OK";
                 }
@@ -768,7 +770,7 @@ namespace DrateVex
         private string GetToken()
         {
             var settings = new ProgramSettings();
-            settings.LoadFromString(Login("SERIALNO=00000000000000000;APPNAME=TEST;VERSION=V1.0;HWMODEL=DTX8;"));
+            settings.LoadFromString(Login("SERIALNO=00000000000000000;APPNAME=TEST;VERSION=" + AppInfo.Version + ";HWMODEL=DTX8;"));
             return settings.Token;
         }
 

@@ -85,6 +85,7 @@ namespace DrateVex.LabelPrinting.Handlers
                 client.Endpoint.Address = new EndpointAddress(ProgramSettings.Instance.PrintServerAddress);
             
             var result = client.Print2(p.KeyValues, m.ToArray());
+            client.Close();
             // The server reports failure in text. "ERR:" is checked first; "ERROR:" does not start
             // with "ERR:" because the fourth letter differs, so both checks are needed. The prefix
             // is stripped from the message, e.g. "ERR:no printer" throws "no printer".
@@ -114,6 +115,7 @@ namespace DrateVex.LabelPrinting.Handlers
             };
 
             var result = client.GetTemplates(p.KeyValues);
+            client.Close();
             return result;
         }
 
