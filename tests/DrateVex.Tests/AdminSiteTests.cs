@@ -57,11 +57,13 @@ namespace DrateVex.Tests
         }
 
         /// <summary>
-        /// Posts one file as the multipart field "file".
+        /// Posts one file as the multipart field "file", after the fields of the page given as form
+        /// (its anti-forgery token).
         /// </summary>
-        public WebHost.Response PostFile(string path, string fileName, string content)
+        public WebHost.Response PostFile(string path, string fileName, string content, string form = null)
         {
-            var body = "--b0\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName + "\"\r\nContent-Type: text/csv\r\n\r\n" + content + "\r\n--b0--\r\n";
+            var body = form == null ? "" : string.Concat(Fields(Get(form).Text).Select(f => "--b0\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"\r\n\r\n" + f.Value + "\r\n"));
+            body += "--b0\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName + "\"\r\nContent-Type: text/csv\r\n\r\n" + content + "\r\n--b0--\r\n";
             return Send("POST", path, "", Encoding.UTF8.GetBytes(body), "multipart/form-data; boundary=b0");
         }
 
@@ -283,16 +285,19 @@ namespace DrateVex.Tests
             using (var erp = new Erp())
             {
                 var b = Browser.SignedIn(erp);
-                b.PostFile("/Location/Import", "locations.csv", "Warehouse,Location,Barcode,Sequence\nOverflow,O-01,LOC-O01,3\nOverflow,NOWHERE,X,1\n");
+                b.PostFile("/Location/Import", "locations.csv", "Warehouse,Location,Barcode\nOverflow,O-01,LOC-O01\n");
+                Assert.Null(Scalar("locations.ds", "select 1 from LocationMaster where Barcode = 'LOC-O01'"));   // no form token
+
+                b.PostFile("/Location/Import", "locations.csv", "Warehouse,Location,Barcode,Sequence\nOverflow,O-01,LOC-O01,3\nOverflow,NOWHERE,X,1\n", "/Location");
                 Assert.Equal(302, b.Last.Status);
                 Assert.Contains("Imported 1 record(s). 1 record(s) is/are not in the list and could not be imported", b.Get("/Location").Text);
                 Assert.Equal(1L, Scalar("locations.ds", "select count(*) from LocationMaster where Location = 'Overflow:O-01' and Barcode = 'LOC-O01' and Sequence = 3"));
                 Assert.Null(Scalar("locations.ds", "select 1 from LocationMaster where Location like '%NOWHERE'"));
 
-                b.PostFile("/Location/Import", "locations.csv", "Warehouse,Barcode\nOverflow,Y\n");
+                b.PostFile("/Location/Import", "locations.csv", "Warehouse,Barcode\nOverflow,Y\n", "/Location");
                 Assert.Contains("Required column(s) missing: Location", b.Get("/Location").Text);
 
-                b.PostFile("/Location/Import", "empty.csv", "");
+                b.PostFile("/Location/Import", "empty.csv", "", "/Location");
                 Assert.Contains("Invalid request. Please select a valid file", b.Get("/Location").Text);
             }
         }

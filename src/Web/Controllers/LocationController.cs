@@ -137,6 +137,7 @@ namespace DrateVex.Web.Controllers {
 
         // POST: /Location/Import
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Import(HttpPostedFileBase file) {
             // A missing or empty upload is rejected. The result or error reaches Index through
             // TempData across the redirect.
