@@ -105,8 +105,8 @@ namespace DrateVex
                 conn.Open();
                 foreach (var item in sqlList)
                 {
-                    var sqlCommand = new SQLiteCommand(item, conn);
-                    sqlCommand.ExecuteNonQuery();
+                    using (var sqlCommand = new SQLiteCommand(item, conn))
+                        sqlCommand.ExecuteNonQuery();
                 }
 
                 conn.Close();
@@ -114,6 +114,6 @@ namespace DrateVex
         }
       
         private const string AdminUser = "Admin";
-        private const string AdminDefaultPassword = "Admin";
+        private static readonly string AdminDefaultPassword = WebConfigurationManager.AppSettings["AdminDefaultPassword"];
     }
 }
