@@ -5,7 +5,7 @@ using System.Web.Mvc;
 
 namespace DrateVex.API
 {
-    [RouteAttribute("api\\v23")]
+    [RouteAttribute("api/v23")]
     public class ApiController : Controller
     {
         /// <summary>

@@ -32,7 +32,7 @@ namespace DrateVex.Web.Controllers
             ViewBag.Copyright = GetCallingAssemblyAttribute<AssemblyCopyrightAttribute>(a => a.Copyright);
             ViewBag.Trademark = GetCallingAssemblyAttribute<AssemblyTrademarkAttribute>(a => a.Trademark);
             ViewBag.Description = GetCallingAssemblyAttribute<AssemblyDescriptionAttribute>(a => a.Description);
-            ViewBag.Configuration = GetCallingAssemblyAttribute<AssemblyDescriptionAttribute>(a => a.Description);
+            ViewBag.Configuration = GetCallingAssemblyAttribute<AssemblyConfigurationAttribute>(a => a?.Configuration);
             ViewBag.Version = GetCallingAssemblyAttribute<AssemblyFileVersionAttribute>(a => a.Version);
             ViewBag.Address1 = "1 Example Street";
             ViewBag.City = "Sampleton";

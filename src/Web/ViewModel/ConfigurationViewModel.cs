@@ -228,7 +228,7 @@ namespace DrateVex.Web.ViewModel
                 var groupQuery =
                   from o in Options[sessionName][""]
                   orderby o.DisplayOrder, o.Group, o.DisplayName
-                  group o by o.Group;
+                  group o by o.Group ?? "";
 
 
                 // sort the items
@@ -270,7 +270,7 @@ namespace DrateVex.Web.ViewModel
 
             // Save the barcode rules
 
-            ps.BarcodeHandlingRules = BarcodeRules.Where(t => !string.IsNullOrEmpty(t.Match) || string.IsNullOrEmpty(t.Replace));
+            ps.BarcodeHandlingRules = BarcodeRules.Where(t => !string.IsNullOrEmpty(t.Match));
 
             ps.SaveToIni();
 

@@ -144,9 +144,10 @@ namespace ZohoOauth2WebApp.Views.Home
                 
                 return Redirect(request);
             }
-            catch
+            catch (Exception e)
             {
-                return View();
+                ModelState.AddModelError("", e.Message);
+                return View(model);
             }
         }
 
