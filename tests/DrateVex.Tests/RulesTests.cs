@@ -3,6 +3,7 @@ using System.IO;
 using DrateVex.Config;
 using DrateVex.Interface;
 using DrateVex.Interface.LabelPrinting;
+using DrateVex.LabelPrinting.Models;
 using DrateVex.Model;
 using DrateVex.Registration;
 using DrateVex.Utility;
@@ -87,6 +88,29 @@ namespace DrateVex.Tests
             Assert.Equal("Main:A-01-01", p.Order);
             Assert.Equal("X", copy.KeyValues["Order"]);
             Assert.Null(p.TemplateId);
+        }
+
+        class Cells { public double? Weight { get; set; } public bool? Fragile { get; set; } public int Cartons { get; set; } }
+
+        [Fact]
+        public void DataRowsReadIntoTheirPropertyTypes()
+        {
+            var t = new System.Data.DataTable();
+            t.Columns.Add("LABEL_COUNT", typeof(long));
+            t.Columns.Add("LABEL_INDEX", typeof(decimal));
+            t.Columns.Add("UniqueLabelId", typeof(int));
+            t.Columns.Add("Weight", typeof(double));
+            t.Columns.Add("Fragile", typeof(bool));
+            t.Columns.Add("Cartons", typeof(int));
+            var fields = System.Data.DataSetUtilities.Read<StandardDataQueryOutputFields>(t.Rows.Add(3L, 2m, 7, 1.5, true, DBNull.Value));
+            Assert.Equal(3, fields.LABEL_COUNT);
+            Assert.Equal(2, fields.LABEL_INDEX);
+            Assert.Equal(7L, fields.UniqueLabelId);
+            var cells = System.Data.DataSetUtilities.Read<Cells>(t.Rows[0]);
+            Assert.Equal(1.5, cells.Weight);
+            Assert.True(cells.Fragile);
+            Assert.Equal(0, cells.Cartons);
+            Assert.Null(System.Data.DataSetUtilities.Read<Cells>(t.Rows.Add(1L, 1m, 1, DBNull.Value, DBNull.Value, 4)).Weight);
         }
 
         [Fact]

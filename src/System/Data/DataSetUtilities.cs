@@ -43,7 +43,7 @@ namespace System.Data
                 try
                 {
 
-                    var val = (int)row[p.Name];
+                    var val = Convert.ToInt32(row[p.Name]);
                     return val;
                 }
                 catch (Exception)
@@ -58,7 +58,7 @@ namespace System.Data
                 try
                 {
 
-                    var val = (long)row[p.Name];
+                    var val = Convert.ToInt64(row[p.Name]);
                     return val;
                 }
                 catch (Exception)
@@ -73,7 +73,7 @@ namespace System.Data
                 try
                 {
 
-                    var val = (decimal)row[p.Name];
+                    var val = Convert.ToDecimal(row[p.Name]);
                     return val;
                 }
                 catch (Exception)
@@ -83,7 +83,7 @@ namespace System.Data
                 }
 
             }
-            return Convert.ChangeType(v, p.PropertyType);
+            return v == null ? null : Convert.ChangeType(v, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType);
         }
 
         public static void EnsureColumnsExists<T>(this DataTable dataTable)
