@@ -57,12 +57,11 @@ namespace DrateVex.DataCollector
                                     .Where(t => warehouses.Contains(LocationHelper.Warehouse(t)))
                                     .ToDictionary(t => t.Location, x => (LocationFlags)x.Flags);
 
-            // Lines are merged across orders only after stock is assigned, so each per-order line
-            // is counted against the full stock of its item; the sums in the merged line therefore
-            // repeat that stock once per order.
-            lines = AssignConsolidationQuantitites(lines, items.Inventory, loctions);
-
+            // Lines are merged across orders before stock is assigned, so stock is counted and
+            // deducted once for the merged line, not once per order.
             lines = GroupLinesWithSameWarehouseAndItemCode(headers[0].OrderNumber, lines).ToArray();
+
+            lines = AssignConsolidationQuantitites(lines, items.Inventory, loctions);
             foreach (var l in lines)
                 l.OrderNumber = groupedOrder.Orderid;
 

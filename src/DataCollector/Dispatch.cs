@@ -17,7 +17,7 @@ namespace DrateVex.DataCollector
         public const string DISPATCH_LOCK = "DrateVex.Model.DispatchHeaderController";
         public const string DISPATCH_ORDER_GROUPING = "GRP-";
 
-        public Dispatch(IPlugin plugin, IDeviceInfo info) : base(plugin, info, forceLocalStore: false)
+        public Dispatch(IPlugin plugin, IDeviceInfo info) : base(plugin, info, TrackOnSaleCanIgnoreTracking: false)
         {
         }
 
@@ -241,7 +241,7 @@ namespace DrateVex.DataCollector
                         OrderNumber = GetCombinedOrderName(g.Select(t => t.OrderNumber)),
                         RequiredDate = g.Min(t => t.RequiredDate),
                         DeliveryCustomer = g.First().DeliveryCustomer + " (" + String.Join(", ", orders) + ")",
-                        DeliveryDate = g.Min(t => t.RequiredDate),
+                        DeliveryDate = g.Min(t => t.DeliveryDate),
                         Grouped = true,
                         GroupedOrders = String.Join(";", orders),
                         Custom = g.Where(t => !String.IsNullOrEmpty(t.Custom)).Select(t => t.Custom).FirstOrDefault(),
