@@ -36,7 +36,7 @@ internal class XmlUtil
         }
         catch
         {
-            return string.Empty;
+            throw;
         }
     }
 

@@ -236,10 +236,10 @@ namespace DrateVex.Config {
     }
 
     internal void LoadFromIni() {
-      var ini = new IniFileLight(AppInfo.ConfigFileName);
-      // The timestamp is recorded before the file is parsed. A write that lands during parsing
+      // The timestamp is recorded before the file is read. A write that lands during reading
       // then still shows as a change on the next check, and the file is read again.
       iniDateTime = File.GetLastWriteTimeUtc(AppInfo.ConfigFileName);
+      var ini = new IniFileLight(AppInfo.ConfigFileName);
       ini.Populate(this);
       // The CUSTOM section replaces the in-memory dictionary as a whole. Custom values written
       // through Write but not yet saved are lost on a reload.

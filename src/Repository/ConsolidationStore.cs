@@ -74,9 +74,9 @@ namespace DrateVex.Repository
 
         public string CreateKey(string order, string itemcode, string warehouse)
         {
-            // The key joins the three hash codes with no separator, and a null part counts as an
-            // empty string. Keys are only stable while string hashing stays the same across runs.
-            return (order ?? "").GetHashCode().ToString() + (itemcode ?? "").GetHashCode().ToString() + (warehouse ?? "").GetHashCode().ToString();
+            // The key is the start of the SHA-256 of the three parts joined with ';' (a null part
+            // counts as an empty string), so it stays the same across runs and runtimes.
+            return Utility.Hash.Calculate(string.Join(";", order, itemcode, warehouse)).Substring(0, 20);
         }
 
         public void UpdateOrderConsolidatedBins(List<string> list, Action<string, string> p)
@@ -129,7 +129,7 @@ namespace DrateVex.Repository
                 }
                 catch
                 {
-
+                    throw;
                 }
             }
         }

@@ -42,6 +42,8 @@ namespace DrateVex.Repository
                         throw new Exception("Transaction already processed. Please reset picking and refresh order.");
 
                     entity.State = state;
+                    entity.OrderUser = user;
+                    entity.Updated = DateTime.Now;
                     store.Update(entity);
                 }
             }

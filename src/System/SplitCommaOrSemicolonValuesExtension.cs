@@ -13,7 +13,7 @@ namespace System
             }
             return setting
             .Split(';', ',')
-            .Where(t=>!string.IsNullOrEmpty(t))
+            .Where(t=>!string.IsNullOrWhiteSpace(t))
             .Select(t=>t.Trim())
             .ToArray();
         }

@@ -36,33 +36,40 @@ namespace OpenNETCF.ORM
             var entityinfo = Entities.Where(t => t.EntityType == entity).FirstOrDefault();
             IDbConnection cnn = GetNewConnectionObject();
             cnn.Open();
-            IDbCommand cmd = GetNewCommandObject();
-            cmd.Connection = cnn;
-            cmd.CommandText = "PRAGMA table_info('" + (entityinfo.EntityName ?? string.Empty).Replace("'", "''") + "')";
-            IDataReader reader = cmd.ExecuteReader();
-            int nameindex = reader.GetOrdinal("name");
-
-            bool existfield = false;
-
-            // Stops at the first row whose name matches; the comparison is case-sensitive, so a
-            // name differing only in case counts as missing.
-            while (reader.Read() && !existfield)
+            try
             {
-                existfield = reader.GetString(nameindex) == columName;
-            }
-            cmd.Dispose();
-
-            if (!existfield)
-            {
-                cmd = GetNewCommandObject();
+                IDbCommand cmd = GetNewCommandObject();
                 cmd.Connection = cnn;
-                // The type text is appended unquoted, so it must be a valid SQLite column type
-                // clause.
-                cmd.CommandText = "ALTER  TABLE " + QuoteIdentifier(entityinfo.EntityName) + " ADD COLUMN " + QuoteIdentifier(columName) + " " + type;
-                cmd.ExecuteNonQuery();
+                cmd.CommandText = "PRAGMA table_info('" + (entityinfo.EntityName ?? string.Empty).Replace("'", "''") + "')";
+                IDataReader reader = cmd.ExecuteReader();
+                int nameindex = reader.GetOrdinal("name");
+
+                bool existfield = false;
+
+                // Stops at the first row whose name matches; the comparison is case-sensitive, so a
+                // name differing only in case counts as missing.
+                while (reader.Read() && !existfield)
+                {
+                    existfield = reader.GetString(nameindex) == columName;
+                }
+                reader.Close();
+                cmd.Dispose();
+
+                if (!existfield)
+                {
+                    cmd = GetNewCommandObject();
+                    cmd.Connection = cnn;
+                    // The type text is appended unquoted, so it must be a valid SQLite column type
+                    // clause.
+                    cmd.CommandText = "ALTER  TABLE " + QuoteIdentifier(entityinfo.EntityName) + " ADD COLUMN " + QuoteIdentifier(columName) + " " + type;
+                    cmd.ExecuteNonQuery();
+                }
             }
-            cnn.Close();
-            cnn.Dispose();
+            finally
+            {
+                cnn.Close();
+                cnn.Dispose();
+            }
         }
 
         private static string QuoteIdentifier(string name)
