@@ -10,7 +10,7 @@ namespace DrateVex.DataCollector
     public class GeneralData : DataCollectorBase, IDataCollector
     {
         public GeneralData(IPlugin plugin, IDeviceInfo info)
-            : base(plugin, info, forceLocalStore: true)
+            : base(plugin, info, TrackOnSaleCanIgnoreTracking: true)
         {
         }
 

@@ -12,7 +12,7 @@ namespace DrateVex.DataCollector
     public class ImportCosting : DataCollectorBase, IDataCollector
     {
         public ImportCosting(IPlugin plugin, IDeviceInfo info)
-            : base(plugin, info, forceLocalStore: true)
+            : base(plugin, info, TrackOnSaleCanIgnoreTracking: true)
         {
         }
 
