@@ -203,11 +203,13 @@ namespace DrateVex.ModelAdapter
                             ";
                 Adapter.ExecuteNonQuery(insertCommand, CreateParameter("@order", order.OrderNumber));
 
-                string selectParmcommand = @"select RECEIPTNUMBER FROM PURCHASERECEIPTS 
+                string selectParmcommand = @"select max(RECEIPTNUMBER) FROM PURCHASERECEIPTS 
                                where ORDERNUMBER = @order and RECEIPTSTATUS ='InProgress'";
                 // The receipt just inserted is found by order number and status 'InProgress'
-                // rather than by a returned key. CloseReceipt sets the status to 'Updated', which
-                // takes the receipt out of this lookup before the next order is handled.
+                // rather than by a returned key; it has the highest number, so an older receipt
+                // left 'InProgress' for the same order is passed over. CloseReceipt sets the
+                // status to 'Updated', which takes the receipt out of this lookup before the next
+                // order is handled.
                 return (int)Adapter.ExecuteScallar(selectParmcommand, CreateParameter("@order", order.OrderNumber));
             }
 

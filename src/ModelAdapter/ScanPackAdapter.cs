@@ -195,9 +195,9 @@ namespace DrateVex.ModelAdapter
                 x = 0;
                 y = 0;
 
-                // Each line must have at least one picking row keyed by its SysUniqueId; the
-                // dictionary indexer throws KeyNotFoundException otherwise.
-                foreach (var p in pickings[line.SysUniqueId])
+                // A line with no picking row keyed by its SysUniqueId has nothing picked, so
+                // nothing to pack.
+                foreach (var p in pickings.ContainsKey(line.SysUniqueId) ? pickings[line.SysUniqueId] : new ScanPackLinePickings[0])
                 {
                     x += p.PickedQty;
                     q = 0;
@@ -220,8 +220,9 @@ namespace DrateVex.ModelAdapter
                 }
 
                 // Remaining quantity is total picked minus total packed over all pickings of the
-                // line, e.g. pickings 10 and 5 with 10 packed give 5.
-                line.RequiredQty = x - y;
+                // line, e.g. pickings 10 and 5 with 10 packed give 5; totals that are AlmostEquals
+                // leave 0.
+                line.RequiredQty = AlmostEquals(x, y) ? 0 : x - y;
 
             }
 
@@ -246,19 +247,23 @@ namespace DrateVex.ModelAdapter
             File.WriteAllBytes(dbpath, data);
 
             var store = new SQLiteDataStore(dbpath) {ConnectionBehavior = ConnectionBehavior.Cached};
-            store.DiscoverTypes(System.Reflection.Assembly.GetExecutingAssembly());
-            // Creates any tables the uploaded file lacks, so the select below does not fail on a
-            // file without them.
-            store.CreateOrUpdateStore();
+            try
+            {
+                store.DiscoverTypes(System.Reflection.Assembly.GetExecutingAssembly());
+                // Creates any tables the uploaded file lacks, so the select below does not fail on a
+                // file without them.
+                store.CreateOrUpdateStore();
 
-            // Rows are chosen by order number only; the delivery id is applied only when checking
-            // the header.
-            linepicks = store.Select<ScanPackPickLines>("OrderNumber", orderid, false).ToArray();
-            ProcessLines(linepicks, orderid, deliveryid, user);
-
-           
-            store.Dispose();
-            File.Delete(dbpath);
+                // Rows are chosen by order number only; the delivery id is applied only when checking
+                // the header.
+                linepicks = store.Select<ScanPackPickLines>("OrderNumber", orderid, false).ToArray();
+                ProcessLines(linepicks, orderid, deliveryid, user);
+            }
+            finally
+            {
+                store.Dispose();
+                File.Delete(dbpath);
+            }
         }
 
         void ProcessLines(ScanPackPickLines[] lines, string orderid, int deliveryid, string user)

@@ -34,33 +34,37 @@ namespace DrateVex.ModelAdapter
 			string tmp = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Guid.NewGuid().ToString(), ".tmp"));
 			File.WriteAllBytes(tmp, data);
 			SQLiteDataStore db = new SQLiteDataStore(tmp);
-			db.ConnectionBehavior = ConnectionBehavior.SharedOpenClose;
-			db.DiscoverTypes(Assembly.GetExecutingAssembly());
-			// Creates any missing tables for the discovered types, so a file without the pick
-			// table yields zero rows rather than a failed select.
-			db.CreateOrUpdateStore();
+			try {
+				db.ConnectionBehavior = ConnectionBehavior.SharedOpenClose;
+				db.DiscoverTypes(Assembly.GetExecutingAssembly());
+				// Creates any missing tables for the discovered types, so a file without the pick
+				// table yields zero rows rather than a failed select.
+				db.CreateOrUpdateStore();
 			
-			// ToArray loads all rows before Dispose below closes the store.
-			StockAdjustPick[] dataToProcess = db.Select<StockAdjustPick>().ToArray();
-			db.Dispose();
-			// The order reference takes the Employee of the first line only. With no rows, First()
-			// throws InvalidOperationException and nothing is written.
-			long order = CreateAdjustmentOrder(dataToProcess.First());
+				// ToArray loads all rows before Dispose below closes the store.
+				StockAdjustPick[] dataToProcess = db.Select<StockAdjustPick>().ToArray();
+				db.Dispose();
+				// The order reference takes the Employee of the first line only. With no rows, First()
+				// throws InvalidOperationException and nothing is written.
+				long order = CreateAdjustmentOrder(dataToProcess.First());
 			
-			List<double> references = new List<double>();
-			foreach(StockAdjustPick line in dataToProcess){
-				references.Add(ProcessPick(line,order));
+				List<double> references = new List<double>();
+				foreach(StockAdjustPick line in dataToProcess){
+					references.Add(ProcessPick(line,order));
+				}
+				// Reached only when every line succeeded. If a line throws, the order stays
+				// 'InProgress'.
+				ProcessAdjustmentOrder(order);
+				// Runs after the status change, so each log row gets ONHANDQTY as it stands once the
+				// order is 'Updated'. Moving this earlier would capture the value before that step.
+				foreach(double reference in references){
+					PostUpdateAdjustmentLog(reference);
+				}
+			} finally {
+				// Also reached when a step above throws; a second Dispose does nothing.
+				db.Dispose();
+				File.Delete(tmp);
 			}
-			// Reached only when every line succeeded. If a line throws, the order stays
-			// 'InProgress'.
-			ProcessAdjustmentOrder(order);
-			// Runs after the status change, so each log row gets ONHANDQTY as it stands once the
-			// order is 'Updated'. Moving this earlier would capture the value before that step.
-			foreach(double reference in references){
-				PostUpdateAdjustmentLog(reference);
-			}
-			
-			File.Delete(tmp);
 		}
 		
 		long CreateAdjustmentOrder(StockAdjustPick anyLine){

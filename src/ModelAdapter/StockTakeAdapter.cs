@@ -89,14 +89,18 @@ namespace DrateVex.ModelAdapter
 			string tmp = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Guid.NewGuid().ToString(), ".tmp"));
 			File.WriteAllBytes(tmp, data);
 			SQLiteDataStore db = new SQLiteDataStore(tmp);
-			db.ConnectionBehavior = ConnectionBehavior.SharedOpenClose;
-			db.DiscoverTypes(Assembly.GetExecutingAssembly());
-			db.CreateOrUpdateStore();
-			StocktakePickLines[] dataToProcess = db.Select<StocktakePickLines>().ToArray();
-			db.Dispose();
-			// The temp file is deleted before the header checks, so a rejected upload leaves no
-			// file behind.
-			File.Delete(tmp);
+			StocktakePickLines[] dataToProcess;
+			try {
+				db.ConnectionBehavior = ConnectionBehavior.SharedOpenClose;
+				db.DiscoverTypes(Assembly.GetExecutingAssembly());
+				db.CreateOrUpdateStore();
+				dataToProcess = db.Select<StocktakePickLines>().ToArray();
+			} finally {
+				db.Dispose();
+				// The temp file is deleted before the header checks, so a rejected upload leaves no
+				// file behind.
+				File.Delete(tmp);
+			}
 			
 			StocktakeHeader head = GetStocktakeHeader(countno);
 			if(head ==null)

@@ -40,39 +40,47 @@ namespace DrateVex.ModelAdapter
                 File.Delete(tempFileName);
 
             var store = GetStore(tempFileName);
-            // All inserts run in one transaction, which is committed before the file is read back.
-            store.BeginTransaction();
-            if (!String.IsNullOrEmpty(order))
+            try
             {
+                // All inserts run in one transaction, which is committed before the file is read back.
+                store.BeginTransaction();
+                if (!String.IsNullOrEmpty(order))
+                {
 
-                var loc = LocationMaster.Decode(order);
-                var invAdapt = new InventoryAdapter(Adapter);
-                var inv = invAdapt.GetInventoryByLocation(loc);
-                // Distinct keeps each item code once, so an item stocked in several inventory rows
-                // is inserted once.
-                var items = inv.Select(t => t.ItemCode).Distinct();
-                var imAdapt = new ItemMasterAdapter(Adapter);
-                var itm = imAdapt.GetItems(items).ToArray();
-                store.BulkInsert(itm);
-                imAdapt.FillItemReferences(store, itm, true);
-                store.BulkInsert(inv);
+                    var loc = LocationMaster.Decode(order);
+                    var invAdapt = new InventoryAdapter(Adapter);
+                    var inv = invAdapt.GetInventoryByLocation(loc);
+                    // Distinct keeps each item code once, so an item stocked in several inventory rows
+                    // is inserted once.
+                    var items = inv.Select(t => t.ItemCode).Distinct();
+                    var imAdapt = new ItemMasterAdapter(Adapter);
+                    var itm = imAdapt.GetItems(items).ToArray();
+                    store.BulkInsert(itm);
+                    imAdapt.FillItemReferences(store, itm, true);
+                    store.BulkInsert(inv);
+                }
+                else
+                {
+                    var imAdapt = new ItemMasterAdapter(Adapter);
+                    store.BulkInsert(imAdapt.GetAllItems());
+                    imAdapt.FillItemReferences(store);
+                }
+
+
+
+                store.Commit();
+                // The store is disposed before its file is read into bytes and deleted.
+                store.Dispose();
+
+                var data = Adapter.GetBytesFromFile(tempFileName);
+                return data;
             }
-            else
+            finally
             {
-                var imAdapt = new ItemMasterAdapter(Adapter);
-                store.BulkInsert(imAdapt.GetAllItems());
-                imAdapt.FillItemReferences(store);
+                // Also reached when a step above throws; a second Dispose does nothing.
+                store.Dispose();
+                File.Delete(tempFileName);
             }
-
-
-
-            store.Commit();
-            // The store is disposed before its file is read into bytes and deleted.
-            store.Dispose();
-
-            var data = Adapter.GetBytesFromFile(tempFileName);
-            File.Delete(tempFileName);
-            return data;
         }
 
         /// <summary>
@@ -88,22 +96,28 @@ namespace DrateVex.ModelAdapter
             // steps. CreateOrUpdateStore brings the uploaded file up to the types in this assembly
             // before it is queried.
             var store = new SQLiteDataStore(tempFileName) { ConnectionBehavior = ConnectionBehavior.Persistent };
-            store.DiscoverTypes(Assembly.GetExecutingAssembly());
-            store.CreateOrUpdateStore();
-            // The lines are copied into a list so they stay usable after the store is disposed.
-            List<TransferPickLine> lines = store.Select<TransferPickLine>("OrderNumber", TransactionResult).ToList();
-            store.Dispose();
+            try
+            {
+                store.DiscoverTypes(Assembly.GetExecutingAssembly());
+                store.CreateOrUpdateStore();
+                // The lines are copied into a list so they stay usable after the store is disposed.
+                List<TransferPickLine> lines = store.Select<TransferPickLine>("OrderNumber", TransactionResult).ToList();
+                store.Dispose();
 
-            ValidateNegativeQuantity(lines);
+                ValidateNegativeQuantity(lines);
            
-            Int64 currentTransfer = CreateTransfer("Transfer by "+user);
+                Int64 currentTransfer = CreateTransfer("Transfer by "+user);
 
-            lines.ForEach(t => ProcessPick(t, currentTransfer));
+                lines.ForEach(t => ProcessPick(t, currentTransfer));
 
-            CloseTransfer(currentTransfer);
-            
-            
-            File.Delete(tempFileName);
+                CloseTransfer(currentTransfer);
+            }
+            finally
+            {
+                // Also reached when a step above throws; a second Dispose does nothing.
+                store.Dispose();
+                File.Delete(tempFileName);
+            }
         }
 
 

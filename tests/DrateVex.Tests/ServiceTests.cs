@@ -232,8 +232,10 @@ namespace DrateVex.Tests
         public void ScanPackDownloadListsPickedDeliveriesAndHoldsWhatIsLeftToPack()
         {
             string token;
-            using (Start(out token))
+            using (var erp = Start(out token))
             {
+                // A third line, not picked, has nothing to pack.
+                erp.Run("INSERT INTO SALESDELLINES VALUES ('SO5002', 7002, 3, 'Item Code', 'BOLT-M8', 'Bolt M8 x 40', 'Box', 1, 1, 1, 1, 'Planned', 4113, 4313, CURRENT_DATE + 1, NULL);");
                 using (var c = Open(GetData(token, "ScanPackDbStore")))
                 {
                     Assert.Equal(new[] { "SO5002|7002" }, Rows(c, "select OrderNumber, DeliveryNo from ScanPackHeader"));

@@ -193,6 +193,10 @@ namespace DrateVex.Tests
 
                 Assert.Equal(1, Count(erp, "OSTDEF_BCR_SCANPACK", "DELIVERYNO = 7002"));
                 Assert.Equal("Incomplete", erp.Scalar("select PACKEDSTATUS from SALESDELIVERYHEADER where DELIVERYNO = 7002"));
+
+                // The rest in three packs, whose sum as doubles falls a hair short of the 2 picked.
+                Assert.Equal("OK", Upload(erp, "ScanPackPickStore", "SO5002(7002)", Package(Pack("WIDGET-100", 0.6, 4312, 4412), Pack("WIDGET-100", 0.7, 4312, 4412), Pack("WIDGET-100", 0.7, 4312, 4412))));
+                Assert.Equal("Complete", erp.Scalar("select PACKEDSTATUS from SALESDELIVERYHEADER where DELIVERYNO = 7002"));
             }
         }
 
