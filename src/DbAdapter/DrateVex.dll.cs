@@ -231,9 +231,12 @@ namespace DrateVex.DbAdapter
             Logger.DebugFormat("Filling reference on {0}", main.GetType());
             // An in-memory SQLite store is created only to read the entity metadata of the types
             // in this assembly. It holds no data.
-            var store = new OpenNETCF.ORM.SQLiteDataStore(":memory:");
-            store.DiscoverTypes(Assembly.GetExecutingAssembly());
-            OpenNETCF.ORM.IEntityInfo entity = store.Entities[main.GetType().Name];
+            OpenNETCF.ORM.IEntityInfo entity;
+            using (var store = new OpenNETCF.ORM.SQLiteDataStore(":memory:"))
+            {
+                store.DiscoverTypes(Assembly.GetExecutingAssembly());
+                entity = store.Entities[main.GetType().Name];
+            }
             // Types not known to the ORM are left unchanged.
             if (entity == null)
                 return;
@@ -249,25 +252,31 @@ namespace DrateVex.DbAdapter
                 command.Parameters.Add(CreateParameter("@val", main.GetType().GetProperty(entity.Fields.KeyField.FieldName).GetValue(main, null)));
                 System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 var properties = referenceType.GetProperties().ToDictionary(p => p.Name.ToUpper());
-                while (reader.Read())
+                try
                 {
-                    object item = Activator.CreateInstance(referenceType);
-                    for (int i = 0; i < reader.FieldCount; i++)
+                    while (reader.Read())
                     {
-                        // Column names are matched to property names without regard to case.
-                        // Columns with no matching property are ignored.
-                        string name = reader.GetName(i).ToUpper();
-                        if (properties.ContainsKey(name))
+                        object item = Activator.CreateInstance(referenceType);
+                        for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            PropertyInfo property = properties[name];
-                            property.SetValue(item, reader.IsDBNull(i) ? null : reader.GetValue(i), null);
+                            // Column names are matched to property names without regard to case.
+                            // Columns with no matching property are ignored.
+                            string name = reader.GetName(i).ToUpper();
+                            if (properties.ContainsKey(name))
+                            {
+                                PropertyInfo property = properties[name];
+                                property.SetValue(item, reader.IsDBNull(i) ? null : reader.GetValue(i), null);
+                            }
                         }
+                        items.Add(item);
                     }
-                    items.Add(item);
                 }
-                reader.Close();
-                command.Dispose();
-                reader.Dispose();
+                finally
+                {
+                    reader.Close();
+                    command.Dispose();
+                    reader.Dispose();
+                }
                 // The untyped list is converted to the referenced element type before it is
                 // assigned.
                 reference.PropertyInfo.SetValue(main, OpenNETCF.ORM.Extensions.ConvertAll(items, referenceType), null);
@@ -388,24 +397,30 @@ namespace DrateVex.DbAdapter
             System.Data.Common.DbDataReader reader = command.ExecuteReader();
             var result = new System.Collections.Generic.List<T>();
             var properties = typeof(T).GetProperties().ToDictionary(p => p.Name.ToUpper());
-            while (reader.Read())
+            try
             {
-                T item = new T();
-                for (int i = 0; i < reader.FieldCount; i++)
+                while (reader.Read())
                 {
-                    string name = reader.GetName(i).ToUpper();
-                    if (properties.ContainsKey(name))
+                    T item = new T();
+                    for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        PropertyInfo property = properties[name];
-                        // Database NULL is assigned to the property as null.
-                        property.SetValue(item, reader.IsDBNull(i) ? null : reader.GetValue(i), null);
+                        string name = reader.GetName(i).ToUpper();
+                        if (properties.ContainsKey(name))
+                        {
+                            PropertyInfo property = properties[name];
+                            // Database NULL is assigned to the property as null.
+                            property.SetValue(item, reader.IsDBNull(i) ? null : reader.GetValue(i), null);
+                        }
                     }
+                    result.Add(item);
                 }
-                result.Add(item);
             }
-            reader.Close();
-            reader.Dispose();
-            command.Dispose();
+            finally
+            {
+                reader.Close();
+                reader.Dispose();
+                command.Dispose();
+            }
             // An empty result gives an empty array, never null.
             return result.ToArray();
         }
@@ -483,21 +498,28 @@ namespace DrateVex.ModelAdapter
                 System.IO.File.Delete(fileName);
             }
             OpenNETCF.ORM.SQLiteDataStore store = GetStore(fileName);
-            // All inserts go into one SQLite transaction. The header is written first, then the
-            // lines, then the items and their references.
-            store.BeginTransaction();
-            OpenNETCF.ORM.Extensions.BulkInsert(store, headers);
-            OpenNETCF.ORM.Extensions.BulkInsert(store, lines);
-            OpenNETCF.ORM.Extensions.BulkInsert(store, items);
-            itemAdapter.FillItemReferences(store, items, false);
-            store.Commit();
-            // The store is disposed before the file is read, so its contents are complete and the
-            // file handle is released.
-            store.Dispose();
+            try
+            {
+                // All inserts go into one SQLite transaction. The header is written first, then the
+                // lines, then the items and their references.
+                store.BeginTransaction();
+                OpenNETCF.ORM.Extensions.BulkInsert(store, headers);
+                OpenNETCF.ORM.Extensions.BulkInsert(store, lines);
+                OpenNETCF.ORM.Extensions.BulkInsert(store, items);
+                itemAdapter.FillItemReferences(store, items, false);
+                store.Commit();
+                // The store is disposed before the file is read, so its contents are complete and the
+                // file handle is released.
+                store.Dispose();
 
-            byte[] data = Adapter.GetBytesFromFile(fileName);
-            System.IO.File.Delete(fileName);
-            return data;
+                byte[] data = Adapter.GetBytesFromFile(fileName);
+                return data;
+            }
+            finally
+            {
+                store.Dispose();
+                System.IO.File.Delete(fileName);
+            }
         }
 
         internal void ProcessPickings(byte[] data, string user)
@@ -507,29 +529,36 @@ namespace DrateVex.ModelAdapter
 
             // The uploaded bytes are themselves a SQLite database file written back by the device.
             var store = new OpenNETCF.ORM.SQLiteDataStore(fileName);
-            store.ConnectionBehavior = OpenNETCF.ORM.ConnectionBehavior.Persistent;
-            store.DiscoverTypes(Assembly.GetExecutingAssembly());
-            // Creates any missing tables, so the select below still works on a file that has no
-            // pick table.
-            OpenNETCF.ORM.Extensions.CreateOrUpdateStore(store);
-            // The picks are copied into an array before the store is disposed.
-            DrateVex.Model.TransferPickLine[] picks = store.Select<DrateVex.Model.TransferPickLine>().ToArray();
-            store.Dispose();
-
-            var transferAdapter = new TransferAdapter(Adapter);
-            // The quantities are checked before the transfer is created, so no transfer exists yet
-            // if this check fails.
-            transferAdapter.ValidateNegativeQuantity(picks, false, false);
-            // One transfer covers all picks in the upload and is labelled with the user who sent
-            // it.
-            long transferId = transferAdapter.CreateTransfer("PutAway by " + user);
-            foreach (DrateVex.Model.TransferPickLine pick in picks)
+            try
             {
-                transferAdapter.ProcessPick(pick, transferId);
+                store.ConnectionBehavior = OpenNETCF.ORM.ConnectionBehavior.Persistent;
+                store.DiscoverTypes(Assembly.GetExecutingAssembly());
+                // Creates any missing tables, so the select below still works on a file that has no
+                // pick table.
+                OpenNETCF.ORM.Extensions.CreateOrUpdateStore(store);
+                // The picks are copied into an array before the store is disposed.
+                DrateVex.Model.TransferPickLine[] picks = store.Select<DrateVex.Model.TransferPickLine>().ToArray();
+                store.Dispose();
+
+                var transferAdapter = new TransferAdapter(Adapter);
+                // The quantities are checked before the transfer is created, so no transfer exists yet
+                // if this check fails.
+                transferAdapter.ValidateNegativeQuantity(picks, false, false);
+                // One transfer covers all picks in the upload and is labelled with the user who sent
+                // it.
+                long transferId = transferAdapter.CreateTransfer("PutAway by " + user);
+                foreach (DrateVex.Model.TransferPickLine pick in picks)
+                {
+                    transferAdapter.ProcessPick(pick, transferId);
+                }
+                // The transfer is closed only after every pick has been processed.
+                transferAdapter.CloseTransfer(transferId);
             }
-            // The transfer is closed only after every pick has been processed.
-            transferAdapter.CloseTransfer(transferId);
-            System.IO.File.Delete(fileName);
+            finally
+            {
+                store.Dispose();
+                System.IO.File.Delete(fileName);
+            }
         }
     }
 }

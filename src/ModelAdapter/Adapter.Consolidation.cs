@@ -20,7 +20,7 @@ namespace DrateVex.ModelAdapter
 			// Minute-resolution stamp; calls within the same minute get the same number.
 			DrateVex.Model.ConsolidationHeader h = new DrateVex.Model.ConsolidationHeader
 			{
-				OrderNumber = DateTime.Now.ToString("ddMMyyhhmm")
+				OrderNumber = DateTime.Now.ToString("ddMMyyHHmm")
 
 			};
 			return new[] { h };
@@ -43,18 +43,18 @@ namespace DrateVex.ModelAdapter
 			// still short. Example: 10 remaining, 4 staged gives 6.
 			return Adapter.PopulateData<ConsolidationLines>(@"
                          select LineCode,LineDescription,LineUnit,sum(REMAININGQTY) as RequiredQty2, 
-                          COALESCE(sum(staging.INVENTORYQTY),0) as StagingQty,
-                          IIF(    sum(REMAININGQTY) - COALESCE(sum(staging.INVENTORYQTY),0)   <0,0,  ( sum(REMAININGQTY)) - COALESCE(sum(staging.INVENTORYQTY),0) ) as RequiredQty
+                          COALESCE(max(staging.INVENTORYQTY),0) as StagingQty,
+                          IIF(    sum(REMAININGQTY) - COALESCE(max(staging.INVENTORYQTY),0)   <0,0,  ( sum(REMAININGQTY)) - COALESCE(max(staging.INVENTORYQTY),0) ) as RequiredQty
   
                          from SALESDELLINES 
- 		                        left join inventory  STAGING on SALESDELLINES.linecode = STAGING.ITEMCODE and (STAGING.locationcode = @location1 and STAGING.warehousecode = @warehouse1)
+ 		                        left join (select ITEMCODE, sum(INVENTORYQTY) as INVENTORYQTY from inventory where locationcode = @location1 and warehousecode = @warehouse1 group by ITEMCODE) STAGING on SALESDELLINES.linecode = STAGING.ITEMCODE
                          where 
                                                 SALESDELLINES.LineStatus = 'Planned' AND 
                                                 SALESDELLINES.CodeType = 'Item Code' AND
                                                 SALESDELLINES.DeliveryNo IN (select SALESDELIVERYHEADER.DeliveryNo from SALESDELIVERYHEADER where  (SALESDELIVERYHEADER.DELIVERYSTATUS = 'Planned' or SALESDELIVERYHEADER.DELIVERYSTATUS = 'InPicking'))   AND
                                                 SALESDELLINES.OrderNumber IN (select SALESHEADER.OrderNumber from SALESHEADER where  (SALESHEADER.ORDERSTATUS = 'Planned' or SALESHEADER.ORDERSTATUS  = 'InProgress'))   
                         group by linecode,linedescription,lineunit                    
-                        having ( sum(REMAININGQTY)  > COALESCE(sum(staging.INVENTORYQTY),0)) 
+                        having ( sum(REMAININGQTY)  > COALESCE(max(staging.INVENTORYQTY),0)) 
             ",
 				CreateParameter("@location1", dstloc.LocationCode),
 				CreateParameter("@location2", dstloc.LocationCode),
@@ -84,6 +84,7 @@ namespace DrateVex.ModelAdapter
 
 			if (System.IO.File.Exists(tmp)) System.IO.File.Delete(tmp);
 			var store = GetStore(tmp);
+			try
 			{
 				store.BeginTransaction();
 
@@ -104,8 +105,12 @@ namespace DrateVex.ModelAdapter
 
 				byte[] retVal = this.Adapter.GetBytesFromFile(tmp);
 
-				System.IO.File.Delete(tmp);
 				return retVal;
+			}
+			finally
+			{
+				store.Dispose();
+				System.IO.File.Delete(tmp);
 			}
 
 		}
@@ -116,31 +121,37 @@ namespace DrateVex.ModelAdapter
 			System.IO.File.WriteAllBytes(tmp, data);
 
 			OpenNETCF.ORM.SQLiteDataStore store = new OpenNETCF.ORM.SQLiteDataStore(tmp);
-			store.ConnectionBehavior = OpenNETCF.ORM.ConnectionBehavior.Persistent;
-			store.DiscoverTypes(System.Reflection.Assembly.GetExecutingAssembly());
-
-			// Creates any missing tables, so an upload lacking some tables still reads.
-			OpenNETCF.ORM.Extensions.CreateOrUpdateStore(store);
-			var lines = store.Select<DrateVex.Model.ConsolidationPickLine>().ToArray();
-			// The file is closed before booking, so the booking work does not keep it open.
-			store.Dispose();
-
-			TransferAdapter tradapter = new TransferAdapter(base.Adapter);
-			// All picks from one upload go into a single transfer. Quantities are validated before
-			// any pick is booked.
-			long trid = tradapter.CreateTransfer("ConPick by " + user);
+			try
 			{
-				tradapter.ValidateNegativeQuantity(lines, false, false);
+				store.ConnectionBehavior = OpenNETCF.ORM.ConnectionBehavior.Persistent;
+				store.DiscoverTypes(System.Reflection.Assembly.GetExecutingAssembly());
 
-				foreach (var l in lines)
+				// Creates any missing tables, so an upload lacking some tables still reads.
+				OpenNETCF.ORM.Extensions.CreateOrUpdateStore(store);
+				var lines = store.Select<DrateVex.Model.ConsolidationPickLine>().ToArray();
+				// The file is closed before booking, so the booking work does not keep it open.
+				store.Dispose();
+
+				TransferAdapter tradapter = new TransferAdapter(base.Adapter);
+				// All picks from one upload go into a single transfer. Quantities are validated before
+				// any pick is booked.
+				long trid = tradapter.CreateTransfer("ConPick by " + user);
 				{
-					tradapter.ProcessPick(l, trid);
+					tradapter.ValidateNegativeQuantity(lines, false, false);
+
+					foreach (var l in lines)
+					{
+						tradapter.ProcessPick(l, trid);
+					}
+
+					tradapter.CloseTransfer(trid);
 				}
-
-				tradapter.CloseTransfer(trid);
 			}
-
-			System.IO.File.Delete(tmp);
+			finally
+			{
+				store.Dispose();
+				System.IO.File.Delete(tmp);
+			}
 		}
 	}
 }

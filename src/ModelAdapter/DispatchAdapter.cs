@@ -220,24 +220,31 @@ namespace DrateVex.ModelAdapter
                 File.Delete(tempfile);
             
             var ds = GetStore(tempfile);
-            ds.BeginTransaction();
-            ds.BulkInsert(deliveries);
-            ds.BulkInsert(lines);
-            ds.BulkInsert(cats);
-            if(delivery!= 0)
-               ds.BulkInsert(GetCartonsForOpenSalesDeliveries(delivery));
+            try
+            {
+                ds.BeginTransaction();
+                ds.BulkInsert(deliveries);
+                ds.BulkInsert(lines);
+                ds.BulkInsert(cats);
+                if(delivery!= 0)
+                   ds.BulkInsert(GetCartonsForOpenSalesDeliveries(delivery));
 
-            new ItemMasterAdapter(Adapter).FillItemReferences(ds, items, false);
+                new ItemMasterAdapter(Adapter).FillItemReferences(ds, items, false);
 
-            ds.BulkInsert(items);
+                ds.BulkInsert(items);
 
-            // Committed and disposed before reading, so the file holds all rows and is no longer
-            // open when read and deleted.
-            ds.Commit();
-            ds.Dispose();
-            byte[] data = Adapter.GetBytesFromFile(tempfile);
-            File.Delete(tempfile);
-            return data;
+                // Committed and disposed before reading, so the file holds all rows and is no longer
+                // open when read and deleted.
+                ds.Commit();
+                ds.Dispose();
+                byte[] data = Adapter.GetBytesFromFile(tempfile);
+                return data;
+            }
+            finally
+            {
+                ds.Dispose();
+                File.Delete(tempfile);
+            }
         }
 
 
@@ -297,14 +304,20 @@ namespace DrateVex.ModelAdapter
             string    tempfile = Path.Combine(basedir, Path.ChangeExtension(Guid.NewGuid().ToString(), ".tmp"));
             File.WriteAllBytes(tempfile, data);
             var ds = new OpenNETCF.ORM.SQLiteDataStore(tempfile);
-            ds.ConnectionBehavior = ConnectionBehavior.Persistent;
-            ds.DiscoverTypes(Assembly.GetExecutingAssembly());
-            ds.CreateOrUpdateStore();
-            // Only pick lines of this order number are read from the scanner file.
-            var lines = ds.Select<DrateVex.Model.DispatchPickLines>("OrderNumber", order, false).ToArray();
-            ds.Dispose();
-
-            File.Delete(tempfile);
+            DrateVex.Model.DispatchPickLines[] lines;
+            try
+            {
+                ds.ConnectionBehavior = ConnectionBehavior.Persistent;
+                ds.DiscoverTypes(Assembly.GetExecutingAssembly());
+                ds.CreateOrUpdateStore();
+                // Only pick lines of this order number are read from the scanner file.
+                lines = ds.Select<DrateVex.Model.DispatchPickLines>("OrderNumber", order, false).ToArray();
+            }
+            finally
+            {
+                ds.Dispose();
+                File.Delete(tempfile);
+            }
            
 
             var h = Adapter.PopulateWithCondition<DrateVex.Model.SalesDeliveryHeader>("DeliveryNo=@delno", CreateParameter("@delno", delivery));
@@ -399,8 +412,9 @@ namespace DrateVex.ModelAdapter
         /// Splits one scanned pick across inventory records when batch or expiry is picked
         /// automatically, taking records in expiry then batch order. Example: 10 units against
         /// records of 4 and 8 in the same warehouse and location gives a line of 4 with the first
-        /// record's batch and expiry and a line of 6 with the second's. The passed line is changed
-        /// in place: its Qty drops with each split and its batch and expiry are overwritten.
+        /// record's batch and expiry and a line of 6 with the second's. The passed line is left as
+        /// scanned: the split works on a copy, whose Qty drops with each split and whose batch and
+        /// expiry are overwritten.
         /// </summary>
         private IEnumerable<DrateVex.Model.DispatchPickLines> HandleExpiryAndPatchRecordsAgainstInventory(DrateVex.Model.DispatchPickLines line)
         {
@@ -424,6 +438,7 @@ namespace DrateVex.ModelAdapter
             var lines            = inventoryAdapter.GetInventoryByItemId(line.ItemCode);
             lines                = lines.OrderBy(i => i.ExpiryDate).ThenBy(i => i.BatchNo).ToArray();
 
+            line = line.Duplicate();
             List<DrateVex.Model.DispatchPickLines> results = new List<DrateVex.Model.DispatchPickLines>();
             foreach (Inventory inv in lines)
             {

@@ -125,49 +125,56 @@ namespace DrateVex.ModelAdapter
             OpenNETCF.ORM.SQLiteDataStore res = GetStore(tmp);
           
 
-            // All inserts run in one transaction and are committed together.
-            res.BeginTransaction();
-        
-            Logger.Debug("Insert jobs");
-            res.BulkInsert(jobs);
-           
-            Logger.Debug ("Insert items");
-            res.BulkInsert(items);
-            
-            Logger.Debug ("Insert lines");
-            res.BulkInsert(lines);
-            
-            Logger.Debug ("Insert tasks");
-            res.BulkInsert(tasks);
-            
-            Logger.Debug ("Insert actuals");
-            res.BulkInsert(actuals);
-           
-            Logger.Debug ("Insert descriptors");
-            res.BulkInsert(descriptor);
-           
-            Logger.Debug ("Insert labour");
-            res.BulkInsert(labour);
-            
-            Logger.Debug ("Insert locations");
-            res.BulkInsert((new LocationAdapter(Adapter)).Get());
-
-            if (!string.IsNullOrEmpty(order))
+            try
             {
-                ItemMasterAdapter ima = new ItemMasterAdapter(Adapter);
-                res.BulkInsert(ima.GetAllItems());
-                // This runs after the items are inserted, inside the same transaction.
-                ima.FillItemReferences(res);
-            }
+                // All inserts run in one transaction and are committed together.
+                res.BeginTransaction();
+        
+                Logger.Debug("Insert jobs");
+                res.BulkInsert(jobs);
+           
+                Logger.Debug ("Insert items");
+                res.BulkInsert(items);
             
-            // The store is committed and closed before the file is read, so the returned bytes
-            // hold every insert and the file can be deleted.
-            res.Commit();
-            res.Dispose();
+                Logger.Debug ("Insert lines");
+                res.BulkInsert(lines);
+            
+                Logger.Debug ("Insert tasks");
+                res.BulkInsert(tasks);
+            
+                Logger.Debug ("Insert actuals");
+                res.BulkInsert(actuals);
+           
+                Logger.Debug ("Insert descriptors");
+                res.BulkInsert(descriptor);
+           
+                Logger.Debug ("Insert labour");
+                res.BulkInsert(labour);
+            
+                Logger.Debug ("Insert locations");
+                res.BulkInsert((new LocationAdapter(Adapter)).Get());
 
-			byte[] ret = Adapter.GetBytesFromFile(tmp);
-		    IO.File.Delete(tmp);
-		    return ret;
+                if (!string.IsNullOrEmpty(order))
+                {
+                    ItemMasterAdapter ima = new ItemMasterAdapter(Adapter);
+                    res.BulkInsert(ima.GetAllItems());
+                    // This runs after the items are inserted, inside the same transaction.
+                    ima.FillItemReferences(res);
+                }
+            
+                // The store is committed and closed before the file is read, so the returned bytes
+                // hold every insert and the file can be deleted.
+                res.Commit();
+                res.Dispose();
+
+				byte[] ret = Adapter.GetBytesFromFile(tmp);
+			    return ret;
+            }
+            finally
+            {
+                res.Dispose();
+                IO.File.Delete(tmp);
+            }
         }
 
         /// <summary>
@@ -182,25 +189,30 @@ namespace DrateVex.ModelAdapter
 
             OpenNETCF.ORM.SQLiteDataStore store = new OpenNETCF.ORM.SQLiteDataStore(tmp) { ConnectionBehavior = OpenNETCF.ORM.ConnectionBehavior.Full };
          
-			store.DiscoverTypes(System.Reflection.Assembly.GetExecutingAssembly());             
-            // Makes sure the tables for the discovered types exist in the received file before it
-            // is queried.
-            store.CreateOrUpdateStore();
+            try
+            {
+				store.DiscoverTypes(System.Reflection.Assembly.GetExecutingAssembly());             
+                // Makes sure the tables for the discovered types exist in the received file before it
+                // is queried.
+                store.CreateOrUpdateStore();
             
-            // Only pickings for this order are booked, even if the file holds others.
-            JobPickLines[] pickings = store.Select<DrateVex.Model.JobPickLines>("OrderNumber", order, false).ToArray();
-            // The store is closed here so the temporary file can be deleted once booking is done.
-            store.Dispose();
+                // Only pickings for this order are booked, even if the file holds others.
+                JobPickLines[] pickings = store.Select<DrateVex.Model.JobPickLines>("OrderNumber", order, false).ToArray();
+                // The store is closed here so the temporary file can be deleted once booking is done.
+                store.Dispose();
 
-            // This must run first: it sets HeaderId on pickings not yet linked to a line, and
-            // CreateJobLineActuals writes HeaderId into HEADERSYSUNIQUEID.
-            CreateLines(pickings, order);
+                // This must run first: it sets HeaderId on pickings not yet linked to a line, and
+                // CreateJobLineActuals writes HeaderId into HEADERSYSUNIQUEID.
+                CreateLines(pickings, order);
             
-            foreach (var pl in pickings)
-                CreateJobLineActuals(pl);
-
-            IO.File.Delete(tmp);
-
+                foreach (var pl in pickings)
+                    CreateJobLineActuals(pl);
+            }
+            finally
+            {
+                store.Dispose();
+                IO.File.Delete(tmp);
+            }
         }
         /// <summary>
         /// A picking whose HeaderId already equals an existing line's SysUniqueId is skipped.

@@ -129,7 +129,8 @@ namespace DrateVex.Tests
             string token;
             using (var erp = Start(out token))
             {
-                erp.Run("INSERT INTO INVENTORY (ITEMCODE, WAREHOUSECODE, LOCATIONCODE, INVENTORYUNIT, INVENTORYQTY) VALUES ('WIDGET-100', 'Main', 'STAGING', 'Each', 4);");
+                erp.Run("INSERT INTO INVENTORY (ITEMCODE, WAREHOUSECODE, LOCATIONCODE, INVENTORYUNIT, INVENTORYQTY) VALUES ('WIDGET-100', 'Main', 'STAGING', 'Each', 3);" +
+                        "INSERT INTO INVENTORY (ITEMCODE, WAREHOUSECODE, LOCATIONCODE, INVENTORYUNIT, INVENTORYQTY) VALUES ('WIDGET-100', 'Main', 'STAGING', 'Each', 1);");
                 using (var c = Open(GetData(token, "ConsolidationDbStore")))
                 {
                     var header = Rows(c, "select OrderNumber from ConsolidationHeader").Single();

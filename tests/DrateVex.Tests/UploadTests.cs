@@ -153,10 +153,13 @@ namespace DrateVex.Tests
                         "INSERT INTO INVENTORY (SYSUNIQUEID, ITEMCODE, WAREHOUSECODE, LOCATIONCODE, INVENTORYUNIT, INVENTORYQTY, BATCHNO, EXPIRYDATE) VALUES (109, 'MILK-1L', 'Main', 'A-01-02', 'Each', 10, 'B1002', '2030-03-31');");
                 var milk = DispatchPick("MILK-1L", 30, 4304, 4104);
                 milk.Location = "A-01-02";
-                Assert.Equal("OK", Upload(erp, "DispatchPickStore", "SO5001(7001)", Package(milk), "[DISPATCH]\nDispatch_AutoPickBatch=True\nDispatch_AutoPickExpiryDate=True\n"));
+                milk.Carton = "00193000000000056781";
+                Assert.Equal("OK", Upload(erp, "DispatchPickStore", "SO5001(7001)", Package(milk), "[DISPATCH]\nDispatch_AutoPickBatch=True\nDispatch_AutoPickExpiryDate=True\nDispatch_PackingMode=1\nDispatch_GroupPickedLines=False\n"));
 
                 Assert.Equal(24.0, erp.Scalar("select PICKEDQTY from SALESDELLINESPICKED where DELIVERYNO = 7001 and BATCHNO = 'B1001' and EXPIRYDATE = '2030-01-31'"));
                 Assert.Equal(6.0, erp.Scalar("select PICKEDQTY from SALESDELLINESPICKED where DELIVERYNO = 7001 and BATCHNO = 'B1002' and EXPIRYDATE = '2030-03-31'"));
+                Assert.Equal(30.0, erp.Scalar("select PICKEDQTY from OSTDEF_BCR_PICKINGS where DELIVERYNO = 7001 and LINECODE = 'MILK-1L'"));
+                Assert.Equal(30.0, erp.Scalar("select CARTONQTY from OSTDEF_CARTONASSIGN where DELIVERYNO = 7001 and LINECODE = 'MILK-1L'"));
             }
         }
 
