@@ -24,8 +24,8 @@ namespace DrateVex.Web.Controllers {
         //
         // GET: /Operator/
         public ActionResult Index() {
-            var locations = store.GetAll(true).Select(t => new OperatorViewModel(t));
-            return View(locations);
+            var operators = store.GetAll(true).Select(t => new OperatorViewModel(t));
+            return View(operators);
         }
 
         //
