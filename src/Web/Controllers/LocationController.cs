@@ -80,12 +80,12 @@ namespace DrateVex.Web.Controllers {
         /// </summary>
         private string ImportLocationFile(HttpPostedFileBase FileUpload) {
             var importedRecords = new List<LocationViewModel>();
-            var t = new CsvImport<LocationViewModel>();
+            var csvImport = new CsvImport<LocationViewModel>();
             var validRecords = new List<LocationViewModel>();
             var invalidRecordCounter = 0; 
             var updated = 0;
             try {
-                t.Import((new StreamReader(FileUpload.InputStream)), (record, columnFields) => { 
+                csvImport.Import(new StreamReader(FileUpload.InputStream), (record, columnFields) => { 
                         importedRecords.Add(record); 
                      });
 
@@ -104,7 +104,7 @@ namespace DrateVex.Web.Controllers {
 
                     // Only columns present in the file are copied, so fields the file leaves out
                     // keep their stored values.
-                    foreach(var field in t.propertyNames.Keys) {
+                    foreach(var field in csvImport.propertyNames.Keys) {
                         var prop = typeof(LocationViewModel).GetProperty(field);
                         prop.SetValue(rec, prop.GetValue(record, null), null);
                     }
