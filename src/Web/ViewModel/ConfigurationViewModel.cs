@@ -139,7 +139,7 @@ namespace DrateVex.Web.ViewModel
 
         private static void AddOption(ConfigurationViewModel cvm, ConfigurationOption configurationOption)
         {
-            string sessionName = configurationOption.SectionTitle;
+            string sectionName = configurationOption.SectionTitle;
 
             // An explicit display name wins; otherwise one is built from the key.
             if (String.IsNullOrEmpty(configurationOption.DisplayName))
@@ -148,18 +148,18 @@ namespace DrateVex.Web.ViewModel
             }
 
 
-            if (!cvm.Options.ContainsKey(sessionName))
+            if (!cvm.Options.ContainsKey(sectionName))
             {
-                cvm.Options[sessionName] = new Dictionary<string, List<ConfigurationOption>>();
+                cvm.Options[sectionName] = new Dictionary<string, List<ConfigurationOption>>();
                 // NOTE: "" is group for when none is specified (null & empty string)
             }
 
-            if (!cvm.Options[sessionName].ContainsKey(""))
+            if (!cvm.Options[sectionName].ContainsKey(""))
             {
-                cvm.Options[sessionName][""] = new List<ConfigurationOption>();
+                cvm.Options[sectionName][""] = new List<ConfigurationOption>();
             }
 
-            cvm.Options[sessionName][""].Add(configurationOption);
+            cvm.Options[sectionName][""].Add(configurationOption);
         }
 
         /// <summary>
@@ -220,26 +220,26 @@ namespace DrateVex.Web.ViewModel
         private void GroupAndSortOptions()
         {
 
-            foreach (var sessionName in Options.Keys)
+            foreach (var sectionName in Options.Keys)
             {
                 // The source list is taken when the query is built, so clearing the dictionary
                 // below does not empty it. Items sort by DisplayOrder, then Group, then
                 // DisplayName. Groups appear in the order of their first sorted item.
                 var groupQuery =
-                  from o in Options[sessionName][""]
+                  from o in Options[sectionName][""]
                   orderby o.DisplayOrder, o.Group, o.DisplayName
                   group o by o.Group ?? "";
 
 
                 // sort the items
 
-                Options[sessionName].Clear();
+                Options[sectionName].Clear();
 
                 // add sorted items to existing list
                 foreach (var o in groupQuery)
                 {
                     // A null group becomes the "" key.
-                    Options[sessionName].Add(o.Key ?? "", o.ToList());
+                    Options[sectionName].Add(o.Key ?? "", o.ToList());
                 }
             }
 
@@ -254,11 +254,11 @@ namespace DrateVex.Web.ViewModel
             ProgramSettings ps = new ProgramSettings();
             ps.LoadFromIni();
             // Save the ini settings
-            foreach (var sessionName in Options.Keys)
+            foreach (var sectionName in Options.Keys)
             {
-                foreach (var g in Options[sessionName].Keys)
+                foreach (var g in Options[sectionName].Keys)
                 {
-                    Options[sessionName][g].ForEach(t => {
+                    Options[sectionName][g].ForEach(t => {
                         if (t.IsPassword && t.Value == HIDE_PASSWORD)
                         {
                             return;
