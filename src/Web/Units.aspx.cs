@@ -23,11 +23,11 @@ namespace DrateVex.Web
 
         protected void dataList_DeleteCommand(object source, DataListCommandEventArgs e)
         {
-            Label l = e.Item.FindControl("Serial") as Label;
+            Label serialLabel = e.Item.FindControl("Serial") as Label;
 
-            if (l != null)
+            if (serialLabel != null)
             {
-                ConnectedClient.Delete(l.Text);
+                ConnectedClient.Delete(serialLabel.Text);
             }
             BindData();
 
