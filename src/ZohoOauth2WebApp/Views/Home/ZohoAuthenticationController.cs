@@ -208,7 +208,7 @@ namespace ZohoOauth2WebApp.Views.Home
             };
             try
             {
-                model.Organizations = ((await zohoAuthenticationManager.GetOrganizations()))
+                model.Organizations = (await zohoAuthenticationManager.GetOrganizations())
                     .Select(t => new OrganizationViewModel()
                     {
                         Id = t.Id,
