@@ -63,7 +63,7 @@ namespace DrateVex.LabelPrinting.Handlers
                 {
                     try
                     {
-                        script = QueryFileGenertator.GenerateDefaultCanDoQuery<T>();
+                        script = QueryFileGenerator.GenerateDefaultCanDoQuery<T>();
                         System.IO.File.WriteAllText(queryfile, script);
                     }
                     catch (Exception) { }
@@ -156,7 +156,7 @@ namespace DrateVex.LabelPrinting.Handlers
                     {
                         if (string.IsNullOrEmpty(script))
                         {
-                            script = QueryFileGenertator.GenerateDefaultDataQuery<T>();
+                            script = QueryFileGenerator.GenerateDefaultDataQuery<T>();
                         }
                         System.IO.File.WriteAllText(queryfile, script);
                     }

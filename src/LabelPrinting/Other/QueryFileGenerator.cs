@@ -10,7 +10,7 @@ namespace DrateVex.LabelPrinting.Other
     /// <summary>
     /// Generates default SQL query templates for label printing
     /// </summary>
-    public static class QueryFileGenertator
+    public static class QueryFileGenerator
     {
         /// <summary>
         /// Builds a commented SQL header listing the inputs, then a select that echoes each
