@@ -34,17 +34,17 @@ namespace DrateVex.LabelPrinting.Handlers
         }
 
         /// <summary>
-        /// Adds a table named p if it is missing, then adds one column per public property and one
+        /// Adds table tableName if it is missing, then adds one column per public property and one
         /// row per item. Columns are always added, so calling this twice for the same name and type
         /// throws on the duplicate column.
         /// </summary>
-        protected void AddTableFromAnObject<T>(DataSet ds, IEnumerable<T> data, string p)
+        protected void AddTableFromAnObject<T>(DataSet ds, IEnumerable<T> data, string tableName)
         {
-            if (!ds.Tables.Contains(p))
+            if (!ds.Tables.Contains(tableName))
             {
-                ds.Tables.Add(p);
+                ds.Tables.Add(tableName);
             }
-            var table = ds.Tables[p];
+            var table = ds.Tables[tableName];
 
             var props = typeof(T).GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)
                 .ToList();
@@ -73,10 +73,10 @@ namespace DrateVex.LabelPrinting.Handlers
 
         void SendItToAPrinter(DataSet ds, PrintLabelParameters p)
         {
-            var m = new MemoryStream();
+            var stream = new MemoryStream();
             // WriteSchema keeps column types, so the server can read dates and decimals back
             // without guessing.
-            ds.WriteXml(m, XmlWriteMode.WriteSchema);
+            ds.WriteXml(stream, XmlWriteMode.WriteSchema);
 
             var client = new PrintClient();
 
@@ -84,7 +84,7 @@ namespace DrateVex.LabelPrinting.Handlers
             if (!string.IsNullOrEmpty(ProgramSettings.Instance.PrintServerAddress))
                 client.Endpoint.Address = new EndpointAddress(ProgramSettings.Instance.PrintServerAddress);
             
-            var result = client.Print2(p.KeyValues, m.ToArray());
+            var result = client.Print2(p.KeyValues, stream.ToArray());
             client.Close();
             // The server reports failure in text. "ERR:" is checked first; "ERROR:" does not start
             // with "ERR:" because the fourth letter differs, so both checks are needed. The prefix

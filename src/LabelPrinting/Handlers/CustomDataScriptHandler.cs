@@ -89,7 +89,7 @@ namespace DrateVex.LabelPrinting.Handlers
         /// Each public property is filled by column name. A column that is absent gives "", never
         /// null.
         /// </summary>
-        private StandardCanPrintOutputFields ReadFields(DataRow r)
+        private StandardCanPrintOutputFields ReadFields(DataRow row)
         {
             var result = new StandardCanPrintOutputFields();
             typeof(StandardCanPrintOutputFields)
@@ -97,7 +97,7 @@ namespace DrateVex.LabelPrinting.Handlers
                 .ToList()
                 .ForEach(p =>
                 {
-                    p.SetValue(result, ReadRow(r, p.Name));
+                    p.SetValue(result, ReadRow(row, p.Name));
                 });
             return result;
         }
@@ -162,10 +162,10 @@ namespace DrateVex.LabelPrinting.Handlers
                     }
                     catch (Exception) { }
                 }
-                var f = printdata.GetData(parameters, script);
+                var data = printdata.GetData(parameters, script);
                 // Results of every parameter set are merged into the one DataSet, keyed by table
                 // name.
-                NormaliseData(f, GetTableName<T>(), ds);
+                NormaliseData(data, GetTableName<T>(), ds);
             }
             return ds;
         }

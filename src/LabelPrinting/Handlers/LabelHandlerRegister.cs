@@ -69,13 +69,13 @@ namespace DrateVex.LabelPrinting.Handlers
         /// typeObsolete is ignored, and Event stays unset, so the lookup depends on what the
         /// parameters' default Event holds.
         /// </summary>
-        internal string HandleLabelRequest(string typeObsolete, int quantity, string fullorderid, string p)
+        internal string HandleLabelRequest(string typeObsolete, int quantity, string fullorderid, string extra)
         {
             var parameters = new PrintLabelParameters()
             {
                 Copies = quantity.ToString(),
                 Order = fullorderid,
-                Extra = p
+                Extra = extra
             };
             
             return HandleLabelRequest(parameters);
@@ -148,9 +148,9 @@ namespace DrateVex.LabelPrinting.Handlers
             // copies are made only when enumerated.
             return p.Order.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(t =>
             {
-                var pNEw = p.Copy();
-                pNEw.Order = t;
-                return pNEw;
+                var copy = p.Copy();
+                copy.Order = t;
+                return copy;
             }); 
         }
     }

@@ -28,14 +28,14 @@ namespace DrateVex.LabelPrinting.Handlers
             // EncodeShippingLabel.
             sscc.CompanySSCCPrefix = sscc.CompanySSCCPrefix ?? ProgramSettings.Instance.SSCC_CompanyPrefix;
             // Rows without UniqueLabelId encode pallet id 0.
-            var gs1 = GS1Generator.EncodeShippingLabel(sscc.CompanySSCCPrefix, value.UniqueLabelId ?? 0);
-            labels.SSCC = gs1.Value;
-            labels.SSCC_BarcodeText = gs1.BarcodeText;
-            labels.SSCC_BarcodeValue = gs1.BarcodeEncoded;
-            var gs1_2 = GS1Generator.EncodeProductLabel(barcode, sscc.Qty ?? 1, sscc.Batch, sscc.Serial, sscc.Expiry);
-            labels.Carton_ProductText = gs1_2.BarcodeProduct;
-            labels.Carton_BarcodeText = gs1_2.BarcodeText;
-            labels.Carton_BarcodeValue = gs1_2.BarcodeEncoded;
+            var shippingLabel = GS1Generator.EncodeShippingLabel(sscc.CompanySSCCPrefix, value.UniqueLabelId ?? 0);
+            labels.SSCC = shippingLabel.Value;
+            labels.SSCC_BarcodeText = shippingLabel.BarcodeText;
+            labels.SSCC_BarcodeValue = shippingLabel.BarcodeEncoded;
+            var productLabel = GS1Generator.EncodeProductLabel(barcode, sscc.Qty ?? 1, sscc.Batch, sscc.Serial, sscc.Expiry);
+            labels.Carton_ProductText = productLabel.BarcodeProduct;
+            labels.Carton_BarcodeText = productLabel.BarcodeText;
+            labels.Carton_BarcodeValue = productLabel.BarcodeEncoded;
             DataSetUtilities.Write<SSCCBarcodesInfo>(row, labels);
         }
 

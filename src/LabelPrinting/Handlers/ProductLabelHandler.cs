@@ -45,16 +45,16 @@ namespace DrateVex.LabelPrinting.Handlers
         /// <summary>
         /// Same routing as PrintLabel, but only asks whether the labels can be printed.
         /// </summary>
-        public CanPrintResult CanPrint(PrintLabelTypes pritnEvent, PrintLabelParameters parameters)
+        public CanPrintResult CanPrint(PrintLabelTypes printEvent, PrintLabelParameters parameters)
         {
-            switch (pritnEvent)
+            switch (printEvent)
             {
                 case PrintLabelTypes.InventoryLabelNO:
-                    return this.CanPrintLabels<ProductItem>(pritnEvent, parameters, GetProductData);
+                    return this.CanPrintLabels<ProductItem>(printEvent, parameters, GetProductData);
                 case PrintLabelTypes.InventoryLabelWO:
-                     return this.CanPrintLabels<InventoryItem>(pritnEvent, parameters, GetInventoryData);
+                     return this.CanPrintLabels<InventoryItem>(printEvent, parameters, GetInventoryData);
                 case PrintLabelTypes.PalletPickLabel:
-                    return this.CanPrintLabels<SSCCLabel>(pritnEvent, parameters, GetPalletData);
+                    return this.CanPrintLabels<SSCCLabel>(printEvent, parameters, GetPalletData);
                 default:
                     throw new Exception("ERROR: Unrecognized specific product label type: "+parameters.Event);
             }

@@ -19,51 +19,51 @@ namespace DrateVex.LabelPrinting.Models
     /// </summary>
     public class LocationDetails
     {
-        LocationMaster m;
+        LocationMaster location;
 
         public LocationDetails(LocationMaster item)
         {
-            m = item;
+            location = item;
         }
 
         /// <summary>
         /// CustomQueryParam marks each property as an input value that label data queries can use.
         /// </summary>
         [CustomQueryParam("Location id e.g Warehouse:Bin", ParamType.In)]
-        public string Location => m.Location;
+        public string Location => location.Location;
 
         [CustomQueryParam("Warehouse part of the location", ParamType.In)]
-        public string Warehouse => m.GetSite();
+        public string Warehouse => location.GetSite();
 
         [CustomQueryParam("Bin part of the location", ParamType.In)]
-        public string Bin => m.GetBin();
+        public string Bin => location.GetBin();
 
         [CustomQueryParam("Location barcode defined in the DrateVex -> Location portal", ParamType.In)]
-        public string Barcode => m.Barcode;
+        public string Barcode => location.Barcode;
 
         [CustomQueryParam("Custom flags defined in the DrateVex -> Location portal", ParamType.In)]
-        public int Flags => m.Flags;
+        public int Flags => location.Flags;
 
         /// <summary>
         /// A missing sequence number is sent as 0.
         /// </summary>
         [CustomQueryParam("Location Sequence number defined in the DrateVex -> Location portal", ParamType.In)]
-        public int Sequence => m.Sequence.GetValueOrDefault();
+        public int Sequence => location.Sequence.GetValueOrDefault();
 
         [CustomQueryParam("Physical location value defined in the DrateVex -> Location portal", ParamType.In)]
-        public string PhysicalLocation => m.PhysicalLocation;
+        public string PhysicalLocation => location.PhysicalLocation;
 
         /// <summary>
         /// Missing Width, Height and Depth values are sent as 0.
         /// </summary>
         [CustomQueryParam("Width value defined in the DrateVex -> Location portal", ParamType.In)]
-        public double Width => m.Width.GetValueOrDefault();
+        public double Width => location.Width.GetValueOrDefault();
 
         [CustomQueryParam("Height value defined in the DrateVex -> Location portal", ParamType.In)]
-        public double Height => m.Height.GetValueOrDefault();
+        public double Height => location.Height.GetValueOrDefault();
 
         [CustomQueryParam("Depth value defined in the DrateVex -> Location portal", ParamType.In)]
-        public double Depth => m.Depth.GetValueOrDefault();
+        public double Depth => location.Depth.GetValueOrDefault();
     }
 
     public class ProductItem
