@@ -72,7 +72,7 @@ namespace DrateVex.LabelPrinting
                 components.Add("U" + d.Unit);
             }
             // Example: item "X1" with batch "7" and quantity 2 gives "X1!~!B7!~!Q2".
-            return string.Join(SEPARATOR.ToString(), components.ToArray());
+            return string.Join(SEPARATOR, components.ToArray());
         }
 
         /// <summary>

@@ -32,16 +32,11 @@ namespace DrateVex.LabelPrinting.Handlers
 
         public IPrintLabelResult PrintLabel(PrintLabelTypes type, PrintLabelParameters parameters)
         {
-            var cdata = Plugin.GetInterface<IConsolidationData>();
-
             // Empty parts are dropped, so ";;" counts as no orders and is refused. This stops an
             // empty filter from matching every open order.
             var orderList = parameters.Order.Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
             if (orderList.Count() == 0) 
                 throw new Exception("Not allowed to print labels for all open orders.");
-
-            // This result is never returned; the value from PrintLabels is used instead.
-            var result = new SuccessPrintLabelResult("");
 
             // define the data for printTemplate
             // do not attempt to resolve label template from order details as

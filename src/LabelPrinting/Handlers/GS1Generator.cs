@@ -34,7 +34,7 @@ namespace DrateVex.LabelPrinting.Handlers
                 factor = 4 - factor; //switch between 3 and 1
             }
             var i = Convert.ToUInt16((1000 - sum) % 10);
-            return (char)(i + (int)'0');
+            return (char)(i + '0');
         }
 
         public static GS1 EncodeShippingLabel(string companyPrefix, long palletid)
