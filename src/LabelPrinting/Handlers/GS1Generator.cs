@@ -33,8 +33,8 @@ namespace DrateVex.LabelPrinting.Handlers
                 sum = sum + (val[c - 1] - '0') * factor;
                 factor = 4 - factor; //switch between 3 and 1
             }
-            var i = Convert.ToUInt16((1000 - sum) % 10);
-            return (char)(i + '0');
+            var digit = Convert.ToUInt16((1000 - sum) % 10);
+            return (char)(digit + '0');
         }
 
         public static GS1 EncodeShippingLabel(string companyPrefix, long palletid)
@@ -111,7 +111,7 @@ namespace DrateVex.LabelPrinting.Handlers
         /// Rebuilds the encoded string so that runs of 4 or more digits use code set C and
         /// everything else uses B. This shortens PDF417 output.
         /// </summary>
-        public static String Compress(string p)
+        public static String Compress(string encoded)
         {
             //To optimise the encode size for PDF417 its possible to switch between Code Set B <> Code Set C where comatible.
 
@@ -143,12 +143,12 @@ namespace DrateVex.LabelPrinting.Handlers
             }
             // Input is upper-cased and existing set markers are removed. Upper-casing also changes
             // batch and serial text.
-            p = p.ToUpper();
-            p = p.Replace("&B;", "");
-            p = p.Replace("&C;", "");
-            p = p.Replace("&A;", "");
+            encoded = encoded.ToUpper();
+            encoded = encoded.Replace("&B;", "");
+            encoded = encoded.Replace("&C;", "");
+            encoded = encoded.Replace("&A;", "");
             SwitchToC(); //Default mode expected to be code C, but if this is changed and is B then that wil switch.
-            var hold = p;
+            var hold = encoded;
             while (hold.Length > 0)
             {
                 if (hold.StartsWith("&1;"))
