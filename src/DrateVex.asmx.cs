@@ -71,20 +71,20 @@ namespace DrateVex
 
         private void ClearSessions(string serial)
         {
-            var clients = from o in Application.Contents.Keys.Cast<string>()
+            var clients = from key in Application.Contents.Keys.Cast<string>()
                           select new
                           {
-                              o,
-                              session = Application.Contents[o] as HttpSessionState
+                              key,
+                              session = Application.Contents[key] as HttpSessionState
                           }
-                              into a
-                              where a.session != null
-                              where (string)a.session[Serialno] == serial
-                              select a.o;
+                              into entry
+                              where entry.session != null
+                              where (string)entry.session[Serialno] == serial
+                              select entry.key;
             var list = clients.ToList();
-            foreach (var o in list)
+            foreach (var key in list)
             {
-                Application.Contents.Remove(o);
+                Application.Contents.Remove(key);
             }
         }
 
@@ -187,15 +187,15 @@ namespace DrateVex
             }
         }
 
-        private void CheckClientCompatibilityVersion(string v)
+        private void CheckClientCompatibilityVersion(string version)
         {
-            var vs = new Version(AppInfo.Version);  // server
-            var vc = new Version(v);                // client
+            var serverVersion = new Version(AppInfo.Version);
+            var clientVersion = new Version(version);
 
             // first two numbers are Major.Minor
-            if (vs.Major != vc.Major || vs.Minor != vc.Minor)
+            if (serverVersion.Major != clientVersion.Major || serverVersion.Minor != clientVersion.Minor)
                 throw new Exception("Client and server have mismatched version numbers. Please contact administrator!\n"
-                                    + vs + " != " + vc);
+                                    + serverVersion + " != " + clientVersion);
         }
 
         public byte[] Zip(byte[] data)
@@ -375,8 +375,8 @@ namespace DrateVex
 
                 timer.Start();
                 dbAdapter.StartTransaction();
-                var raw = XmlUtil.DeserializeObject<PalletStore>(data);
-                new TransferAdapter(dbAdapter).PutPallet(raw, (string)session[Loginuser]);
+                var pallet = XmlUtil.DeserializeObject<PalletStore>(data);
+                new TransferAdapter(dbAdapter).PutPallet(pallet, (string)session[Loginuser]);
                 
                 dbAdapter.CommitTransaction();
                 return "OK";
@@ -407,8 +407,8 @@ namespace DrateVex
                 CheckSession(token);
                 dbAdapter.StartTransaction();
                 timer.Start();
-                var vi = XmlUtil.DeserializeObject<VolumeInfo>(data);
-                new DispatchAdapter(dbAdapter).UpdateOrderVolumetricInfo(vi);
+                var volumeInfo = XmlUtil.DeserializeObject<VolumeInfo>(data);
+                new DispatchAdapter(dbAdapter).UpdateOrderVolumetricInfo(volumeInfo);
                 dbAdapter.CommitTransaction();
                 return "OK";
             }
@@ -440,7 +440,7 @@ namespace DrateVex
                 if (labeltype == "CARTON")
                 {
                     var ds = new DataSet();
-                    var f = new CartonAdapter(dbAdapter);
+                    var cartonAdapter = new CartonAdapter(dbAdapter);
                     String orderID;
                     int delID;
 
@@ -449,35 +449,35 @@ namespace DrateVex
                     ds.Tables.Add(new DispatchAdapter(dbAdapter).GetSalesOrderTableData(orderID));    
                     ds.Tables.Add(new DispatchAdapter(dbAdapter).GetDeliveryOrderTableData(delID));                  
                     ds.Tables.Add(new DispatchAdapter(dbAdapter).GetSalesOrderLineData(orderID));
-                    var bi = f.GenerateCartons(orderID, delID, quantity);
-                    ds.Tables.Add(f.GetOrderCartons(bi));
+                    var cartons = cartonAdapter.GenerateCartons(orderID, delID, quantity);
+                    ds.Tables.Add(cartonAdapter.GetOrderCartons(cartons));
 
                     var ms = new MemoryStream();
 
                     ds.WriteXml(ms, XmlWriteMode.WriteSchema);
-                    var host = new PrintClient() { Endpoint = { Binding = { SendTimeout = new TimeSpan(0, 10, 0), ReceiveTimeout = new TimeSpan(0, 10, 0), OpenTimeout = new TimeSpan(0,10,0)} } };
-                    host.Print("CARTON:" + new DispatchAdapter(dbAdapter).GetSalesOrderCustomer(orderID), fullorderid, "", (string)session[Loginuser], ms.ToArray());
-                    host.Close();
+                    var printClient = new PrintClient() { Endpoint = { Binding = { SendTimeout = new TimeSpan(0, 10, 0), ReceiveTimeout = new TimeSpan(0, 10, 0), OpenTimeout = new TimeSpan(0,10,0)} } };
+                    printClient.Print("CARTON:" + new DispatchAdapter(dbAdapter).GetSalesOrderCustomer(orderID), fullorderid, "", (string)session[Loginuser], ms.ToArray());
+                    printClient.Close();
 
-                    return XmlUtil.SerializeObject(f.GetOrderCartons2(orderID, delID));
+                    return XmlUtil.SerializeObject(cartonAdapter.GetOrderCartons2(orderID, delID));
                 }
                 else if (labeltype == "PALLET")
                 {
                     var ds = new DataSet();
                     ds.Tables.Add(new DataTable("PALLETS"));
                     ds.Tables[0].Columns.Add("PALLETID", typeof(long));
-                    var la = new LocationAdapter(dbAdapter);
-                    foreach (var pi in la.AllocatePalletNumbers(quantity))
+                    var locationAdapter = new LocationAdapter(dbAdapter);
+                    foreach (var palletId in locationAdapter.AllocatePalletNumbers(quantity))
                     {
-                        var dr = ds.Tables[0].NewRow();
-                        dr[0] = pi;
-                        ds.Tables[0].Rows.Add(dr);
+                        var row = ds.Tables[0].NewRow();
+                        row[0] = palletId;
+                        ds.Tables[0].Rows.Add(row);
                     }
                     var ms = new MemoryStream();
                     ds.WriteXml(ms, XmlWriteMode.WriteSchema);
-                    var host = new PrintClient();
-                    host.Print("PALLET:LABELS", fullorderid, "", (string)session[Loginuser], ms.ToArray());
-                    host.Close();
+                    var printClient = new PrintClient();
+                    printClient.Print("PALLET:LABELS", fullorderid, "", (string)session[Loginuser], ms.ToArray());
+                    printClient.Close();
 
                     return "OK";
                 }
@@ -602,8 +602,8 @@ namespace DrateVex
                 dbAdapter.StartReadTransaction();
                 timer.Start();
                 CheckSession(token);
-                var im = new ItemMasterAdapter(dbAdapter).BarcodeExists(barcode);
-                return im ? "1" : "0";
+                var exists = new ItemMasterAdapter(dbAdapter).BarcodeExists(barcode);
+                return exists ? "1" : "0";
             }
             catch (Exception ex)
             {
@@ -629,13 +629,13 @@ namespace DrateVex
                 dbAdapter.StartReadTransaction();
                 timer.Start();
                 CheckSession(token);
-                var im = new ItemMasterAdapter(dbAdapter).FindBarcode(barcode, true);
+                var item = new ItemMasterAdapter(dbAdapter).FindBarcode(barcode, true);
                 dbAdapter.CommitTransaction();
-                if (im == null) return "NO";
+                if (item == null) return "NO";
                 
-                var w = new StringWriter();
-                ObjectXmlSerializer<ItemMaster>.Save(im, w);
-                return w.ToString();
+                var writer = new StringWriter();
+                ObjectXmlSerializer<ItemMaster>.Save(item, writer);
+                return writer.ToString();
             }
             catch (Exception ex)
             {
