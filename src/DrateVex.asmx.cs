@@ -286,7 +286,7 @@ namespace DrateVex
                 dbAdapter.CancelTransaction();
                 Logger.Error("GetData", ex);
                 Logger.ErrorFormat("GetData Token:{0} Type:{1} Error:{2}", token, type, ex.Message);
-                return new[] { Encoding.ASCII.GetBytes(ExceptionHandler.Handle(ex)) }[0];
+                return Encoding.ASCII.GetBytes(ExceptionHandler.Handle(ex));
             }
             finally
             {
@@ -696,7 +696,7 @@ namespace DrateVex
             {
                 Logger.Error("GetScannerUpdate", ex);
                 Logger.ErrorFormat("GetScannerUpdate Token:{0} Error:{1} ", token, ex.Message);
-                return new [] { Encoding.ASCII.GetBytes(ExceptionHandler.Handle(ex)) }[0];
+                return Encoding.ASCII.GetBytes(ExceptionHandler.Handle(ex));
             }
             finally
             {
