@@ -183,7 +183,7 @@ namespace DrateVex.LabelPrinting.Handlers
         /// Tries each template in order and stops at the first one that can print. TemplateId is
         /// left on that template, or on the last one if none can.
         /// </summary>
-        protected CanPrintResult CanPrintLabels<T>(PrintLabelTypes eventHandler, PrintLabelParameters parameters, Func<PrintLabelParameters, IEnumerable<T>> getData)
+        protected CanPrintResult CanPrintLabels<T>(PrintLabelTypes type, PrintLabelParameters parameters, Func<PrintLabelParameters, IEnumerable<T>> getData)
         {
             var templates = GetTemplates(parameters.Event, parameters.Order, parameters.Extra);
             if (!templates.Any())
@@ -216,7 +216,7 @@ namespace DrateVex.LabelPrinting.Handlers
                 });
 
                 result = new CustomDataScriptHandler(Plugin, Device, parameters)
-                    .CanPrint<T>(eventHandler, data);
+                    .CanPrint<T>(type, data);
 
                 parameters.TemplateId = t.Id;
                 if (result.CanPrint)

@@ -20,7 +20,7 @@ namespace DrateVex.LabelPrinting.Handlers
         public static void ApplySSCC(DataRow row)
         {
             var sscc = DataSetUtilities.Read<SSCCLabel>(row);
-            var value = DataSetUtilities.Read<StandardDataQueryOutputFields>(row);
+            var outputFields = DataSetUtilities.Read<StandardDataQueryOutputFields>(row);
             var labels = new SSCCBarcodesInfo();
             var barcode = Common.Util.ParseNumber(sscc.ProductBarcode, Common.Util.ParseNumber(sscc.ProductCode, 0));
             
@@ -28,7 +28,7 @@ namespace DrateVex.LabelPrinting.Handlers
             // EncodeShippingLabel.
             sscc.CompanySSCCPrefix = sscc.CompanySSCCPrefix ?? ProgramSettings.Instance.SSCC_CompanyPrefix;
             // Rows without UniqueLabelId encode pallet id 0.
-            var shippingLabel = GS1Generator.EncodeShippingLabel(sscc.CompanySSCCPrefix, value.UniqueLabelId ?? 0);
+            var shippingLabel = GS1Generator.EncodeShippingLabel(sscc.CompanySSCCPrefix, outputFields.UniqueLabelId ?? 0);
             labels.SSCC = shippingLabel.Value;
             labels.SSCC_BarcodeText = shippingLabel.BarcodeText;
             labels.SSCC_BarcodeValue = shippingLabel.BarcodeEncoded;
