@@ -37,15 +37,14 @@ namespace DrateVex.LabelPrinting.Handlers
             Parameters = parameters;
         }
 
-        public CanPrintResult CanPrint<T>(PrintLabelTypes handler, IEnumerable<IDictionary<string, object>> parameterList)
+        public CanPrintResult CanPrint<T>(PrintLabelTypes type, IEnumerable<IDictionary<string, object>> parameterList)
         {
-            var r = new CanPrintResult();
+            var canPrintResult = new CanPrintResult();
             // The first two characters of the enum name are dropped, so the query file is "OnCan"
             // plus the rest of the name plus ".sql".
-            var queryfile = AppInfo.CustomPrintLabelQueries + "OnCan" + handler.ToString().Substring(2) + ".sql";
+            var queryfile = AppInfo.CustomPrintLabelQueries + "OnCan" + type.ToString().Substring(2) + ".sql";
             var printdata = Plugin.GetInterface<ICustomPrintData>();
             if (printdata == null) throw new Exception("Plug in doesn't support printing..");
-            DataSet ds = new DataSet();
 
             foreach (var parameters in parameterList)
             {
@@ -75,14 +74,14 @@ namespace DrateVex.LabelPrinting.Handlers
                     // still run and can overwrite the same result with AssignTo.
                     foreach (DataRow row in result.Tables[0].Rows)
                     {
-                        if (ReadFields(row).AssignTo(r).CanPrint)
+                        if (ReadFields(row).AssignTo(canPrintResult).CanPrint)
                         {
                             break;
                         }
                     }
                 }
             }
-            return r;
+            return canPrintResult;
 
         }
         /// <summary>
@@ -133,9 +132,9 @@ namespace DrateVex.LabelPrinting.Handlers
             }
             return "ITEMS";
         }
-        public DataSet GetData<T>(PrintLabelTypes handler, IEnumerable<IDictionary<string, object>> parameterList)
+        public DataSet GetData<T>(PrintLabelTypes type, IEnumerable<IDictionary<string, object>> parameterList)
         {
-            var queryfile = AppInfo.CustomPrintLabelQueries + handler.ToString() + ".sql";
+            var queryfile = AppInfo.CustomPrintLabelQueries + type.ToString() + ".sql";
             var printdata = Plugin.GetInterface<ICustomPrintData>();
             if (printdata == null) throw new Exception("Plug in doesn't support printing..");
             DataSet ds = new DataSet();
@@ -151,7 +150,7 @@ namespace DrateVex.LabelPrinting.Handlers
                 }
                 else
                 {
-                    script = printdata.GetDefaultQuery(handler.ToString());
+                    script = printdata.GetDefaultQuery(type.ToString());
                     try
                     {
                         if (string.IsNullOrEmpty(script))
