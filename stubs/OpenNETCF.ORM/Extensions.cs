@@ -1,5 +1,5 @@
 // Stand-in for OpenNETCF.ORM (not served by any registry), written from the program's callers
-// (src/ModelAdapter, src/DbAdapter/DrateVex.dll.cs, src/Repository): the store's helper methods.
+// (src/ModelAdapter, src/DbAdapter/FireBirdDbAdapter.cs, src/Repository): the store's helper methods.
 using System;
 using System.Collections.Generic;
 
