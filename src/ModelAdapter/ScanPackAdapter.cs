@@ -70,9 +70,9 @@ namespace DrateVex.ModelAdapter
         /// quantities, e.g. two pickings of the same item and batch with 3 and 4 give one inventory
         /// row of 7.
         /// </summary>
-        IEnumerable<Inventory> CreateInventory(IEnumerable<ScanPackLinePickings> t)
+        IEnumerable<Inventory> CreateInventory(IEnumerable<ScanPackLinePickings> pickings)
         {
-           return (from x in t
+           return (from x in pickings
                     group x
                         by new
                         {
@@ -129,10 +129,10 @@ namespace DrateVex.ModelAdapter
 
                 GetOrderData(orderId, deliveryid, out lines, out inventory);
 
-                var itemAdapater = new ItemMasterAdapter(Adapter);
+                var itemAdapter = new ItemMasterAdapter(Adapter);
 
                 items =
-                    itemAdapater
+                    itemAdapter
                         .GetItems(lines.Select(l => l.LineCode).Distinct()
                         )
                         .ToArray();
@@ -168,7 +168,7 @@ namespace DrateVex.ModelAdapter
 
         void GetOrderData(string orderid, int deliveryid, out ScanPackLine[] lines, out Inventory[] inventory)
         {
-            var t = new List<ScanPackLinePickings>();
+            var unpacked = new List<ScanPackLinePickings>();
 
             lines = GetOrderLines(orderid, deliveryid);
 
@@ -186,35 +186,35 @@ namespace DrateVex.ModelAdapter
                     .GroupBy(p => p.PickSysId)
                     .ToDictionary(g => g.Key, g => g.ToArray());
 
-            double x;
-            double y;
-            double q;
+            double picked;
+            double packed;
+            double packedQty;
 
             foreach (var line in lines)
             {
-                x = 0;
-                y = 0;
+                picked = 0;
+                packed = 0;
 
                 // A line with no picking row keyed by its SysUniqueId has nothing picked, so
                 // nothing to pack.
                 foreach (var p in pickings.ContainsKey(line.SysUniqueId) ? pickings[line.SysUniqueId] : new ScanPackLinePickings[0])
                 {
-                    x += p.PickedQty;
-                    q = 0;
+                    picked += p.PickedQty;
+                    packedQty = 0;
 
                     if (packs.ContainsKey(p.SysUniqueId))
                     {
-                        q = packs[p.SysUniqueId].Sum(p1 => p1.Qty);
-                        y += q;
+                        packedQty = packs[p.SysUniqueId].Sum(pack => pack.Qty);
+                        packed += packedQty;
                     }
 
                     // A picking already fully packed is left out of the inventory. Otherwise only
                     // its unpacked remainder is kept, e.g. picked 10 with packs of 4 and 2 keeps a
                     // picking of 4.
-                    if (!AlmostEquals(q , p.PickedQty))
+                    if (!AlmostEquals(packedQty , p.PickedQty))
                     {
-                        p.PickedQty = p.PickedQty - q;
-                        t.Add(p);
+                        p.PickedQty = p.PickedQty - packedQty;
+                        unpacked.Add(p);
                     }
 
                 }
@@ -222,16 +222,16 @@ namespace DrateVex.ModelAdapter
                 // Remaining quantity is total picked minus total packed over all pickings of the
                 // line, e.g. pickings 10 and 5 with 10 packed give 5; totals that are AlmostEquals
                 // leave 0.
-                line.RequiredQty = AlmostEquals(x, y) ? 0 : x - y;
+                line.RequiredQty = AlmostEquals(picked, packed) ? 0 : picked - packed;
 
             }
 
 
             // Only lines still holding something to pack are kept, so an empty result means the
             // delivery is fully packed.
-            lines = lines.Where(t1 => t1.RequiredQty > 0).ToArray();
+            lines = lines.Where(l => l.RequiredQty > 0).ToArray();
 
-            inventory = CreateInventory(t).ToArray();
+            inventory = CreateInventory(unpacked).ToArray();
 
         }
 
@@ -322,7 +322,7 @@ namespace DrateVex.ModelAdapter
             // marked packed.
             if (Config.ProgramSettings.Instance.ScanPack_MarkOrderAsShipped)
             {
-                MarkorderAsShipped(orderid, deliveryid, user);
+                MarkOrderAsShipped(orderid, deliveryid, user);
             }
 
         }
@@ -367,7 +367,7 @@ namespace DrateVex.ModelAdapter
         }
 
 
-        void MarkorderAsShipped(string orderid, int deliveryid, string user)
+        void MarkOrderAsShipped(string orderid, int deliveryid, string user)
         {
             var shipqry = @"update SALESDELIVERYHEADER set DELIVERYSTATUS = 'Shipped' where ORDERNUMBER=@o and DELIVERYNO=@d";
 
