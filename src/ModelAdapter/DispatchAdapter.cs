@@ -81,12 +81,12 @@ namespace DrateVex.ModelAdapter
 
             DrateVex.Model.SalesDeliveryHeader.ParseFullOrderName(fullorderid, out order, out delivery);
 
-            var h = Adapter.PopulateWithCondition<DrateVex.Model.SalesDeliveryHeader>("DeliveryNo = @delivery and OrderNumber = @order",
+            var headers = Adapter.PopulateWithCondition<DrateVex.Model.SalesDeliveryHeader>("DeliveryNo = @delivery and OrderNumber = @order",
                     CreateParameter("@delivery", delivery),
                     CreateParameter("@order", order)
                 );
 
-            return h.Length > 0 ? h[0] : null;
+            return headers.Length > 0 ? headers[0] : null;
         }
 
         /// <summary>
@@ -237,8 +237,7 @@ namespace DrateVex.ModelAdapter
                 // open when read and deleted.
                 ds.Commit();
                 ds.Dispose();
-                byte[] data = Adapter.GetBytesFromFile(tempfile);
-                return data;
+                return Adapter.GetBytesFromFile(tempfile);
             }
             finally
             {
@@ -320,18 +319,18 @@ namespace DrateVex.ModelAdapter
             }
            
 
-            var h = Adapter.PopulateWithCondition<DrateVex.Model.SalesDeliveryHeader>("DeliveryNo=@delno", CreateParameter("@delno", delivery));
+            var headers = Adapter.PopulateWithCondition<DrateVex.Model.SalesDeliveryHeader>("DeliveryNo=@delno", CreateParameter("@delno", delivery));
             // Exactly one header must match the delivery number. None or several stop processing
             // before anything is booked.
-            if (h.Length != 1)
+            if (headers.Length != 1)
                 throw new Exception("Invalid delivery order specified!");
 
             // Only Planned or InPicking deliveries accept pickings.
-            if(h[0].DeliveryStatus != "InPicking" && h[0].DeliveryStatus != "Planned")
-                throw new Exception("The specified order is not available for picking! \nStatus:"+h[0].DeliveryStatus);
+            if(headers[0].DeliveryStatus != "InPicking" && headers[0].DeliveryStatus != "Planned")
+                throw new Exception("The specified order is not available for picking! \nStatus:"+headers[0].DeliveryStatus);
 
             var useLines = ProgramSettings.Instance.Dispatch_GroupPickedLines
-                            ? GroupPics(lines)
+                            ? GroupPicks(lines)
                             : (IEnumerable<DrateVex.Model.DispatchPickLines>)lines;
 
             // Picking rows come from the grouped lines when grouping is on. Logging and carton
@@ -367,7 +366,7 @@ namespace DrateVex.ModelAdapter
                 UpdateCartons(lines);                                    
 
             // Read back after booking, so lines set to Picked above no longer count as open.
-            var sdl = Adapter.PopulateData<DrateVex.Model.SalesDelLines>("select * from SalesDelLines where DeliveryNo=@delno", CreateParameter("@delno", h[0].DeliveryNo));
+            var sdl = Adapter.PopulateData<DrateVex.Model.SalesDelLines>("select * from SalesDelLines where DeliveryNo=@delno", CreateParameter("@delno", headers[0].DeliveryNo));
             // Only a Planned item line with quantity left keeps the delivery open (descriptor
             // lines never reach the scanner). Header status, descriptor lines and additional
             // fields then stay untouched until a later submission finds nothing open.
@@ -509,7 +508,7 @@ namespace DrateVex.ModelAdapter
         /// Each line is compared with every kept entry, so cost grows with the square of the line
         /// count.
         /// </summary>
-        private IEnumerable<DrateVex.Model.DispatchPickLines> GroupPics(IEnumerable<DrateVex.Model.DispatchPickLines> lines)
+        private IEnumerable<DrateVex.Model.DispatchPickLines> GroupPicks(IEnumerable<DrateVex.Model.DispatchPickLines> lines)
         {
             List<DrateVex.Model.DispatchPickLines> result = new List<DrateVex.Model.DispatchPickLines>();
 
@@ -788,7 +787,7 @@ namespace DrateVex.ModelAdapter
         /// </summary>
         private void UpdatePickedByAdditionalFieldsValrotor(int delivery, string order)
         {
-            UpdateAdditionalFiled("17-Picked by Scanners", "True", delivery, order);
+            UpdateAdditionalField("17-Picked by Scanners", "True", delivery, order);
             var r = Adapter.ExecuteReader(
                 " select distinct EMPLOYEE  ,CATEGORY from OSTDEF_BCR_PICKINGS where  DELIVERYNO = @d  AND ORDERNO = @o",
                 CreateParameter("@d", delivery),
@@ -802,7 +801,7 @@ namespace DrateVex.ModelAdapter
                 info += r["EMPLOYEE"] + ":" + r["CATEGORY"];
             }
             r.Close();
-            UpdateAdditionalFiled("18-Pick Users", info, delivery, order);
+            UpdateAdditionalField("18-Pick Users", info, delivery, order);
 
         }
 
@@ -811,16 +810,16 @@ namespace DrateVex.ModelAdapter
         /// like a plain identifier. Otherwise, or when no column is assigned to the caption,
         /// nothing is written.
         /// </summary>
-        private void UpdateAdditionalFiled(string fieldName, string value, int delivery, string order)
+        private void UpdateAdditionalField(string fieldName, string value, int delivery, string order)
         {
-            string fieldfeild = GetAdditionalFiledName(fieldName);
-            if (string.IsNullOrEmpty(fieldfeild)) return;
-            if (!System.Text.RegularExpressions.Regex.IsMatch(fieldfeild, "^[A-Za-z_][A-Za-z0-9_$]*$")) return;
+            string column = GetAdditionalFieldName(fieldName);
+            if (string.IsNullOrEmpty(column)) return;
+            if (!System.Text.RegularExpressions.Regex.IsMatch(column, "^[A-Za-z_][A-Za-z0-9_$]*$")) return;
 
             Adapter.ExecuteNonQuery(
                 string.Format(
                 @"update SALESDELIVERYHEADER set {0} = @v where ORDERNUMBER=@o and DELIVERYNO=@d", 
-                fieldfeild),
+                column),
                    CreateParameter("@v", value.Substring(0, Math.Min(value.Length, 30)))
                 , CreateParameter("@o", order)
                 , CreateParameter("@d", delivery)
@@ -830,21 +829,21 @@ namespace DrateVex.ModelAdapter
         /// <summary>
         /// Reads the first matching row only, and returns empty when the caption has no entry.
         /// </summary>
-        private string GetAdditionalFiledName(string fieldCaption)
+        private string GetAdditionalFieldName(string fieldCaption)
         {
             IDataReader reader = Adapter.ExecuteReader(
                 @"select FIELDASSIGNEDTO from ADDITIONALFIELDS where MODULENAME ='Sales Deliveries' AND ADDFIELDCAPTION = @i ",
                 CreateParameter("@i", fieldCaption)
             );
-            string relval = "";
+            string column = "";
             if (!reader.IsClosed)
             {
                 if (reader.Read())
-                    relval = reader["FIELDASSIGNEDTO"].ToString();
+                    column = reader["FIELDASSIGNEDTO"].ToString();
             }
             reader.Close();
 
-            return relval;
+            return column;
         }
         #endregion
         #endregion
