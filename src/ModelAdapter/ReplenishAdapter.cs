@@ -210,7 +210,6 @@ Level is not null and
         /// </summary>
         public byte[] GetDataDelivery(string location)
         {
-            var decode = LocationMaster.Decode(location);
             var inAdapter = new InventoryAdapter(Adapter);
             var inventories = inAdapter.GetInventoryByLocation(LocationMaster.Decode(location));
             var itemsToDispatch = inventories.Select(i => i.ItemCode).Distinct().ToArray();
@@ -250,15 +249,13 @@ Level is not null and
         /// </summary>
         private ReplenishHeader[] GetHeaders()
         {
-            var order = new[]
+            return new[]
             {
                 new ReplenishHeader
                 {
                     OrderNumber = TransactionResultCollect,
                 },
             };
-
-            return order;
         }
 
         private ReplenishLine[] GetLines()
@@ -266,12 +263,12 @@ Level is not null and
             // The placeholder is replaced with a quoted literal, with embedded quotes doubled so
             // the location code cannot end the string early. A null code becomes an empty literal
             // rather than leaving the placeholder in the SQL.
-            var getFirstQuery = REPLENISH_QUERY.Replace(
+            var query = REPLENISH_QUERY.Replace(
                 "$REPLENISHING$",
                 "'" + (LocationMaster.Decode(ProgramSettings.Instance.Replenish_Location).LocationCode ?? string.Empty).Replace("'", "''") + "'");
 
 
-            return Adapter.PopulateData<ReplenishLine>(getFirstQuery);
+            return Adapter.PopulateData<ReplenishLine>(query);
         }
 
         internal void ProcessPickingsCollect(string order, byte[] data, string user)
@@ -289,7 +286,7 @@ Level is not null and
             sqliteDB.DiscoverTypes(System.Reflection.Assembly.GetExecutingAssembly());
             sqliteDB.CreateOrUpdateStore();
 
-            var data1 = new List<TransferPickLine>(sqliteDB.Select<TransferPickLine>("OrderNumber", TransactionResultCollect));
+            var picks = new List<TransferPickLine>(sqliteDB.Select<TransferPickLine>("OrderNumber", TransactionResultCollect));
             sqliteDB.Dispose();
 
 
@@ -301,38 +298,38 @@ Level is not null and
 
             Logger.Debug("Collected..............");
 
-            data1.ForEach(t => Logger.Debug(t.PrintFormated()));
+            picks.ForEach(t => Logger.Debug(t.PrintFormated()));
 
             // Scanner-entered batch and expiry are cleared when auto-pick is on, so grouping and
             // allocation do not use them. They are reassigned from inventory later.
             if (ProgramSettings.Instance.Replenish_AutoPickBatch)
             {
-                data1.ForEach(t => t.BatchNo = null);
+                picks.ForEach(t => t.BatchNo = null);
             }
 
             if(ProgramSettings.Instance.Replenish_AutoPickExpiryDate)
             {
-                data1.ForEach(t => t.ExpiryDate = null);
+                picks.ForEach(t => t.ExpiryDate = null);
             }
 
             Logger.Debug("Grouping Picks");
 
-            data1 = GroupPics(data1);
+            picks = GroupPicks(picks);
 
             Logger.Debug("Grouped..............");
 
-            data1.ForEach(t => Logger.Debug(t.PrintFormated()));
+            picks.ForEach(t => Logger.Debug(t.PrintFormated()));
 
             // Validation runs on the grouped lines, so merged quantities are checked rather than
             // individual scans.
-            ta.ValidateNegativeQuantity(data1, ProgramSettings.Instance.Replenish_AutoPickBatch, ProgramSettings.Instance.Replenish_AutoPickExpiryDate);
+            ta.ValidateNegativeQuantity(picks, ProgramSettings.Instance.Replenish_AutoPickBatch, ProgramSettings.Instance.Replenish_AutoPickExpiryDate);
 
             long currentTransfer = ta.CreateTransfer("Collect Replenishment by " + user);
 
             Dictionary<string, List<Inventory>> itemInventoryRegister = new Dictionary<string, List<Inventory>>();
 
             Logger.Debug("Assigned DateTime Batch...........");
-            data1.ForEach(t =>
+            picks.ForEach(t =>
                {
                    foreach (var newLine in HandleExpiryAndPatchRecordsAgainstInventory(t, itemInventoryRegister))
                    {
@@ -352,7 +349,7 @@ Level is not null and
         /// Merges lines that IsTheSame treats as matching into the first one seen, keeping
         /// first-seen order. Lines are copied so the input list is never changed.
         /// </summary>
-        List<TransferPickLine> GroupPics(IEnumerable<TransferPickLine> lines)
+        List<TransferPickLine> GroupPicks(IEnumerable<TransferPickLine> lines)
         {
             List<TransferPickLine> picks = new List<TransferPickLine>();
 
@@ -510,18 +507,18 @@ Level is not null and
             sqliteDB.DiscoverTypes(System.Reflection.Assembly.GetExecutingAssembly());
             sqliteDB.CreateOrUpdateStore();
 
-            var data1 = sqliteDB.Select<TransferPickLine>("OrderNumber", TransactionResultDeliver).ToList();
+            var picks = sqliteDB.Select<TransferPickLine>("OrderNumber", TransactionResultDeliver).ToList();
             sqliteDB.Dispose();
 
             TransferAdapter ta = new TransferAdapter(Adapter);
 
             // Delivered and returned lines are booked as scanned: there is no grouping and no
             // auto-assignment of batch or expiry.
-            ta.ValidateNegativeQuantity(data1, false, false);
+            ta.ValidateNegativeQuantity(picks, false, false);
 
             long currentTransfer = ta.CreateTransfer("Deliver Replenishment by " + user);
 
-            data1.ForEach(t => ta.ProcessPick(t, currentTransfer));
+            picks.ForEach(t => ta.ProcessPick(t, currentTransfer));
 
             ta.CloseTransfer(currentTransfer);
 
@@ -542,16 +539,16 @@ Level is not null and
             sqliteDB.DiscoverTypes(System.Reflection.Assembly.GetExecutingAssembly());
             sqliteDB.CreateOrUpdateStore();
 
-            var data1 = sqliteDB.Select<TransferPickLine>("OrderNumber", TransactionResultReturn).ToList();
+            var picks = sqliteDB.Select<TransferPickLine>("OrderNumber", TransactionResultReturn).ToList();
             sqliteDB.Dispose();
 
             TransferAdapter ta = new TransferAdapter(Adapter);
 
-            ta.ValidateNegativeQuantity(data1, false, false);
+            ta.ValidateNegativeQuantity(picks, false, false);
 
             long currentTransfer = ta.CreateTransfer("Move Replenishment by " + user);
 
-            data1.ForEach(t => ta.ProcessPick(t, currentTransfer));
+            picks.ForEach(t => ta.ProcessPick(t, currentTransfer));
 
             ta.CloseTransfer(currentTransfer);
 
