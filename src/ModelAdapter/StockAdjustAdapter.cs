@@ -108,7 +108,7 @@ namespace DrateVex.ModelAdapter
 				throw new Exception("Err: Invalid item Id");
 			}
 			
-			const string VByIdNoUpdate = @" INSERT INTO INVENTORYADJUSTLINES(
+			const string CREATE_LINE = @" INSERT INTO INVENTORYADJUSTLINES(
                         ADJUSTMENTNO,
                         ITEMCODE,                     
                         WAREHOUSECODE,
@@ -148,7 +148,7 @@ namespace DrateVex.ModelAdapter
             
             // Every line is typed "ADD" with the device quantity as given. The cost is the item's
             // LastCost.
-            DbParameter[] p1 = new DbParameter[]{
+            DbParameter[] lineParameters = new DbParameter[]{
 				CreateParameter("@ADJUSTMENTNO", order),
                 CreateParameter("@ITEMCODE",line.ItemCode ),
                 CreateParameter("@WAREHOUSECODE", line.Warehouse),
@@ -166,15 +166,15 @@ namespace DrateVex.ModelAdapter
                 CreateParameter("@ITEMCOLOUR", line.ItemColour),
                 CreateParameter("@ITEMSIZE", line.ItemSize),
             };
-            Adapter.ExecuteNonQuery(VByIdNoUpdate, p1);
+            Adapter.ExecuteNonQuery(CREATE_LINE, lineParameters);
             
             
-            object oNewOrder =  Adapter.ExecuteScallar( "SELECT GEN_ID(SYSUNIQUEID, 1) AS NEW_VALUE FROM RDB$DATABASE ",
+            object oLogId =  Adapter.ExecuteScallar( "SELECT GEN_ID(SYSUNIQUEID, 1) AS NEW_VALUE FROM RDB$DATABASE ",
 			                                           new DbParameter[0]);
 			
 			// Stored as a double. It stays exact up to 2^53, so the later lookup by SYSUNIQUEID
 			// still matches.
-			double newOrder = (long)oNewOrder;
+			double logId = (long)oLogId;
 			
 			// PREQTYONHAND comes from the device's OriginalQty. AFTQTYONHAND starts at 0 and is
 			// replaced in PostUpdateAdjustmentLog.
@@ -258,7 +258,7 @@ namespace DrateVex.ModelAdapter
 				CreateParameter("@AFTQTYONHAND", 0d),
 				CreateParameter("@EMPLOYEE", line.Employee),
 				CreateParameter("@BCR", line.Bcr),
-				CreateParameter("@SYSUNIQUEID", newOrder),
+				CreateParameter("@SYSUNIQUEID", logId),
 				CreateParameter("@LASTCOST", item.LastCost),
 				CreateParameter("@STANDARDCOST", 0),
 				CreateParameter("@AVERAGECOST", item.AverageCost)
@@ -267,7 +267,7 @@ namespace DrateVex.ModelAdapter
             
             Adapter.ExecuteNonQuery(CREATE_LOG, pp);
             
-            return newOrder;
+            return logId;
             
 		}
 		
@@ -276,8 +276,8 @@ namespace DrateVex.ModelAdapter
 		/// a per-warehouse or per-location quantity.
 		/// </summary>
 		void PostUpdateAdjustmentLog(double reference){
-			string classicQuery = "UPDATE OSTDEF_BCR_INV_ADJUSTMENTS a SET a.AFTQTYONHAND = (select b.ONHANDQTY from ITEMMASTER b where b.itemcode = a.itemcode) where a.SYSUNIQUEID = @r ";
-			Adapter.ExecuteNonQuery(classicQuery, new DbParameter[]{
+			string query = "UPDATE OSTDEF_BCR_INV_ADJUSTMENTS a SET a.AFTQTYONHAND = (select b.ONHANDQTY from ITEMMASTER b where b.itemcode = a.itemcode) where a.SYSUNIQUEID = @r ";
+			Adapter.ExecuteNonQuery(query, new DbParameter[]{
 			                       	CreateParameter("@r", reference)
 			                        
 			                       });
