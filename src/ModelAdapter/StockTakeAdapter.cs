@@ -30,7 +30,7 @@ namespace DrateVex.ModelAdapter
 			StocktakeLine[] lines = GetOpenStocktakeLines();
 			
 			
-			ItemMasterAdapter items = new ItemMasterAdapter(Adapter);
+			ItemMasterAdapter itemAdapter = new ItemMasterAdapter(Adapter);
 			
             
 			string tmp = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Guid.NewGuid().ToString(), ".tmp"));
@@ -47,9 +47,9 @@ namespace DrateVex.ModelAdapter
 			
 			db.BulkInsert(lines);
 			
-			db.BulkInsert(items.GetAllItems());
+			db.BulkInsert(itemAdapter.GetAllItems());
 			
-			items.FillItemReferences(db);
+			itemAdapter.FillItemReferences(db);
 			
 			// Commit and Dispose come before reading the bytes, so the file holds all inserted
 			// rows.
