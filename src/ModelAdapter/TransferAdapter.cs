@@ -72,8 +72,7 @@ namespace DrateVex.ModelAdapter
                 // The store is disposed before its file is read into bytes and deleted.
                 store.Dispose();
 
-                var data = Adapter.GetBytesFromFile(tempFileName);
-                return data;
+                return Adapter.GetBytesFromFile(tempFileName);
             }
             finally
             {
@@ -124,13 +123,13 @@ namespace DrateVex.ModelAdapter
         internal Int64 CreateTransfer(String reference)
         {
             
-            var n = Adapter.ExecuteScallar("insert into INVENTORYTRANSFERS (TRANSFERREFERENCE,TRANSFERSTYLE) values(@reference,'Location Transfer')returning transferno ",
+            var transferNo = Adapter.ExecuteScallar("insert into INVENTORYTRANSFERS (TRANSFERREFERENCE,TRANSFERSTYLE) values(@reference,'Location Transfer')returning transferno ",
                                                                 CreateParameter("@reference", reference));
 
             // The scalar comes back as a boxed Int32. Unboxing needs that exact type, so it is
             // unboxed to Int32 and then widened. Unboxing straight to Int64 would throw
             // InvalidCastException.
-            return (Int64)((Int32)n);
+            return (Int32)transferNo;
         }
 
         /// <summary>
@@ -309,20 +308,20 @@ namespace DrateVex.ModelAdapter
             if (!Config.ProgramSettings.Instance.Transfer_PreventNegativeQuantity)
                 return;
 
-            var iAdapter = new InventoryAdapter(Adapter);
-            var iAdapterItm = new ItemMasterAdapter(Adapter);
+            var inventoryAdapter = new InventoryAdapter(Adapter);
+            var itemAdapter = new ItemMasterAdapter(Adapter);
 
             var itemGroups = lines.GroupBy(t => t.ItemCode);
 
             foreach (var itmGroup in itemGroups)
             {
                 IEnumerable<TransferPickLine> sourceOutgoing = itmGroup;
-                var current = iAdapter.GetInventoryByItemId(itmGroup.Key);
+                var current = inventoryAdapter.GetInventoryByItemId(itmGroup.Key);
 
-                var item = iAdapterItm.Find(itmGroup.Key);
+                var item = itemAdapter.Find(itmGroup.Key);
                 // The unit list lets GetBaseQty convert each line and inventory row to base
                 // quantity, so mixed units compare correctly.
-                item.ItemUnits = iAdapterItm.GetItemUnits(itmGroup.Key).ToArray();
+                item.ItemUnits = itemAdapter.GetItemUnits(itmGroup.Key).ToArray();
 
                 while (sourceOutgoing.Any())
                 {
@@ -341,7 +340,6 @@ namespace DrateVex.ModelAdapter
                     var sub = sourceOutgoing.Where(t => PickHelper.Equals(t, first, comparison));
                     sourceOutgoing = sourceOutgoing.Except(sub);
 
-                    var itmGroup1 = itmGroup;
                     var outgoing = sub.Sum(t => item.GetBaseQty(t));
 
                     var onhand = (from t in current
@@ -357,7 +355,7 @@ namespace DrateVex.ModelAdapter
                         Logger.Error(str);
                         Logger.Debug("Dumping Item Movements:");
 
-                        foreach (var itm in itmGroup1)
+                        foreach (var itm in itmGroup)
                         {
                             Logger.Debug(itm.PrintFormated());
                         }
