@@ -21,7 +21,7 @@ namespace DrateVex.ModelAdapter
 		/// Mod-10 check digit: weights 3 and 1 alternate from the rightmost digit. Example: "12"
 		/// gives 2*3 + 1*1 = 7, and (1000-7)%10 = 3, so '3'. Input must be digits only.
 		/// </summary>
-		private char calculate_cd(string val)
+		private char CalculateCheckDigit(string val)
 		{
 			int factor = 3;
 			int sum = 0;
@@ -34,35 +34,35 @@ namespace DrateVex.ModelAdapter
 
 			// Subtracting from 1000 keeps the result non-negative. 17 digits sum to at most 315,
 			// and the result is 0 when the sum is a multiple of 10.
-			char chunk = (char)((1000 - (sum)) % 10);
-			chunk += (char)'0';
+			char checkDigit = (char)((1000 - (sum)) % 10);
+			checkDigit += '0';
 
-			return chunk;
+			return checkDigit;
 		}
 
 		public long GenerateCarton(string order, int delivery)
 		{
 			long prefix = DrateVex.Common.Util.ParseNumber(DrateVex.Config.ProgramSettings.Instance.SSCC_CompanyPrefix, 0);
 
-			long cno = GenerateCartonNumber();
+			long cartonNo = GenerateCartonNumber();
 
 			// Prefix (8 digits) plus counter (9 digits) give the 17 digits the check digit covers.
 			// D8/D9 only pad, so wider values lengthen the code.
-			char cd = calculate_cd(String.Format("{0:D8}{1:D9}", prefix, cno));
+			char checkDigit = CalculateCheckDigit(String.Format("{0:D8}{1:D9}", prefix, cartonNo));
 
-			string sscc = String.Format("(00) {0:D8} {1:D9} {2}", prefix, cno, cd);
-			string barcode = String.Format("&C;&1;00{0:D8}{1:D9}{2}", prefix, cno, cd);
+			string sscc = String.Format("(00) {0:D8} {1:D9} {2}", prefix, cartonNo, checkDigit);
+			string barcode = String.Format("&C;&1;00{0:D8}{1:D9}{2}", prefix, cartonNo, checkDigit);
 
 			this.Adapter.ExecuteNonQuery("INSERT INTO OSTDEF_CARTONS(ID,SSCC,BARCODE,ORDERNO,DELIVERYNO ) " +
 				"VALUES(@id,@sscc,@bc, @order,@delivery) ",
-				CreateParameter("@id", cno),
+				CreateParameter("@id", cartonNo),
 				CreateParameter("@sscc", sscc),
 				CreateParameter("@bc", barcode),
 				CreateParameter("@order", order),
 				CreateParameter("@delivery", delivery)
 			);
 
-			return cno;
+			return cartonNo;
 		}
 
 		/// <summary>
