@@ -18,12 +18,12 @@ namespace DrateVex.ModelAdapter
 		public ConsolidationHeader[] GetHeader()
 		{
 			// Minute-resolution stamp; calls within the same minute get the same number.
-			DrateVex.Model.ConsolidationHeader h = new DrateVex.Model.ConsolidationHeader
+			DrateVex.Model.ConsolidationHeader header = new DrateVex.Model.ConsolidationHeader
 			{
 				OrderNumber = DateTime.Now.ToString("ddMMyyHHmm")
 
 			};
-			return new[] { h };
+			return new[] { header };
 		}
 
 		public ConsolidationLines[] GetLines()
@@ -103,9 +103,7 @@ namespace DrateVex.ModelAdapter
 				// Disposing closes the SQLite file before its bytes are read back.
 				store.Dispose();
 
-				byte[] retVal = this.Adapter.GetBytesFromFile(tmp);
-
-				return retVal;
+				return this.Adapter.GetBytesFromFile(tmp);
 			}
 			finally
 			{
@@ -132,19 +130,19 @@ namespace DrateVex.ModelAdapter
 				// The file is closed before booking, so the booking work does not keep it open.
 				store.Dispose();
 
-				TransferAdapter tradapter = new TransferAdapter(base.Adapter);
+				TransferAdapter transferAdapter = new TransferAdapter(base.Adapter);
 				// All picks from one upload go into a single transfer. Quantities are validated before
 				// any pick is booked.
-				long trid = tradapter.CreateTransfer("ConPick by " + user);
+				long transferId = transferAdapter.CreateTransfer("ConPick by " + user);
 				{
-					tradapter.ValidateNegativeQuantity(lines, false, false);
+					transferAdapter.ValidateNegativeQuantity(lines, false, false);
 
 					foreach (var l in lines)
 					{
-						tradapter.ProcessPick(l, trid);
+						transferAdapter.ProcessPick(l, transferId);
 					}
 
-					tradapter.CloseTransfer(trid);
+					transferAdapter.CloseTransfer(transferId);
 				}
 			}
 			finally
