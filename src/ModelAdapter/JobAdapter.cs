@@ -36,8 +36,7 @@ namespace DrateVex.ModelAdapter
     	                                    
             ";
             
-            JobHeader[] res=Adapter.PopulateWithCondition<JobHeader>(selectOpenPickings);
-            return res;
+            return Adapter.PopulateWithCondition<JobHeader>(selectOpenPickings);
         }
 
         internal ItemMaster[] GetOrderItems(string order)
@@ -122,57 +121,56 @@ namespace DrateVex.ModelAdapter
             // GetStore copies the template onto this path, and the copy fails if a file is already
             // there.
             if (IO.File.Exists(tmp)) IO.File.Delete(tmp);
-            OpenNETCF.ORM.SQLiteDataStore res = GetStore(tmp);
+            OpenNETCF.ORM.SQLiteDataStore store = GetStore(tmp);
           
 
             try
             {
                 // All inserts run in one transaction and are committed together.
-                res.BeginTransaction();
+                store.BeginTransaction();
         
                 Logger.Debug("Insert jobs");
-                res.BulkInsert(jobs);
+                store.BulkInsert(jobs);
            
                 Logger.Debug ("Insert items");
-                res.BulkInsert(items);
+                store.BulkInsert(items);
             
                 Logger.Debug ("Insert lines");
-                res.BulkInsert(lines);
+                store.BulkInsert(lines);
             
                 Logger.Debug ("Insert tasks");
-                res.BulkInsert(tasks);
+                store.BulkInsert(tasks);
             
                 Logger.Debug ("Insert actuals");
-                res.BulkInsert(actuals);
+                store.BulkInsert(actuals);
            
                 Logger.Debug ("Insert descriptors");
-                res.BulkInsert(descriptor);
+                store.BulkInsert(descriptor);
            
                 Logger.Debug ("Insert labour");
-                res.BulkInsert(labour);
+                store.BulkInsert(labour);
             
                 Logger.Debug ("Insert locations");
-                res.BulkInsert((new LocationAdapter(Adapter)).Get());
+                store.BulkInsert((new LocationAdapter(Adapter)).Get());
 
                 if (!string.IsNullOrEmpty(order))
                 {
-                    ItemMasterAdapter ima = new ItemMasterAdapter(Adapter);
-                    res.BulkInsert(ima.GetAllItems());
+                    ItemMasterAdapter itemAdapter = new ItemMasterAdapter(Adapter);
+                    store.BulkInsert(itemAdapter.GetAllItems());
                     // This runs after the items are inserted, inside the same transaction.
-                    ima.FillItemReferences(res);
+                    itemAdapter.FillItemReferences(store);
                 }
             
                 // The store is committed and closed before the file is read, so the returned bytes
                 // hold every insert and the file can be deleted.
-                res.Commit();
-                res.Dispose();
+                store.Commit();
+                store.Dispose();
 
-				byte[] ret = Adapter.GetBytesFromFile(tmp);
-			    return ret;
+				return Adapter.GetBytesFromFile(tmp);
             }
             finally
             {
-                res.Dispose();
+                store.Dispose();
                 IO.File.Delete(tmp);
             }
         }
