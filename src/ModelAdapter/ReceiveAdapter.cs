@@ -25,16 +25,15 @@ namespace DrateVex.ModelAdapter
             // Selects headers in status 'Open' or 'Receipts' that have at least one open line of
             // code type 'Item Code'. The item, line and allocation queries below use the same
             // filter, so every exported row belongs to an exported header.
-            var r = Adapter.PopulateWithCondition<PurchaseHeader>(@"
+            return Adapter.PopulateWithCondition<PurchaseHeader>(@"
                         (PurchaseHeader.OrderStatus='Open' or PurchaseHeader.OrderStatus = 'Receipts')  AND 
                         (       select count(*) from PurchaseLines where PurchaseLines.LineStatus = 'Open' AND 
                                 PurchaseLines.OrderNumber = PurchaseHeader.OrderNumber AND PurchaseLines.CodeType = 'Item Code') 
                             > 0
             ");
-            return r;
         }
 
-        internal ItemMaster[] GetItemGetOpenPurchaseOrders()
+        internal ItemMaster[] GetItemsForOpenPurchaseOrders()
         {
             // Item masters for the distinct line codes of those open item-code lines.
             return Adapter.PopulateWithCondition<ItemMaster>(@"
@@ -83,7 +82,7 @@ namespace DrateVex.ModelAdapter
             Logger.Debug( "GetOpenPurchaseOrdersData");
             string file = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Guid.NewGuid().ToString(), ".tmp"));
             PurchaseHeader[] openPurchases = GetOpenPurchaseOrders();
-            ItemMaster[] items = GetItemGetOpenPurchaseOrders();
+            ItemMaster[] items = GetItemsForOpenPurchaseOrders();
             PurchaseLines[] lines = GetPurchaseLinesForOpenPurchaseOrders();
             PurchaseAllocations[] allocations = GetPurchaseAllocationsForOpenPurchaseOrders();
             Logger.Debug( "Creating database");
@@ -182,7 +181,7 @@ namespace DrateVex.ModelAdapter
                     int receiptNumber = CreateNewReceipt(order);
                     foreach (LineNumber line in order.LineNumbers)
                     {
-                        UpdateReceivedQuantitities(receiptNumber, line);
+                        UpdateReceivedQuantities(receiptNumber, line);
                     }
                     CloseReceipt(receiptNumber);
                 }
@@ -213,7 +212,7 @@ namespace DrateVex.ModelAdapter
                 return (int)Adapter.ExecuteScallar(selectParmcommand, CreateParameter("@order", order.OrderNumber));
             }
 
-            private void UpdateReceivedQuantitities(int receiptNumber, LineNumber line)
+            private void UpdateReceivedQuantities(int receiptNumber, LineNumber line)
             {
                 Adapter.ExecuteNonQuery(@"Update PURCHASERECEIPTLINES SET RECEIPTQTY=@receivedQty 
                                         WHERE 
@@ -239,25 +238,25 @@ namespace DrateVex.ModelAdapter
                 // Records for which IsTheSame holds collapse into the first of them, whose Qty
                 // becomes the total. That first record object itself is changed, and the order of
                 // first appearance is kept.
-                var a = new List<ReceivalPickLines>();
+                var merged = new List<ReceivalPickLines>();
                 foreach (ReceivalPickLines line in newLines)
                 {
                     bool found = false;
-                    foreach (ReceivalPickLines line2 in a)
+                    foreach (ReceivalPickLines kept in merged)
                     {
-                        if (line2.IsTheSame(line))
+                        if (kept.IsTheSame(line))
                         {
-                            line2.Qty += line.Qty;
+                            kept.Qty += line.Qty;
                             found = true;
                             break;
                         }
                     }
                     if (!found)
                     {
-                        a.Add(line);
+                        merged.Add(line);
                     }
                 }
-                return a.ToArray();
+                return merged.ToArray();
             }
 
             private void UpdateReceiptLineAllocations(PurchaseReceiptAllocations newAllocations)
@@ -387,9 +386,9 @@ namespace DrateVex.ModelAdapter
             {
                 private readonly Dictionary<int, LineNumber> _lines = new Dictionary<int, LineNumber>();
 
-                internal Order(string a)
+                internal Order(string orderNumber)
                 {
-                    OrderNumber = a;
+                    OrderNumber = orderNumber;
                 }
 
                 internal string OrderNumber { get; private set; }
