@@ -42,9 +42,9 @@ namespace DrateVex.ModelAdapter
 			}
 		}
 
-		internal DbParameter CreateParameter(string s, object o)
+		internal DbParameter CreateParameter(string name, object value)
         {
-            return Adapter.CreateParameter(s, o);
+            return Adapter.CreateParameter(name, value);
         }
 
 		/// <summary>

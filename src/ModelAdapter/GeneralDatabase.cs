@@ -24,10 +24,10 @@ namespace DrateVex.ModelAdapter
             string tempPath = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Guid.NewGuid().ToString(), ".tmp"));
 
 
-            EmployeeAdapter e = new EmployeeAdapter(Adapter);
+            EmployeeAdapter employeeAdapter = new EmployeeAdapter(Adapter);
             // The employee query runs before the temp file is created. A failure here leaves no
             // file behind.
-            ResourceMaster[] employees = e.Get(settings.EmployeeDepartments.Split(new char[]{';'},StringSplitOptions.RemoveEmptyEntries), settings.Employees.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries) );
+            ResourceMaster[] employees = employeeAdapter.Get(settings.EmployeeDepartments.Split(new char[]{';'},StringSplitOptions.RemoveEmptyEntries), settings.Employees.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries) );
         
             if (File.Exists(tempPath))
                 File.Delete(tempPath);
@@ -41,8 +41,8 @@ namespace DrateVex.ModelAdapter
             master.BulkInsert(employees);
 
 
-            LocationAdapter l = new LocationAdapter(Adapter);
-            master.BulkInsert(l.Get());
+            LocationAdapter locationAdapter = new LocationAdapter(Adapter);
+            master.BulkInsert(locationAdapter.Get());
 
 
             master.Commit();

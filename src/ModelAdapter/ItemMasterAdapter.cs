@@ -42,19 +42,19 @@ namespace DrateVex.ModelAdapter
         /// Tries in order the item code, the main item barcode, then the extra barcodes in
         /// ITEMBARCODES, and the first hit wins. Returns null when nothing matches.
         /// </summary>
-        internal ItemMaster FindBarcode(string s, bool fillReference)
+        internal ItemMaster FindBarcode(string barcode, bool fillReference)
         {
             // Starts empty so the item-code lookup always runs first.
             ItemMaster[] items = new ItemMaster[] { };
 
             if(items.Length == 0)
-                items = Adapter.PopulateWithCondition<ItemMaster>("ItemCode = @item", CreateParameter("@item", s));
+                items = Adapter.PopulateWithCondition<ItemMaster>("ItemCode = @item", CreateParameter("@item", barcode));
 
             if (items.Length == 0)
-                items = Adapter.PopulateWithCondition<ItemMaster>("ItemBarcode = @item", CreateParameter("@item", s));
+                items = Adapter.PopulateWithCondition<ItemMaster>("ItemBarcode = @item", CreateParameter("@item", barcode));
 
             if (items.Length == 0)
-                items = Adapter.PopulateWithCondition<ItemMaster>("ItemCode in  ( select ITEMBARCODES.ITEMCODE from ITEMBARCODES where ITEMBARCODES.ITEMBARCODE = @item)", CreateParameter("@item", s));
+                items = Adapter.PopulateWithCondition<ItemMaster>("ItemCode in  ( select ITEMBARCODES.ITEMCODE from ITEMBARCODES where ITEMBARCODES.ITEMBARCODE = @item)", CreateParameter("@item", barcode));
             
             if(items.Length== 0)
                 return null;

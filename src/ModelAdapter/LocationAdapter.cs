@@ -70,12 +70,12 @@ namespace DrateVex.ModelAdapter
         /// </summary>
         internal long[] AllocatePalletNumbers(int count)
         {
-            List<long> u = new List<long>();
+            List<long> pallets = new List<long>();
             for(int i=0; i < count; i++)
             {
-                u.Add(GeneratePalletNumber());
+                pallets.Add(GeneratePalletNumber());
             }
-            return u.ToArray();
+            return pallets.ToArray();
         }
 
     }

@@ -62,8 +62,7 @@ namespace DrateVex.ModelAdapter
                 // file handle is released.
                 store.Dispose();
 
-                byte[] data = Adapter.GetBytesFromFile(fileName);
-                return data;
+                return Adapter.GetBytesFromFile(fileName);
             }
             finally
             {
