@@ -139,7 +139,7 @@ namespace DrateVex.Repository
         {
             if (_applyChanges == false)
             {
-                var dbMigration = new SQLiteDataStore2(StoreFileName);
+                var dbMigration = new SQLiteMigrationDataStore(StoreFileName);
                 dbMigration.ApplyChanges(typeof(Model.DeviceOperator), Model.DataModelChangeRegister.Get());
                 _applyChanges = true;
             }

@@ -1,5 +1,5 @@
 // Stand-in for OpenNETCF.ORM (not served by any registry), written from the program's callers
-// (src/Repository, src/ModelAdapter, src/DbAdapter, src/OpenNETCF/ORM/SQLiteDataStore2.cs):
+// (src/Repository, src/ModelAdapter, src/DbAdapter, src/OpenNETCF/ORM/SQLiteMigrationDataStore.cs):
 // a store of [Entity] classes in a SQLite file over System.Data.SQLite.
 using System;
 using System.Collections;

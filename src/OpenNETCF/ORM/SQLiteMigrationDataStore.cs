@@ -6,9 +6,9 @@ using DrateVex.Common.Interfaces.Model;
 
 namespace OpenNETCF.ORM
 {
-    public class SQLiteDataStore2 : SQLiteDataStore
+    public class SQLiteMigrationDataStore : SQLiteDataStore
     {
-        public SQLiteDataStore2(string filename) : base(filename)
+        public SQLiteMigrationDataStore(string filename) : base(filename)
         {
         }
         /// <summary>
