@@ -73,7 +73,7 @@ namespace DrateVex.Common.Interfaces.Model
     /// </summary>
     public class SchemaChange
     {
-        public string ColumName { get; set; }
+        public string ColumnName { get; set; }
         public string TypeDetails { get; set; }
     }
 }

@@ -40,8 +40,8 @@ namespace DrateVex.Model
 		{
 			return new[]
 			{
-				new SchemaChange { ColumName = "Restrictions", TypeDetails = "INTEGER" },
-				new SchemaChange { ColumName = "Grouping", TypeDetails = "TEXT" }
+				new SchemaChange { ColumnName = "Restrictions", TypeDetails = "INTEGER" },
+				new SchemaChange { ColumnName = "Grouping", TypeDetails = "TEXT" }
 			};
 		}
 	}

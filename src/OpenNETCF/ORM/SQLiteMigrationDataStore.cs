@@ -29,9 +29,9 @@ namespace OpenNETCF.ORM
         /// Add columns for missing fields to the table
         /// </summary>
         /// <param name="entity"></param>
-        /// <param name="columName"></param>
+        /// <param name="columnName"></param>
         /// <param name="type"></param>
-        public void AddColumn(Type entity, string columName, string type)
+        public void AddColumn(Type entity, string columnName, string type)
         {
             var entityinfo = Entities.Where(t => t.EntityType == entity).FirstOrDefault();
             IDbConnection cnn = GetNewConnectionObject();
@@ -50,7 +50,7 @@ namespace OpenNETCF.ORM
                 // name differing only in case counts as missing.
                 while (reader.Read() && !existfield)
                 {
-                    existfield = reader.GetString(nameindex) == columName;
+                    existfield = reader.GetString(nameindex) == columnName;
                 }
                 reader.Close();
                 cmd.Dispose();
@@ -61,7 +61,7 @@ namespace OpenNETCF.ORM
                     cmd.Connection = cnn;
                     // The type text is appended unquoted, so it must be a valid SQLite column type
                     // clause.
-                    cmd.CommandText = "ALTER  TABLE " + QuoteIdentifier(entityinfo.EntityName) + " ADD COLUMN " + QuoteIdentifier(columName) + " " + type;
+                    cmd.CommandText = "ALTER  TABLE " + QuoteIdentifier(entityinfo.EntityName) + " ADD COLUMN " + QuoteIdentifier(columnName) + " " + type;
                     cmd.ExecuteNonQuery();
                 }
             }
@@ -88,7 +88,7 @@ namespace OpenNETCF.ORM
 
             foreach (var change in changes)
             {
-                AddColumn(type, change.ColumName, change.TypeDetails);
+                AddColumn(type, change.ColumnName, change.TypeDetails);
             }
         }
     }
