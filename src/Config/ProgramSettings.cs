@@ -363,7 +363,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Server date and time
     /// </summary>
-    [IniAttribute("APPLICATION", (int)0, IsHidden = true)]
+    [IniAttribute("APPLICATION", 0, IsHidden = true)]
     public double ServerDateTime { get; set; }
 
     /// <summary>
@@ -393,13 +393,13 @@ namespace DrateVex.Config {
     /// <summary>
     /// Days the registration has left before it runs out
     /// </summary>
-    [IniAttribute("APPLICATION", (int)0, IsHidden = true)]
+    [IniAttribute("APPLICATION", 0, IsHidden = true)]
     public int RegistrationDaysLeft { get; set; }
 
     /// <summary>
     /// Number of units in the registration key
     /// </summary>
-    [IniAttribute("APPLICATION", (int)0, IsHidden = true)]
+    [IniAttribute("APPLICATION", 0, IsHidden = true)]
     public int RegisteredUnits { get; set; }
 
     /// <summary>
@@ -483,7 +483,7 @@ namespace DrateVex.Config {
     #endregion
     #region Printing
 
-    [IniAttribute("APPLICATION", (string)"", DisplayOrder = 1.0f, SectionTitle = "PRINTING", Description = "Sets the address of the DrateVex Print Server.")]
+    [IniAttribute("APPLICATION", "", DisplayOrder = 1.0f, SectionTitle = "PRINTING", Description = "Sets the address of the DrateVex Print Server.")]
     public string PrintServerAddress { get; set; }
     #endregion
     #region Application Common
@@ -581,7 +581,7 @@ namespace DrateVex.Config {
                 If not ticked, serial numbers are case sensitive.")]
     public bool SerialNumbers_IgnoreCase { get; set; }
 
-    [IniAttribute("CLIENT", (int)0, DisplayOrder = 10, Description = @"
+    [IniAttribute("CLIENT", 0, DisplayOrder = 10, Description = @"
                 This option controls whether translation (ie editing) is performed on barcodes.<br>
                 This option can be set to the following values:<br>
                 0 – No translation is performed.<br>
@@ -609,7 +609,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Warehouse Location option. this decides where to get the starting picking location
     /// </summary>
-    [IniAttribute("DISPATCH", "<DEFAULT>", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Location", Description = @"
+    [IniAttribute("DISPATCH", "<DEFAULT>", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Location", Description = @"
          If this option is left blank, the user must enter a warehouse location for each item scanned.<br>
          If set to &lt;DEFAULT&gt;, the default warehouse location will be used for the current item.<br>
          If set to &lt;ORDER&gt;, the user will be prompted to enter their current location, and subsequent items scanned will use that same location.<br>
@@ -639,7 +639,7 @@ namespace DrateVex.Config {
         ")]
     public string Dispatch_FilterLines { get; set; }
 
-    [IniAttribute("DISPATCH", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
+    [IniAttribute("DISPATCH", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -648,7 +648,7 @@ namespace DrateVex.Config {
         ")]
     public string Dispatch_DefaultQty { get; set; }
 
-    [IniAttribute("DISPATCH", (int)0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
+    [IniAttribute("DISPATCH", 0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
             This options sets how default item location is shown on the scanner. The following options are available:<br>
                 0 or blank - Show next available pick location.<br>
                 1 - Show default item location.<br>
@@ -664,7 +664,7 @@ namespace DrateVex.Config {
     /// <summary>
     ///     Dispatch_UpdateInventory option
     /// </summary>
-    [IniAttribute("DISPATCH", true, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Allow to Update Inventory", Description = @"
+    [IniAttribute("DISPATCH", true, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Allow to Update Inventory", Description = @"
             If this option is ticked and a user enters or scans more of an item than is shown as available in the inventory, 
             the scanner will prompt the user to adjust the inventory.<br>
             If this option is not ticked, the user will not be allowed to scan or enter more of an item than is shown as available.
@@ -674,7 +674,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Use automatic pick non serialised items option
     /// </summary>
-    [IniAttribute("DISPATCH", true, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
+    [IniAttribute("DISPATCH", true, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically pick a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -715,7 +715,7 @@ namespace DrateVex.Config {
     /// <summary>
     ///     Dispatch_LockOrders option
     /// </summary>
-    [IniAttribute("DISPATCH", true, DisplayOrder = (int)2, DisplayName = "Lock Orders", Group = "Order Options", Description = @"
+    [IniAttribute("DISPATCH", true, DisplayOrder = 2, DisplayName = "Lock Orders", Group = "Order Options", Description = @"
             If this option is ticked, the scanner will lock the order or category for picking, so if another user tries to pick it, they will get a warning message.
         ")]
     public bool Dispatch_LockOrders { get; set; }
@@ -859,7 +859,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Warehouse Location option. this decides where to get the starting picking location
     /// </summary>
-    [IniAttribute("SALES", "<DEFAULT>", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Location", Description = @"
+    [IniAttribute("SALES", "<DEFAULT>", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Location", Description = @"
          If this option is left blank, the user must enter a warehouse location for each item scanned.<br>
          If set to &lt;DEFAULT&gt;, the default warehouse location will be used for the current item.<br>
          If set to &lt;ORDER&gt;, the user will be prompted to enter their current location, and subsequent items scanned will use that same location.<br>
@@ -868,7 +868,7 @@ namespace DrateVex.Config {
         ")]
     public string Sales_Location { get; set; }
 
-    [IniAttribute("SALES", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
+    [IniAttribute("SALES", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -876,7 +876,7 @@ namespace DrateVex.Config {
         ")]
     public string Sales_DefaultQty { get; set; }
 
-    [IniAttribute("SALES", (int)0, DisplayOrder = (int)1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
+    [IniAttribute("SALES", 0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
             This options sets how default item location is shown on the scanner. The following options are available:<br>
                 0 or blank - Show next available pick location.<br>
                 1 - Show default item location.<br>
@@ -886,7 +886,7 @@ namespace DrateVex.Config {
     /// <summary>
     ///     Sales_UpdateInventory option
     /// </summary>
-    [IniAttribute("SALES", true, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Allow to Update Inventory", Description = @"
+    [IniAttribute("SALES", true, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Allow to Update Inventory", Description = @"
             If this option is ticked and a user enters or scans more of an item than is shown as available in the inventory, 
             the scanner will prompt the user to adjust the inventory.<br>
             If this option is not ticked, the user will not be allowed to scan or enter more of an item than is shown as available.
@@ -896,7 +896,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Use automatic pick non serialised items option
     /// </summary>
-    [IniAttribute("SALES", true, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
+    [IniAttribute("SALES", true, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically pick a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -915,7 +915,7 @@ namespace DrateVex.Config {
     /// <summary>
     ///     Sales_CreateDeliveryOrder option
     /// </summary>
-    [IniAttribute("SALES", true, DisplayOrder = (int)0, Group = "Order Creation", DisplayName = "Create a delivery order.", Description = @"
+    [IniAttribute("SALES", true, DisplayOrder = 0, Group = "Order Creation", DisplayName = "Create a delivery order.", Description = @"
             If this option is ticked, DrateVex will create automatically create a delivery order.<br>
         ")]
     public bool Sales_CreateDeliveryOrder { get; set; }
@@ -951,7 +951,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Sales_ValidatePicksAgainstInventory option
     /// </summary>
-    [IniAttribute("SALES", true, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Validate Picks Against Inventory", Description = @"
+    [IniAttribute("SALES", true, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Validate Picks Against Inventory", Description = @"
             If this option is ticked, the scanner program validates that each item is in inventory and prevents the user from picking the item if it isn't.
         ")]
     public bool Sales_ValidatePicksAgainstInventory { get; set; }
@@ -959,7 +959,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Sales_UseSmallestUoM option
     /// </summary>
-    [IniAttribute("SALES", false, DisplayOrder = (int)0, Group = "Picking Options",
+    [IniAttribute("SALES", false, DisplayOrder = 0, Group = "Picking Options",
     DisplayName = "Use Smallest Unit Of Measure", Description = @"
          If this option is ticked, the scanner program will default to the smallest unit of measure for the product rather than the default line unit of measure.
         ")]
@@ -983,7 +983,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Warehouse Location option. this decides where to get the starting picking location
     /// </summary>
-    [IniAttribute("REPLENISH", "<ORDER>", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Location", Description = @"
+    [IniAttribute("REPLENISH", "<ORDER>", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Location", Description = @"
          If this option is left blank, the user must enter a warehouse location for each item scanned.<br>
          If set to &lt;DEFAULT&gt;, the default warehouse location will be used for the current item.<br>
          If set to &lt;ORDER&gt;, the user will be prompted to enter their current location, and subsequent items scanned will use that same location.<br>
@@ -1010,7 +1010,7 @@ namespace DrateVex.Config {
         ")]
     public string Replenish_FilterLines { get; set; }
 
-    [IniAttribute("REPLENISH", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
+    [IniAttribute("REPLENISH", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -1030,7 +1030,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Warehouse Location option. this decides where to startwith the scanpacking
     /// </summary>
-    [IniAttribute("SCANPACK", "<DEFAULT>", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Location", Description = @"
+    [IniAttribute("SCANPACK", "<DEFAULT>", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Location", Description = @"
          If this option is left blank, the user must enter a warehouse location for each item scanned.<br>
          If set to &lt;DEFAULT&gt;, the default warehouse location will be used for the current item.<br>
          If set to &lt;ORDER&gt;, the user will be prompted to enter their current location, and subsequent items scanned will use that same location.<br>
@@ -1060,7 +1060,7 @@ namespace DrateVex.Config {
         ")]
     public string ScanPack_FilterLines { get; set; }
 
-    [IniAttribute("SCANPACK", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
+    [IniAttribute("SCANPACK", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -1069,7 +1069,7 @@ namespace DrateVex.Config {
         ")]
     public string ScanPack_DefaultQty { get; set; }
 
-    [IniAttribute("SCANPACK", (int)0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
+    [IniAttribute("SCANPACK", 0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
             This options sets how default item location is shown on the scanner. The following options are available:<br>
                 0 or blank - Show next available pick location.<br>
                 1 - Show default item location.<br>
@@ -1085,7 +1085,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Use automatic pick non serialised items option
     /// </summary>
-    [IniAttribute("SCANPACK", true, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Scan pick non-serialised items", Description = @"
+    [IniAttribute("SCANPACK", true, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Scan pick non-serialised items", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically pick a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -1136,7 +1136,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Consolidation destination location
     /// </summary>
-    [IniAttribute("CONSOLIDATION", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Destination Location", Description = @"
+    [IniAttribute("CONSOLIDATION", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Destination Location", Description = @"
          If this option is left blank, the user must enter a destination consolidation location.<br>
          The value is set in the following format: Location Code or Warehouse Code:Location Code
         ")]
@@ -1145,7 +1145,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Warehouse Location option. this decides where from to start consolidating
     /// </summary>
-    [IniAttribute("CONSOLIDATION", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Location", Description = @"
+    [IniAttribute("CONSOLIDATION", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Location", Description = @"
          If this option is left blank, the user must enter a warehouse location for each item scanned.<br>
          If set to &lt;DEFAULT&gt;, the default warehouse location will be used for the current item.<br>
          If set to &lt;ORDER&gt;, the user will be prompted to enter their current location, and subsequent items scanned will use that same location.<br>
@@ -1154,12 +1154,12 @@ namespace DrateVex.Config {
         ")]
     public string Consolidation_Location { get; set; }
 
-    [IniAttribute("CONSOLIDATION", true, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Validate Against Inventory", Description = @"
+    [IniAttribute("CONSOLIDATION", true, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Validate Against Inventory", Description = @"
             If this option is ticked, the scanner program validates that each item is in inventory and prevents the user from picking the item if it isn't.
         ")]
     public bool Consolidation_ValidatePicksAgainstInventory { get; set; }
 
-    [IniAttribute("CONSOLIDATION", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
+    [IniAttribute("CONSOLIDATION", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -1168,7 +1168,7 @@ namespace DrateVex.Config {
         ")]
     public string Consolidation_DefaultQty { get; set; }
 
-    [IniAttribute("CONSOLIDATION", (int)0, DisplayOrder = (int)1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
+    [IniAttribute("CONSOLIDATION", 0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
             This options sets how default item location is shown on the scanner. The following options are available:<br>
                 0 or blank - Show next available pick location.<br>
                 1 - Show default item location.<br>
@@ -1178,7 +1178,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Use automatic pick non serialised items option
     /// </summary>
-    [IniAttribute("CONSOLIDATION", true, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
+    [IniAttribute("CONSOLIDATION", true, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically pick a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -1189,7 +1189,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Exclude inventory held in consolidation and pick-face locations. 
     /// </summary>
-    [IniAttribute("CONSOLIDATION", true, DisplayOrder = (int)3, Group = "Picking Options",
+    [IniAttribute("CONSOLIDATION", true, DisplayOrder = 3, Group = "Picking Options",
     DisplayName = "Exclude inventory already in consolidation and pick-face locations.", Description = @"
           If this option is ticked, DrateVex will exclude inventory already in pick-face and consolidation locations.
         ")]
@@ -1254,7 +1254,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Warehouse Location option. this decides where to start the receiving from
     /// </summary>
-    [IniAttribute("RECEIVING", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Location", Description = @"
+    [IniAttribute("RECEIVING", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Location", Description = @"
          If this option is left blank, the user must enter a warehouse location for each item scanned.<br>
          If set to &lt;DEFAULT&gt;, the default warehouse location will be used for the current item.<br>
          If set to &lt;ORDER&gt;, the user will be prompted to enter their current location, and subsequent items scanned will use that same location.<br>
@@ -1288,7 +1288,7 @@ namespace DrateVex.Config {
         ")]
     public string Receive_FilterLines { get; set; }
 
-    [IniAttribute("RECEIVING", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
+    [IniAttribute("RECEIVING", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -1297,7 +1297,7 @@ namespace DrateVex.Config {
         ")]
     public string Receive_DefaultQty { get; set; }
 
-    [IniAttribute("RECEIVING", (int)0, DisplayOrder = (int)1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
+    [IniAttribute("RECEIVING", 0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
                 This options sets how default location is shown. The following options are available:<br>
                 0 or blank - Don't show default item location.<br>
                 1 - Show default item location.<br>
@@ -1307,7 +1307,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Use automatic pick non serialised items option
     /// </summary>
-    [IniAttribute("RECEIVING", false, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
+    [IniAttribute("RECEIVING", false, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically receive a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -1315,13 +1315,13 @@ namespace DrateVex.Config {
         ")]
     public bool Receive_UseAutoPickForNonserialisedItems { get; set; }
 
-    [IniAttribute("RECEIVING", (int)0, DisplayOrder = (int)1, Group = "Presentation",
+    [IniAttribute("RECEIVING", 0, DisplayOrder = 1, Group = "Presentation",
     DisplayName = "Display Mode", Description = @"
             This option allows you to set how the receive lines are shown on the screen. Currently only one mode [mode 0] is supported.
         ")]
     public int Receive_ListDisplayMode { get; set; }
 
-    [IniAttribute("RECEIVING", (int)1, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Over Receiving Mode", Description = @"
+    [IniAttribute("RECEIVING", 1, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Over Receiving Mode", Description = @"
             This option sets how the over receiving is handled by a scanner during receiving. The following options are available:<br>
                 0 - Don't allow over receiving.<br>
                 1 - Prompt user and let them decide what to do.<br>
@@ -1338,7 +1338,7 @@ namespace DrateVex.Config {
         ")]
     public bool Receive_GroupLinesByItemCode { get; set; }
 
-    [IniAttribute("RECEIVING", (int)0, Group = "Picking Options", IsHidden = false,
+    [IniAttribute("RECEIVING", 0, Group = "Picking Options", IsHidden = false,
     DisplayName = "Auto Populate Batch Numbers", Description = @"
              When this option is set the device will automatically populate batch numbers, the following options are currently available<br/>
                 0 or blank - Don't populate batch numbers.<br>
@@ -1377,14 +1377,14 @@ namespace DrateVex.Config {
     /// <summary>
     /// Warehouse Location option. this decides where to start the putaway from
     /// </summary>
-    [IniAttribute("PUTAWAY", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Source Location", Description = @"
+    [IniAttribute("PUTAWAY", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Source Location", Description = @"
          If this option is left blank, the user must enter a source warehouse location from where items are being put away.<br>
          You can set this item to any specific warehouse location. If used with Receiving the PutAway Source Location should match with the Receiving Location.
          The value is set in the following format: Location Code or Warehouse Code:Location Code
         ")]
     public string PutAway_Src_Location { get; set; }
 
-    [IniAttribute("PUTAWAY", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Location", Description = @"
+    [IniAttribute("PUTAWAY", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Location", Description = @"
          If this option is left blank, the user must enter a warehouse location for each item scanned.<br>
          If set to &lt;DEFAULT&gt;, the default warehouse location will be used for the current item.<br>
          If set to &lt;ORDER&gt;, the user will be prompted to enter their current location, and subsequent items scanned will use that same location.<br>
@@ -1411,7 +1411,7 @@ namespace DrateVex.Config {
         ")]
     public string PutAway_FilterLines { get; set; }
 
-    [IniAttribute("PUTAWAY", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
+    [IniAttribute("PUTAWAY", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -1420,7 +1420,7 @@ namespace DrateVex.Config {
         ")]
     public string PutAway_DefaultQty { get; set; }
 
-    [IniAttribute("PUTAWAY", (int)0, DisplayOrder = (int)1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
+    [IniAttribute("PUTAWAY", 0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
             This options sets how default item location is shown on the scanner. The following options are available:<br>
                 0 or blank - Don't show default item location.<br>
                 1 - Show default item location.<br>
@@ -1430,7 +1430,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Use automatic pick non serialised items option
     /// </summary>
-    [IniAttribute("PUTAWAY", false, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
+    [IniAttribute("PUTAWAY", false, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically pick a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -1438,7 +1438,7 @@ namespace DrateVex.Config {
         ")]
     public bool PutAway_UseAutoPickForNonserialisedItems { get; set; }
 
-    [IniAttribute("PUTAWAY", (int)0, DisplayOrder = (int)1, Group = "Presentation",
+    [IniAttribute("PUTAWAY", 0, DisplayOrder = 1, Group = "Presentation",
     DisplayName = "List Display Mode", Description = @"
             This option allows you to set how the put away lines are shown on the screen. Currently only one mode [mode 0] is supported.
         ")]
@@ -1450,7 +1450,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Use automatic pick non serialised items option
     /// </summary>
-    [IniAttribute("TRANSFER", true, DisplayOrder = (int)0, Group = "Pick Options", DisplayName = "Pick - Scan pick for nonserialised items", Description = @"
+    [IniAttribute("TRANSFER", true, DisplayOrder = 0, Group = "Pick Options", DisplayName = "Pick - Scan pick for nonserialised items", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically pick a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -1461,7 +1461,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Use automatic pick non serialised items option
     /// </summary>
-    [IniAttribute("TRANSFER", true, DisplayOrder = (int)1, Group = "Put Options", DisplayName = "Put - Scan pick for nonserialised items", Description = @"
+    [IniAttribute("TRANSFER", true, DisplayOrder = 1, Group = "Put Options", DisplayName = "Put - Scan pick for nonserialised items", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically pick a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -1532,7 +1532,7 @@ namespace DrateVex.Config {
         ")]
     public string Transfer_Dst_DefaultQty { get; set; }
 
-    [IniAttribute("TRANSFER", (int)0, DisplayOrder = (int)1, Group = "Presentation", DisplayName = "Put - Show Default Location", Description = @"
+    [IniAttribute("TRANSFER", 0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Put - Show Default Location", Description = @"
             This options sets how default item location is shown on the scanner. The following options are available:<br>
                 0 or blank - Don't show default item location.<br>
                 1 - Show default item location.<br>
@@ -1545,7 +1545,7 @@ namespace DrateVex.Config {
 ")]
     public bool Transfer_Between_Warehouses { get; set; }
 
-    [IniAttribute("TRANSFER", (int)0, DisplayOrder = (int)3, Group = "Other Options", DisplayName = "Add Reference", Description = @"
+    [IniAttribute("TRANSFER", 0, DisplayOrder = 3, Group = "Other Options", DisplayName = "Add Reference", Description = @"
             This option sets how the prompt for an additional reference is handled by a scanner during transfer. The following options are available:<br>
                 0 - Don't prompt for an additional reference.<br>
                 1 - Prompt for an additional reference, but it is not required.<br>
@@ -1558,7 +1558,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Warehouse Location option. this decides where to get the starting picking location
     /// </summary>
-    [IniAttribute("STOCKADJUST", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Location", Description = @"
+    [IniAttribute("STOCKADJUST", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Location", Description = @"
          If this option is left blank, the user must enter a warehouse location for each item scanned.<br>
          If set to &lt;DEFAULT&gt;, the default warehouse location will be used for the current item.<br>
               Otherwise, you can set this item to any specific warehouse location.  
@@ -1566,7 +1566,7 @@ namespace DrateVex.Config {
         ")]
     public string StockAdjust_Location { get; set; }
 
-    [IniAttribute("STOCKADJUST", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
+    [IniAttribute("STOCKADJUST", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -1574,12 +1574,12 @@ namespace DrateVex.Config {
         ")]
     public string StockAdjust_DefaultQty { get; set; }
 
-    [IniAttribute("STOCKADJUST", false, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Allow Negative Quantity", Description = @"
+    [IniAttribute("STOCKADJUST", false, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Allow Negative Quantity", Description = @"
             If this item is ticked the scanner will allow entering negative quantity, allowing user to write off stock. 
         ")]
     public bool StockAdjust_AllowNegativeQty { get; set; }
 
-    [IniAttribute("STOCKADJUST", (int)0, Group = "Other Options", DisplayName = "Add Reference", Description = @"
+    [IniAttribute("STOCKADJUST", 0, Group = "Other Options", DisplayName = "Add Reference", Description = @"
             This option sets how the prompt for an additional reference is handled by a scanner during stock adjust. The following options are available:<br>
                 0 - Don't prompt for an additional reference.<br>
                 1 - Prompt for an additional reference, but it is not required.<br>
@@ -1593,14 +1593,14 @@ namespace DrateVex.Config {
     /// <summary>
     /// Warehouse Location option. this decides where to get the starting picking location
     /// </summary>
-    [IniAttribute("STOCKTAKE", "<DEFAULT>", DisplayOrder = (int)0, DisplayName = "Location", Group = "Picking Options", Description = @"
+    [IniAttribute("STOCKTAKE", "<DEFAULT>", DisplayOrder = 0, DisplayName = "Location", Group = "Picking Options", Description = @"
          If this option is left blank, the user must enter a stocktake location.<br>
             Otherwise, you can set this item to any specific warehouse location.  
          The value is set in the following format: Location Code or Warehouse Code:Location Code
         ")]
     public string Stocktake_Location { get; set; }
 
-    [IniAttribute("STOCKTAKE", "", DisplayOrder = (int)0, DisplayName = "Default Quantity", Group = "Picking Options", Description = @"
+    [IniAttribute("STOCKTAKE", "", DisplayOrder = 0, DisplayName = "Default Quantity", Group = "Picking Options", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -1608,7 +1608,7 @@ namespace DrateVex.Config {
         ")]
     public string Stocktake_DefaultQty { get; set; }
 
-    [IniAttribute("STOCKTAKE", true, DisplayOrder = (int)0, DisplayName = "Scan pick non serialised items", Group = "Picking Options", Description = @"
+    [IniAttribute("STOCKTAKE", true, DisplayOrder = 0, DisplayName = "Scan pick non serialised items", Group = "Picking Options", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically pick a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -1616,7 +1616,7 @@ namespace DrateVex.Config {
         ")]
     public bool Stocktake_UseAutoPickForNonserialisedItems { get; set; }
 
-    [IniAttribute("STOCKTAKE", false, DisplayOrder = (int)0, DisplayName = "Use Smallest Unit Of Measure", Group = "Picking Options", Description = @"
+    [IniAttribute("STOCKTAKE", false, DisplayOrder = 0, DisplayName = "Use Smallest Unit Of Measure", Group = "Picking Options", Description = @"
          If this option is ticked, the scanner program will default to the smallest unit of measure for the product rather than the default item unit of measure.
         ")]
     public bool Stocktake_UseSmallestUoM { get; set; }
@@ -1630,14 +1630,14 @@ namespace DrateVex.Config {
         ")]
     public string Stocktake_SortLines { get; set; }
 
-    [IniAttribute("STOCKTAKE", (int)0, IsHidden = true, DisplayName = "List Display Mode", DisplayOrder = (int)1, Group = "Presentation",
+    [IniAttribute("STOCKTAKE", 0, IsHidden = true, DisplayName = "List Display Mode", DisplayOrder = 1, Group = "Presentation",
     Description = @"
             This option allows you to set how the stocktake lines are shown on the screen. Currently only one mode [mode 0] is supported.
         ")]
     public int Stocktake_ListDisplayMode { get; set; }
 
 
-    [IniAttribute("STOCKTAKE", 1, DisplayOrder = (int)0, DisplayName = "Allow Over Counting", Group = "Picking Options", Description = @"
+    [IniAttribute("STOCKTAKE", 1, DisplayOrder = 0, DisplayName = "Allow Over Counting", Group = "Picking Options", Description = @"
               This option sets how the over counting is handled by a scanner during stocktake. The following options are available:<br>
                 0 - Don't allow over counting.<br>
                 1 - Prompt user and let them decide what to do.<br>
@@ -1645,7 +1645,7 @@ namespace DrateVex.Config {
         ")]
     public int Stocktake_AllowOverpick { get; set; }
 
-    [IniAttribute("STOCKTAKE", 1, DisplayOrder = (int)0, DisplayName = "Allow counting of items not in stocktake list", Group = "Picking Options",
+    [IniAttribute("STOCKTAKE", 1, DisplayOrder = 0, DisplayName = "Allow counting of items not in stocktake list", Group = "Picking Options",
     Description = @"
               This option sets how items not in the stocktake list are handled during stocktake. The following options are available:<br>
                 0 - Count only items in the stocktake list.<br>
@@ -1657,7 +1657,7 @@ namespace DrateVex.Config {
 
     #region Import Costing
 
-    [IniAttribute("IMPORTCOSTING", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
+    [IniAttribute("IMPORTCOSTING", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Default Quantity", Description = @"
         When item is selected or scanned, this option sets the quantity to assign in the Quantity field (only for non-serialised items).<br>
         This option can be set to the following values:<br>
         0 - the quantity must be manually entered.<br>
@@ -1666,7 +1666,7 @@ namespace DrateVex.Config {
         ")]
     public string ImportCosting_DefaultQty { get; set; }
 
-    [IniAttribute("IMPORTCOSTING", (int)0, DisplayOrder = (int)1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
+    [IniAttribute("IMPORTCOSTING", 0, DisplayOrder = 1, Group = "Presentation", DisplayName = "Show Default Location", Description = @"
             This options sets how default item location is shown on the scanner. The following options are available:<br>
                 0 or blank - Don't show default item location.<br>
                 1 - Show default item location.<br>
@@ -1676,7 +1676,7 @@ namespace DrateVex.Config {
     /// <summary>
     /// Use automatic pick non serialised items option
     /// </summary>
-    [IniAttribute("IMPORTCOSTING", false, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
+    [IniAttribute("IMPORTCOSTING", false, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Scan pick for nonserialised items", Description = @"
             If this option is ticked, it allows the user to scan an item and automatically receive a quantity of 1, if the following conditions are met:<br>
             •	The item is a non-serialised item.<br>
             •	The default quantity is set to 1 or more.<br>
@@ -1684,13 +1684,13 @@ namespace DrateVex.Config {
         ")]
     public bool ImportCosting_UseAutoPickForNonserialisedItems { get; set; }
 
-    [IniAttribute("IMPORTCOSTING", (int)0, DisplayOrder = (int)1, Group = "Presentation",
+    [IniAttribute("IMPORTCOSTING", 0, DisplayOrder = 1, Group = "Presentation",
     DisplayName = "Display Mode", Description = @"
             This option allows you to set how the receive lines are shown on the screen. Currently only one mode [mode 0] is supported.
         ")]
     public int ImportCosting_ListDisplayMode { get; set; }
 
-    [IniAttribute("IMPORTCOSTING", "", DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Location", Description = @"
+    [IniAttribute("IMPORTCOSTING", "", DisplayOrder = 0, Group = "Picking Options", DisplayName = "Location", Description = @"
          If this option is left blank, the user must enter a warehouse location for each item scanned.<br>
          If set to &lt;DEFAULT&gt;, the default warehouse location will be used for the current item.<br>
          If set to &lt;ORDER&gt;, the user will be prompted to enter their current location, and subsequent items scanned will use that same location.<br>
@@ -1718,7 +1718,7 @@ namespace DrateVex.Config {
         ")]
     public string ImportCosting_FilterLines { get; set; }
 
-    [IniAttribute("IMPORTCOSTING", (int)1, DisplayOrder = (int)0, Group = "Picking Options", DisplayName = "Over Receiving Mode", Description = @"
+    [IniAttribute("IMPORTCOSTING", 1, DisplayOrder = 0, Group = "Picking Options", DisplayName = "Over Receiving Mode", Description = @"
             This option sets how the over receiving is handled by a scanner during receiving. The following options are available:<br>
                 0 - Don't allow over receiving.<br>
                 1 - Prompt user and let them decide what to do.<br>
@@ -1735,7 +1735,7 @@ namespace DrateVex.Config {
         ")]
     public bool ImportCosting_GroupLinesByItemCode { get; set; }
 
-    [IniAttribute("IMPORTCOSTING", (int)0, Group = "Picking Options", IsHidden = false,
+    [IniAttribute("IMPORTCOSTING", 0, Group = "Picking Options", IsHidden = false,
     DisplayName = "Auto Populate Batch Numbers", Description = @"
              When this option is set the device will automatically populate batch numbers, the following options are currently available<br/>
                 0 or blank - Don't populate batch numbers.<br>
@@ -1748,7 +1748,7 @@ namespace DrateVex.Config {
 
     #region Printing
 
-    [IniAttribute("PRINTING", (int)0, DisplayOrder = 2, DisplayName = "GS1 Company Prefix", Description = @"
+    [IniAttribute("PRINTING", 0, DisplayOrder = 2, DisplayName = "GS1 Company Prefix", Description = @"
             Specify GS1 Company Prefix used to generate SSCC(Serial Shipping Container Code) labels.
         ")]
     public string SSCC_CompanyPrefix { get; set; }
