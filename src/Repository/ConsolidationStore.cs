@@ -12,7 +12,7 @@ namespace DrateVex.Repository
 {
     public class ConsolidationStore : IConsolidationTracking
     {
-        private SQLiteDataStore _GetStore()
+        private SQLiteDataStore GetStore()
         {
             // Every call opens a new store on the shared local file and registers both tracking
             // types, so the tables exist before any select runs.
@@ -25,7 +25,7 @@ namespace DrateVex.Repository
 
         public double GetConsolidatedQty(string order, string itemcode, string warehouse)
         {
-            using (var store = _GetStore())
+            using (var store = GetStore())
             {
                 var existing = store.Select<ConsolidationTracking>(CreateKey(order, itemcode, warehouse));
                 return (existing == null) ? 0 : existing.Qty;
@@ -35,7 +35,7 @@ namespace DrateVex.Repository
 
         public void AddConsolidatedQty(string order, string itemcode, string warehouse, double qty)
         {
-            using (var store = _GetStore())
+            using (var store = GetStore())
             {
                 var id = CreateKey(order, itemcode, warehouse);
                 var existing = store.Select<ConsolidationTracking>(id);
@@ -53,7 +53,7 @@ namespace DrateVex.Repository
 
         public void RemoveConsolidatedQty(string order, string itemcode, string warehouse, double qty)
         {
-            using (var store = _GetStore())
+            using (var store = GetStore())
             {
                 var id = CreateKey(order, itemcode, warehouse);
                 var existing = store.Select<ConsolidationTracking>(id);
@@ -79,21 +79,21 @@ namespace DrateVex.Repository
             return Utility.Hash.Calculate(string.Join(";", order, itemcode, warehouse)).Substring(0, 20);
         }
 
-        public void UpdateOrderConsolidatedBins(List<string> list, Action<string, string> p)
+        public void UpdateOrderConsolidatedBins(List<string> orders, Action<string, string> onBin)
         {
-            using (var store = _GetStore())
+            using (var store = GetStore())
             {
-                foreach (var ol in list)
+                foreach (var order in orders)
                 {
-                    var existing = store.Select<ConsolidationOrderBinsTracking>(ol);
+                    var existing = store.Select<ConsolidationOrderBinsTracking>(order);
                     if (existing != null)
-                        p(ol, existing.Bins ?? "");
+                        onBin(order, existing.Bins ?? "");
                 }
             }
         }
         public void ClearOrderConsolidationBin(string order)
         {
-            using (var store = _GetStore())
+            using (var store = GetStore())
             {
                 try
                 {
@@ -108,7 +108,7 @@ namespace DrateVex.Repository
 
         public void AddOrderConsolidationBin(string order, string bin)
         {
-            using (var store = _GetStore())
+            using (var store = GetStore())
             {
                 try
                 {
@@ -119,11 +119,11 @@ namespace DrateVex.Repository
                     {
                         // Bins are stored as one semicolon-separated string. A bin that is already
                         // listed is not added twice.
-                        var lst = (existing.Bins ?? "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                        if (!lst.Contains(bin))
-                            lst.Add(bin);
+                        var bins = (existing.Bins ?? "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                        if (!bins.Contains(bin))
+                            bins.Add(bin);
 
-                        existing.Bins = string.Join(";", lst);
+                        existing.Bins = string.Join(";", bins);
                         store.Update(existing);
                     }
                 }

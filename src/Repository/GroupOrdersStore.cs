@@ -17,20 +17,20 @@ namespace DrateVex.Repository
             store.CreateOrUpdateStore();
             return store;
         }
-        public GroupedOrders Register(string p, string[] orders)
+        public GroupedOrders Register(string order, string[] orders)
         {
             using (var store = GetStore())
             {
                 // Registering is insert-only, so orders passed for an existing group id are
                 // ignored and the stored row is returned unchanged.
-                if (store.Select<GroupedOrders>(p) == null)
+                if (store.Select<GroupedOrders>(order) == null)
                 {
-                    var newEntity = new GroupedOrders { Orderid = p, LastUpdated = DateTime.Now };
+                    var newEntity = new GroupedOrders { Orderid = order, LastUpdated = DateTime.Now };
                     newEntity.SetOrders(orders);
                     store.Insert(newEntity);
                 }
 
-                return store.Select<GroupedOrders>(p);
+                return store.Select<GroupedOrders>(order);
             }
         }
 

@@ -35,11 +35,11 @@ namespace DrateVex.Repository
         }
 
 
-        public void SetLock(string order, string category, string ordertype, string p)
+        public void SetLock(string order, string category, string ordertype, string user)
         {
             // Setting a lock always overwrites the holder and the timestamp, whoever held it
             // before.
-            var item = new OrderLocking { Orderid = Combine(order, category, ordertype), OrderUser = p, LastUpdated = DateTime.Now };
+            var item = new OrderLocking { Orderid = Combine(order, category, ordertype), OrderUser = user, LastUpdated = DateTime.Now };
             using (var store = Create())
             {
                 if (store.Select<OrderLocking>(item.Orderid) == null)

@@ -49,7 +49,7 @@ namespace DrateVex.Repository
             }
         }
 
-        public void ReadInnerState(string transactionId, IInternalStateCollection a)
+        public void ReadInnerState(string transactionId, IInternalStateCollection states)
         {
             try
             {
@@ -60,16 +60,16 @@ namespace DrateVex.Repository
                     {
                         // Splitting keeps empty entries, so an empty or null state adds one empty
                         // string to the collection.
-                        var lst = (item.State ?? "").Split(';');
-                        foreach(var kk in lst)
-                            a.Add(kk);
+                        var entries = (item.State ?? "").Split(';');
+                        foreach(var entry in entries)
+                            states.Add(entry);
                     }
                 }
             }
             catch { }
         }
 
-        public void SetInnerState(string transactionId, IInternalStateCollection a)
+        public void SetInnerState(string transactionId, IInternalStateCollection states)
         {
             try
             {
@@ -77,7 +77,7 @@ namespace DrateVex.Repository
                 {
                     // This only inserts. Earlier inner state for the id is expected to be cleared
                     // first, and a failed insert is swallowed silently.
-                    store.Insert(new InnerTransactionState { TransactionId = transactionId, State = string.Join(";", a.Get()) });
+                    store.Insert(new InnerTransactionState { TransactionId = transactionId, State = string.Join(";", states.Get()) });
                 }
             }
             catch { }

@@ -9,6 +9,6 @@ namespace DrateVex.Services
         /// <summary>
         /// Writes the lock on the same order, category and ordertype key that GetLock reads.
         /// </summary>
-        void SetLock(string order, string category, string ordertype, string p);
+        void SetLock(string order, string category, string ordertype, string user);
     }
 }

@@ -9,9 +9,9 @@ namespace DrateVex.Services
         /// <summary>
         /// Reads state into the supplied collection rather than returning a new one.
         /// </summary>
-        void ReadInnerState(string transactionId, IInternalStateCollection a);
+        void ReadInnerState(string transactionId, IInternalStateCollection states);
 
-        void SetInnerState(string transactionId, IInternalStateCollection a);
+        void SetInnerState(string transactionId, IInternalStateCollection states);
 
         void ClearInnerState(string transactionId);
     }
