@@ -33,12 +33,13 @@ namespace DrateVex.Repository
                 }
                 else
                 {
-                    // State 0 starts work on a transaction. Starting again while the row is still
-                    // 0 or already 1 is refused, and every other state change overwrites the row.
-                    if (state == 0 &&  entity.State == 0)
+                    // IN_PROGRESS starts work on a transaction. Starting again while the row is
+                    // still IN_PROGRESS or already SUCCESS is refused, and every other state change
+                    // overwrites the row.
+                    if (state == TransactionLocking.IN_PROGRESS && entity.State == TransactionLocking.IN_PROGRESS)
                         throw new Exception("Same transaction already in progress...");
 
-                    if (state == 0 && entity.State == 1)
+                    if (state == TransactionLocking.IN_PROGRESS && entity.State == TransactionLocking.SUCCESS)
                         throw new Exception("Transaction already processed. Please reset picking and refresh order.");
 
                     entity.State = state;
