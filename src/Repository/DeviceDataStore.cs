@@ -63,11 +63,11 @@ namespace DrateVex.Repository
             return di;
         }
 
-        internal void Delete(DeviceInfo exisiting)
+        internal void Delete(DeviceInfo existing)
         {
             using (var store = Create())
             {
-                store.Delete(exisiting);
+                store.Delete(existing);
             }
         }
     }

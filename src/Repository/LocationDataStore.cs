@@ -62,15 +62,15 @@ namespace DrateVex.Repository
         {
             using (var store = Create())
             {
-                var x = PluginHelper.LoadPlugin(new HostInfo()).GetInterface<IGeneralData>()
+                var hostLocations = PluginHelper.LoadPlugin(new HostInfo()).GetInterface<IGeneralData>()
                     .GetLocations().ToList();
 
-                var idx = store.Select<LocationMaster>();
+                var localLocations = store.Select<LocationMaster>();
 
                 // Only host locations are listed, with local rows overlaid on them. Local rows
                 // with no host location are dropped. Ignored locations are left out unless
                 // includeInactive is set.
-                return x.GroupJoin(idx, u => u.Location, s => s.Location, (u, o) => Combine(u, o))
+                return hostLocations.GroupJoin(localLocations, u => u.Location, s => s.Location, (u, o) => Combine(u, o))
                     .Where(t => includeInactive || !t.Ignore).OrderBy(t => t.Location).ToList();
             }
         }

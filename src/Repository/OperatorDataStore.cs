@@ -88,7 +88,7 @@ namespace DrateVex.Repository
             var operators = this.LoadUsers();
             // A device grouping such as "A;B" becomes ["A","B"]; null or empty yields no groups,
             // which means no group filtering.
-            var DeviceGroups = (deviceGrouping ?? "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToArray();
+            var deviceGroups = (deviceGrouping ?? "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToArray();
             return users.GroupJoin(operators, u => u.Id, s => s.Id, (usr, opr) => new Model.DeviceOperator()
             {
                 Id = usr.Id,
@@ -101,7 +101,7 @@ namespace DrateVex.Repository
                 Restrictions = !opr.Any() ? usr.Restrictions : opr.First().Restrictions,
                 Grouping = !opr.Any() ? usr.Grouping : opr.First().Grouping
             }
-            ).Where(t => (includeInactive || !t.Inactive) && IsInGroup(t.Grouping,DeviceGroups)).OrderBy(t => t.UserName).ToList();
+            ).Where(t => (includeInactive || !t.Inactive) && IsInGroup(t.Grouping,deviceGroups)).OrderBy(t => t.UserName).ToList();
         }
         /// <summary>
         /// True when the device has no groups, the operator has no group, or they share at least
@@ -123,7 +123,7 @@ namespace DrateVex.Repository
         /// <summary>
         /// Static, so the schema migration runs once per process, not once per store instance.
         /// </summary>
-        private static bool _applyChanges = false;
+        private static bool _changesApplied = false;
         private string StoreFileName
         {
             get
@@ -137,11 +137,11 @@ namespace DrateVex.Repository
         /// </summary>
         SQLiteDataStore Create()
         {
-            if (_applyChanges == false)
+            if (_changesApplied == false)
             {
                 var dbMigration = new SQLiteMigrationDataStore(StoreFileName);
                 dbMigration.ApplyChanges(typeof(Model.DeviceOperator), Model.DataModelChangeRegister.Get());
-                _applyChanges = true;
+                _changesApplied = true;
             }
             var ds = new SQLiteDataStore(StoreFileName);
             ds.ConnectionBehavior = ConnectionBehavior.HoldMaintenance;
