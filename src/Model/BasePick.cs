@@ -210,7 +210,7 @@ namespace DrateVex.Model
             m.RevisionNo = n.RevisionNo;
             m.ItemUnit = n.InventoryUnit;
             if (n.InventoryQty.HasValue)
-                m.Qty = n.InventoryQty.HasValue ? (double)(double)n.InventoryQty : 0;
+                m.Qty = n.InventoryQty.HasValue ? (double)n.InventoryQty : 0;
             m.LineNumber = 0;
             return true;
         }

@@ -38,8 +38,7 @@ namespace DrateVex.Model
                 throw new Exception("Invalid carton number!");
 
             var s = barcode.Substring(11, 8);
-            var ret = Int32.Parse(s);
-            return ret;
+            return Int32.Parse(s);
         }
 
         /// <summary>

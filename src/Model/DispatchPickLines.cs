@@ -34,7 +34,6 @@ namespace DrateVex.Model
         /// </summary>
         public override bool IsTheSame(IPick pick)
         {
-            var same = true;
             var m = pick as DispatchPickLines;
 
             if (!base.IsTheSame(m))
@@ -57,7 +56,7 @@ namespace DrateVex.Model
                 return false;
             }
 
-            return same;
+            return true;
         }
 
         /// <summary>
@@ -66,7 +65,6 @@ namespace DrateVex.Model
         /// </summary>
         public bool IsTheSameIgnoreCarton(IPick pick)
         {
-            var same = true;
             var m = pick as DispatchPickLines;
 
             if (!base.IsTheSame(m))
@@ -84,7 +82,7 @@ namespace DrateVex.Model
                 return false;
             }
 
-            return same;
+            return true;
         }
 
         /// <summary>

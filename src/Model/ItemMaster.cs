@@ -132,7 +132,7 @@ namespace DrateVex.Model
         /// </summary>
         internal double GetAdjustedBaseQty(IEnumerable<IPick> picks)
         {
-            var sum = picks.Select(i => i).Sum(i => GetBaseQty(i));
+            var sum = picks.Sum(i => GetBaseQty(i));
             return AdjustNumber(sum);
         }
 
@@ -141,7 +141,7 @@ namespace DrateVex.Model
         /// </summary>
         internal double GetAdjustedBaseQty(IEnumerable<Inventory> inv)
         {
-            var sum = inv.Select(i => i).Sum(i => GetBaseQty(i));
+            var sum = inv.Sum(i => GetBaseQty(i));
             return AdjustNumber(sum);
         }
 

@@ -86,7 +86,7 @@ namespace DrateVex.Model
         /// </summary>
         internal static Inventory ToInventory(IPick p)
         {
-            var i = new Inventory()
+            return new Inventory()
             {
                 ItemCode = p.ItemCode,
                 ItemColour = p.ItemColour,
@@ -101,7 +101,6 @@ namespace DrateVex.Model
                 InventoryUnit = p.ItemUnit,
                 InventoryQty = p.Qty
             };
-            return i;
         }
     }
 }

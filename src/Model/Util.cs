@@ -25,8 +25,7 @@ namespace DrateVex.Model
         {
             string tableName = "";
 
-            var ar = type.GetCustomAttributes(typeof(EntityAttribute), false);
-            var attribs = ar.Cast<EntityAttribute>().ToList();
+            var attribs = type.GetCustomAttributes(typeof(EntityAttribute), false).Cast<EntityAttribute>().ToList();
 
             if (attribs.Count > 0)
             {
