@@ -10,15 +10,13 @@ internal class XmlUtil
     private static string Utf8ByteArrayToString(byte[] characters)
     {
         UTF8Encoding encoding = new UTF8Encoding();
-        string constructedString = encoding.GetString(characters);
-        return (constructedString);
+        return encoding.GetString(characters);
     }
 
     private static byte[] StringToUtf8ByteArray(string pXmlString)
     {
         UTF8Encoding encoding = new UTF8Encoding();
-        byte[] byteArray = encoding.GetBytes(pXmlString);
-        return byteArray;
+        return encoding.GetBytes(pXmlString);
     }
     internal static string SerializeObject<T>(T obj)
     {
@@ -30,9 +28,7 @@ internal class XmlUtil
 
             xs.Serialize(xmlTextWriter, obj);
 
-            string xml = Utf8ByteArrayToString(((MemoryStream)xmlTextWriter.BaseStream).ToArray());
-
-            return xml;
+            return Utf8ByteArrayToString(((MemoryStream)xmlTextWriter.BaseStream).ToArray());
         }
         catch
         {

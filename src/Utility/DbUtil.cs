@@ -68,7 +68,7 @@ namespace DrateVex.Utility
         /// <summary>
         /// An empty array adds no filter. Values a and b give " AND col IN ('a','b') ".
         /// </summary>
-        internal static string CreateMultiSelectionOptionalFilter(string p, string[] values)
+        internal static string CreateMultiSelectionOptionalFilter(string column, string[] values)
         {
             bool firstTime = true;
             StringBuilder sb = new StringBuilder();
@@ -76,11 +76,10 @@ namespace DrateVex.Utility
             if (values.Length == 0)
                 return " " + " ";
 
-            sb.Append(" AND " + " " + p + " IN (");
-            string[] array = values;
-            for (int i = 0; i < array.Length; i++)
+            sb.Append(" AND " + " " + column + " IN (");
+            for (int i = 0; i < values.Length; i++)
             {
-                string current = array[i];
+                string current = values[i];
                 if (!firstTime)
                     sb.Append(",");
 

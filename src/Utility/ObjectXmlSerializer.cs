@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
-using ICSharpCode.SharpZipLib.Zip;
 
 namespace DrateVex.Utility
 {
@@ -45,7 +44,7 @@ namespace DrateVex.Utility
         static TextWriter CreateTextWriter(String path)
         {
             // false overwrites an existing file instead of appending to it.
-            return new StreamWriter(path, false); ;
+            return new StreamWriter(path, false);
         }
 
         static XmlSerializer CreateXmlSerializer(Type[] extraTypes = null)
