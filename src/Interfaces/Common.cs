@@ -38,7 +38,7 @@ namespace DrateVex.Common
         string ClientSecret { get; set; }
         void Save();
         bool IsRefreshTokenValid { get; }
-        bool IsAccessTokentTokenValid { get; }
+        bool IsAccessTokenValid { get; }
         string OrganisationName { get; }
         string OrganisationId { get; }
         DateTime AccessTokenExpiryUnc { get; }

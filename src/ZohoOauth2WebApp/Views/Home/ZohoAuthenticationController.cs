@@ -108,11 +108,11 @@ namespace ZohoOauth2WebApp.Views.Home
                 Status = ""
             };
 
-            if (manager.IsRefreshTokenValid && !manager.IsAccessTokentTokenValid)
+            if (manager.IsRefreshTokenValid && !manager.IsAccessTokenValid)
             {
                 await manager.GetToken();
             }
-            if (manager.IsRefreshTokenValid && manager.IsAccessTokentTokenValid)
+            if (manager.IsRefreshTokenValid && manager.IsAccessTokenValid)
             {
                 model.Status = "Access token is expiring in " +
                                TimeSpan.FromTicks(manager.AccessTokenExpiryUnc.Ticks -
