@@ -52,7 +52,7 @@ namespace DrateVex.DataCollector
 
             var warehouses = lines.Select(t => t.Warehouse).Distinct();
 
-            var loctions = new LocationDataStore()
+            var locations = new LocationDataStore()
                                     .GetAll()
                                     .Where(t => warehouses.Contains(LocationHelper.Warehouse(t)))
                                     .ToDictionary(t => t.Location, x => (LocationFlags)x.Flags);
@@ -61,13 +61,13 @@ namespace DrateVex.DataCollector
             // deducted once for the merged line, not once per order.
             lines = GroupLinesWithSameWarehouseAndItemCode(headers[0].OrderNumber, lines).ToArray();
 
-            lines = AssignConsolidationQuantitites(lines, items.Inventory, loctions);
+            lines = AssignConsolidationQuantities(lines, items.Inventory, locations);
             foreach (var l in lines)
                 l.OrderNumber = groupedOrder.Orderid;
 
             // Stock already in consolidation or pick-face locations is dropped from what is sent;
             // locations not in the dictionary count as having no flags and stay.
-            items.Inventory = items.Inventory.Where(t => ((loctions.ContainsKey(t.Location) ? (int)loctions[t.Location] : 0) & Constants.CONSOLIDATION_AREA_AND_PICKFACE) == 0).ToList();
+            items.Inventory = items.Inventory.Where(t => ((locations.ContainsKey(t.Location) ? (int)locations[t.Location] : 0) & Constants.CONSOLIDATION_AREA_AND_PICKFACE) == 0).ToList();
             Add(headers);
             // Lines are sent only when something is still required and stock exists elsewhere to
             // move.
@@ -119,7 +119,7 @@ namespace DrateVex.DataCollector
             return lines;
         }
 
-        private ConsolidationLines[] AssignConsolidationQuantitites(ConsolidationLines[] lines, IList<Inventory> inventory, Dictionary<string, LocationFlags> locations)
+        private ConsolidationLines[] AssignConsolidationQuantities(ConsolidationLines[] lines, IList<Inventory> inventory, Dictionary<string, LocationFlags> locations)
         {
             foreach(var line in lines)
             { 

@@ -37,9 +37,9 @@ namespace DrateVex.DataCollector
             return CollectedData;
         }
 
-        protected void Add<T>(T[] x)
+        protected void Add<T>(T[] rows)
         {
-            CollectedData.Add(x);
+            CollectedData.Add(rows);
         }
 
 

@@ -31,7 +31,7 @@ namespace DrateVex.DataCollector
             // A grouped order name has no header of its own, so all open headers are loaded and
             // the group is rebuilt from them below.
             DispatchHeader[] opens = dispatchdata.GetOpenHeaders(grouping.IsGrouped(order) ? "" : order).ToArray();
-            DispatchHeader[] hd = null;
+            DispatchHeader[] groupedHeaders = null;
 
             //if Exclude customer set, filter out any orders with given customer excluded.
             var excluded = ProgramSettings.Instance.Dispatch_ExcludeCustomers;
@@ -45,7 +45,7 @@ namespace DrateVex.DataCollector
 
             if (shouldGroupOrders)
             {
-                hd = GroupOrders(opens);
+                groupedHeaders = GroupOrders(opens);
             }
             else
             {
@@ -63,7 +63,7 @@ namespace DrateVex.DataCollector
                 }
             }
 
-            foreach (var header in hd ?? opens)
+            foreach (var header in groupedHeaders ?? opens)
             {
                 header.InUseBy = "";
                 var orderLock = ordlock.GetLock(header.OrderNumber, "", DISPATCH_LOCK);
@@ -81,31 +81,31 @@ namespace DrateVex.DataCollector
 
             if (!string.IsNullOrEmpty(order))
             {
-                var o = opens.Where(t => t.OrderNumber == order).FirstOrDefault();
-                if (o != null)
-                    combine.Add(o);
-                else if (hd != null)
+                var targetOrder = opens.Where(t => t.OrderNumber == order).FirstOrDefault();
+                if (targetOrder != null)
+                    combine.Add(targetOrder);
+                else if (groupedHeaders != null)
                 {
-                    o = hd.Where(t => t.OrderNumber == order).FirstOrDefault();
-                    if (o == null)
+                    targetOrder = groupedHeaders.Where(t => t.OrderNumber == order).FirstOrDefault();
+                    if (targetOrder == null)
                         throw new Exception("Invalid or non existent order selected. " + order);
                     // Every member of the group must still be open; if one has been dispatched or
                     // dropped since grouping, the whole request fails instead of picking a partial
                     // group.
-                    var os = grouping.Find(order).GetOrders();
-                    foreach (var o1 in os)
+                    var groupedOrders = grouping.Find(order).GetOrders();
+                    foreach (var ordnum in groupedOrders)
                     {
-                        var l = opens.Where(t => t.OrderNumber == o1).FirstOrDefault();
-                        if (l == null)
-                            throw new Exception("One or more orders are missing which are part of the grouped orders. Please refresh orders and try again. M/O:" + o1);
-                        combine.Add(l);
+                        var header = opens.Where(t => t.OrderNumber == ordnum).FirstOrDefault();
+                        if (header == null)
+                            throw new Exception("One or more orders are missing which are part of the grouped orders. Please refresh orders and try again. M/O:" + ordnum);
+                        combine.Add(header);
                     }
                 }
             }
 
             // The header list always goes out, even when no order was requested or the requested
             // order was not found.
-            Add(hd ?? opens);
+            Add(groupedHeaders ?? opens);
 
             var note = dispatchdata as IOrderNotes;
             var kitting = dispatchdata as IDispatchKitting;
@@ -116,11 +116,11 @@ namespace DrateVex.DataCollector
                 var itemCodes = new HashSet<string>();
                 foreach (var one in combine)
                 {
-                    var l = dispatchdata.GetHeaderLines(one.OrderNumber);
+                    var orderLines = dispatchdata.GetHeaderLines(one.OrderNumber);
                     if (kitting != null)
-                        lines.AddRange(kitting.Expand(l));
+                        lines.AddRange(kitting.Expand(orderLines));
                     else
-                        lines.AddRange(l);
+                        lines.AddRange(orderLines);
                     if (note != null)
                         notes.AddRange(note.GetNotes(one.OrderNumber));
                 }

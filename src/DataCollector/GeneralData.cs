@@ -27,13 +27,13 @@ namespace DrateVex.DataCollector
             int start = 1;
             foreach (var l in locations)
             {
-                var temp = LocationHelper.ExtractSite(l.Location);
-                if (!warehouses.ContainsKey(temp))
+                var site = LocationHelper.ExtractSite(l.Location);
+                if (!warehouses.ContainsKey(site))
                 {
-                    warehouses[temp] = start++;
+                    warehouses[site] = start++;
                 }
 
-                l.WarehouseID = warehouses[temp];
+                l.WarehouseID = warehouses[site];
             }
 
             Add(locations.ToArray());

@@ -22,9 +22,9 @@ namespace DrateVex.DataCollector
             // The result is not used; the call only requests the interface from the plugin.
             _plugin.GetInterface<IGeneralData>();
 
-            var order1 = import.GetOpenOrders().ToList();
+            var orders = import.GetOpenOrders().ToList();
 
-            Add(order1.ToArray());
+            Add(orders.ToArray());
 
             if (!string.IsNullOrEmpty(order))
             {

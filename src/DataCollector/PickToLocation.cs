@@ -59,14 +59,14 @@ namespace DrateVex.DataCollector
                 header.InUseBy = "";
 
                 // Then we see if the main lock has been set
-                var l = locking.GetLock(header.OrderNumber, "", "DrateVex.Model.DispatchHeaderController");
-                header.InUseBy = l == null ? header.InUseBy : l.OrderUser;
+                var orderLock = locking.GetLock(header.OrderNumber, "", Dispatch.DISPATCH_LOCK);
+                header.InUseBy = orderLock == null ? header.InUseBy : orderLock.OrderUser;
                 // A lock is only taken when split picking by category is off, nobody else holds
                 // it, and this header is the one the device asked for.
                 if (!ProgramSettings.Instance.Dispatch_SplitPickingByCategory &&
-                    l == null && !string.IsNullOrEmpty(order) && header.OrderNumber == order)
+                    orderLock == null && !string.IsNullOrEmpty(order) && header.OrderNumber == order)
                 {
-                    locking.SetLock(header.OrderNumber, "", "DrateVex.Model.DispatchHeaderController", _info.Operator.UserName);
+                    locking.SetLock(header.OrderNumber, "", Dispatch.DISPATCH_LOCK, _info.Operator.UserName);
                     header.InUseBy = _info.Operator.UserName;
                 }
 

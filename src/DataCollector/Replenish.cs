@@ -43,9 +43,9 @@ namespace DrateVex.DataCollector
                 // Above level 2 the reserve bins are excluded as sources and bins are ordered only
                 // by expiry; at lower levels only the default bin is excluded and bins are ordered
                 // by bin name and then expiry.
-                var n = r.Level > 2;
+                var aboveLevel2 = r.Level > 2;
                 var locationsToExclude = new List<string> { LocationHelper.MakeLocation(r.Warehouse, r.DefaultBin) };
-                if (n)
+                if (aboveLevel2)
                 {
                     locationsToExclude.AddRange(r.ReserveBins.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(t => LocationHelper.MakeLocation(r.Warehouse, t.Trim())));
@@ -56,7 +56,7 @@ namespace DrateVex.DataCollector
                                (t.ItemCode == r.Item && LocationHelper.ExtractSite(t.Location) == r.Warehouse 
                                && !locationsToExclude.Contains(t.Location,StringComparer.InvariantCultureIgnoreCase))
                                select t;
-                if (!n)
+                if (!aboveLevel2)
                 {
                     finalInv = finalInv.OrderBy(t => LocationHelper.ExtractBin(t.Location)).ThenBy(t => t.ExpiryDate);
                 }
