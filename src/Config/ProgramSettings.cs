@@ -393,13 +393,13 @@ namespace DrateVex.Config {
     /// <summary>
     /// Days the registration has left before it runs out
     /// </summary>
-    [IniAttribute("APPLICATION", 0, IsHidden = true)]
+    [IniAttribute("APPLICATION", (int)0, IsHidden = true)]
     public int RegistrationDaysLeft { get; set; }
 
     /// <summary>
     /// Number of units in the registration key
     /// </summary>
-    [IniAttribute("APPLICATION", 0, IsHidden = true)]
+    [IniAttribute("APPLICATION", (int)0, IsHidden = true)]
     public int RegisteredUnits { get; set; }
 
     /// <summary>
