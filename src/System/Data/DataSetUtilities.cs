@@ -28,8 +28,7 @@ namespace System.Data
                 try
                 {
 
-                    var date = (DateTime)row[p.Name];
-                    return date;
+                    return (DateTime)row[p.Name];
                 }
                 catch (Exception)
                 {
@@ -43,8 +42,7 @@ namespace System.Data
                 try
                 {
 
-                    var val = Convert.ToInt32(row[p.Name]);
-                    return val;
+                    return Convert.ToInt32(row[p.Name]);
                 }
                 catch (Exception)
                 {
@@ -58,8 +56,7 @@ namespace System.Data
                 try
                 {
 
-                    var val = Convert.ToInt64(row[p.Name]);
-                    return val;
+                    return Convert.ToInt64(row[p.Name]);
                 }
                 catch (Exception)
                 {
@@ -73,8 +70,7 @@ namespace System.Data
                 try
                 {
 
-                    var val = Convert.ToDecimal(row[p.Name]);
-                    return val;
+                    return Convert.ToDecimal(row[p.Name]);
                 }
                 catch (Exception)
                 {
