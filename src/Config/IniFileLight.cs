@@ -173,13 +173,13 @@ namespace DrateVex.Config
 
                     
 
-                    foreach (KeyValuePair<String, String> item1 in item.Value)
+                    foreach (KeyValuePair<String, String> entry in item.Value)
                     {
-                        var key = item.Key + "." + item1.Key;
+                        var key = item.Key + "." + entry.Key;
                         if(_comments.ContainsKey(key))
                             writer.WriteLine(CommentStart1.ToString() + _comments[key]);
 
-                        writer.WriteLine(item1.Key + "=" + item1.Value);
+                        writer.WriteLine(entry.Key + "=" + entry.Value);
                     }
                 }
 
