@@ -187,7 +187,7 @@ namespace DrateVex.DataCollector
         {
             // Recognises both group ids from other sources and the ids made here with the
             // consolidation prefix.
-            return !string.IsNullOrEmpty(order) && (order.StartsWith("GRP-") || order.StartsWith(CONSOLIDATION_ORDER_PREFIX));
+            return !string.IsNullOrEmpty(order) && (order.StartsWith(Dispatch.DISPATCH_ORDER_GROUPING) || order.StartsWith(CONSOLIDATION_ORDER_PREFIX));
         }
     }
 }
