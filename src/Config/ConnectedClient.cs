@@ -37,17 +37,17 @@ namespace DrateVex.Config
         {
             get
             {
-                var s = System.IO.Directory.GetFiles(AppInfo.SettingsFolder, "*.client");
-                for (var k = 0; k < s.Length; k++)
+                var clients = System.IO.Directory.GetFiles(AppInfo.SettingsFolder, "*.client");
+                for (var i = 0; i < clients.Length; i++)
                 {
                     // Drop the ".client" extension and the folder path so that only the serial is
                     // returned.
-                    s[k] = s[k].Substring(0, s[k].Length - ".client".Length);
-                    var pos = s[k].LastIndexOf(Path.DirectorySeparatorChar);
+                    clients[i] = clients[i].Substring(0, clients[i].Length - ".client".Length);
+                    var pos = clients[i].LastIndexOf(Path.DirectorySeparatorChar);
                     if (pos > 0)
-                        s[k] = s[k].Substring(pos + 1);
+                        clients[i] = clients[i].Substring(pos + 1);
                 }
-                return s;
+                return clients;
             }
         }
 
