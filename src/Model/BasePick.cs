@@ -103,9 +103,9 @@ namespace DrateVex.Model
             return _scanPick;
         }
 
-        public void SetScanPick(bool yesno)
+        public void SetScanPick(bool scanPick)
         {
-            _scanPick = yesno;
+            _scanPick = scanPick;
         }
 
         #endregion

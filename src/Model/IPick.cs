@@ -34,6 +34,6 @@ namespace DrateVex.Model
         IPick Copy();
 
         bool IsScanPick();
-        void SetScanPick(bool p);
+        void SetScanPick(bool scanPick);
     }
 }
