@@ -38,7 +38,7 @@ namespace DrateVex.Common
         string ClientSecret { get; set; }
         void Save();
         bool IsRefreshTokenValid { get; }
-        bool IsAccessTokentTokenValid { get; }
+        bool IsAccessTokenValid { get; }
         string OrganisationName { get; }
         string OrganisationId { get; }
         DateTime AccessTokenExpiryUnc { get; }
@@ -73,7 +73,7 @@ namespace DrateVex.Common.Interfaces.Model
     /// </summary>
     public class SchemaChange
     {
-        public string ColumName { get; set; }
+        public string ColumnName { get; set; }
         public string TypeDetails { get; set; }
     }
 }

@@ -33,12 +33,13 @@ namespace DrateVex.Repository
                 }
                 else
                 {
-                    // State 0 starts work on a transaction. Starting again while the row is still
-                    // 0 or already 1 is refused, and every other state change overwrites the row.
-                    if (state == 0 &&  entity.State == 0)
+                    // IN_PROGRESS starts work on a transaction. Starting again while the row is
+                    // still IN_PROGRESS or already SUCCESS is refused, and every other state change
+                    // overwrites the row.
+                    if (state == TransactionLocking.IN_PROGRESS && entity.State == TransactionLocking.IN_PROGRESS)
                         throw new Exception("Same transaction already in progress...");
 
-                    if (state == 0 && entity.State == 1)
+                    if (state == TransactionLocking.IN_PROGRESS && entity.State == TransactionLocking.SUCCESS)
                         throw new Exception("Transaction already processed. Please reset picking and refresh order.");
 
                     entity.State = state;
@@ -49,7 +50,7 @@ namespace DrateVex.Repository
             }
         }
 
-        public void ReadInnerState(string transactionId, IInternalStateCollection a)
+        public void ReadInnerState(string transactionId, IInternalStateCollection states)
         {
             try
             {
@@ -60,16 +61,16 @@ namespace DrateVex.Repository
                     {
                         // Splitting keeps empty entries, so an empty or null state adds one empty
                         // string to the collection.
-                        var lst = (item.State ?? "").Split(';');
-                        foreach(var kk in lst)
-                            a.Add(kk);
+                        var entries = (item.State ?? "").Split(';');
+                        foreach(var entry in entries)
+                            states.Add(entry);
                     }
                 }
             }
             catch { }
         }
 
-        public void SetInnerState(string transactionId, IInternalStateCollection a)
+        public void SetInnerState(string transactionId, IInternalStateCollection states)
         {
             try
             {
@@ -77,7 +78,7 @@ namespace DrateVex.Repository
                 {
                     // This only inserts. Earlier inner state for the id is expected to be cleared
                     // first, and a failed insert is swallowed silently.
-                    store.Insert(new InnerTransactionState { TransactionId = transactionId, State = string.Join(";", a.Get()) });
+                    store.Insert(new InnerTransactionState { TransactionId = transactionId, State = string.Join(";", states.Get()) });
                 }
             }
             catch { }
