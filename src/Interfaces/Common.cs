@@ -38,7 +38,7 @@ namespace DrateVex.Common
         string ClientSecret { get; set; }
         void Save();
         bool IsRefreshTokenValid { get; }
-        bool IsAccessTokenValid { get; }
+        bool IsAccessTokentTokenValid { get; }
         string OrganisationName { get; }
         string OrganisationId { get; }
         DateTime AccessTokenExpiryUnc { get; }

@@ -40,7 +40,7 @@ namespace DrateVex.Stubs
         }
 
         public bool IsRefreshTokenValid { get { return !string.IsNullOrEmpty(RefreshToken); } }
-        public bool IsAccessTokenValid { get { return !string.IsNullOrEmpty(AccessToken) && AccessTokenExpiryUnc > DateTime.UtcNow; } }
+        public bool IsAccessTokentTokenValid { get { return !string.IsNullOrEmpty(AccessToken) && AccessTokenExpiryUnc > DateTime.UtcNow; } }
 
         public void Save()
         {

@@ -108,11 +108,11 @@ namespace ZohoOauth2WebApp.Views.Home
                 Status = ""
             };
 
-            if (manager.IsRefreshTokenValid && !manager.IsAccessTokenValid)
+            if (manager.IsRefreshTokenValid && !manager.IsAccessTokentTokenValid)
             {
                 await manager.GetToken();
             }
-            if (manager.IsRefreshTokenValid && manager.IsAccessTokenValid)
+            if (manager.IsRefreshTokenValid && manager.IsAccessTokentTokenValid)
             {
                 model.Status = "Access token is expiring in " +
                                TimeSpan.FromTicks(manager.AccessTokenExpiryUnc.Ticks -
